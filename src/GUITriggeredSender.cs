@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class GUITriggeredSender : MonoBehaviour
+{
+    public Transform recipient;
+    public string message;
+    public string argument;
+
+    public void OnClicked()
+    {
+        // An empty argument counts as none, so the message is sent without one.
+        if (string.IsNullOrEmpty(argument))
+        {
+            recipient.gameObject.SendMessage(message);
+        }
+        else
+        {
+            recipient.gameObject.SendMessage(message, argument);
+        }
+    }
+}

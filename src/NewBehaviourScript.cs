@@ -1,0 +1,18 @@
+using UnityEngine;
+
+/// <summary>
+/// An empty behaviour that does nothing.
+/// </summary>
+public class NewBehaviourScript : MonoBehaviour {
+
+
+	// Use this for initialization
+	void Start () {
+		
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		
+	}
+}
