@@ -145,7 +145,7 @@ public class AeropediaMenu : MonoBehaviour
             enemyTemplate.gameObject.SetActive(false);
         }
 
-        Description desc = prefab.GetDescription();
+        Description desc = PrefabUtils.GetDescription(prefab);
         // Placeholder text keeps the panel filled for prefabs without a description.
         if (desc != null)
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 using DG.Tweening;
+using SkyRogueModTool;
 
 /// <summary>
 /// Horizontal carousel of choicePrefabs: each prefab gets a visual under pivot, named by its index,

@@ -679,7 +679,7 @@ public class Director : MonoBehaviour {
             team = controls.playerNumber;
         }
 
-        fighterInstance = AirbaseSpawner.SpawnFighter(loadoutChoices.aeroPrefab, spawnPoint.position, spawnPoint.rotation, team, loadoutChoices);
+        fighterInstance = AirbaseSpawner.SpawnFighter(loadoutChoices.aeroPrefab, spawnPoint.position, spawnPoint.rotation, team, loadoutChoices, null);
 
         this.SetupPlayerFighter(spawnPoint, controls, fighterInstance);
 

@@ -35,7 +35,7 @@ public class FighterInfo
     {
         if (!string.IsNullOrEmpty(loadMeshFromFile))
         {
-            ObjImporter obj = new ObjImporter();
+            ShinObjImporter obj = new ShinObjImporter();
             // The name is appended directly to modRootDir, so that root must end with a separator.
             Mesh objMesh = obj.ImportFile(ModLoader.modRootDir + loadMeshFromFile);
             // The fighter must have a "graphics/mesh" child with a MeshFilter.

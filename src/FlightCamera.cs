@@ -423,7 +423,7 @@ public class FlightCamera : MonoBehaviour
 				if (!player.GetButtonDown("Look")) {
 					//RAW
 					inputDelta = new Vector2(Input.GetAxis("mouse x"), Input.GetAxis("mouse y"));
-					inputDelta *= GameSettings.options.mouseSensitivity;
+					inputDelta *= (float)GameSettings.options.mouseSensitivity;
 
 					if (GameSettings.options.invertXLook) {
 						inputDelta.x *= -1;
@@ -460,7 +460,7 @@ public class FlightCamera : MonoBehaviour
 
 	void UpdateLookControls(Vector2 rightStick)
 	{
-		float adjustedRotateSpeed = rotateSpeed * GameSettings.options.lookSensitivity;
+		float adjustedRotateSpeed = rotateSpeed * (float)GameSettings.options.lookSensitivity;
 		if (controls != null) {
 			if (mouseControls) {
 				if (player.GetButtonDown("Look")) {

@@ -342,7 +342,7 @@ public class FlightController : MonoBehaviour {
 		if (rewiredInput.GetButtonDown("ChangeCamera")) {
 			flightCamera.NextCameraMode();
 			// Only cockpit and chase views are saved as the preferred camera mode.
-			if (flightCamera.IsInCockpit || flightCamera.mode == FlightCameraMode.Chase) {
+			if (flightCamera.IsInCockpit || flightCamera.mode == EFlightCameraMode.Chase) {
 				var options = GameSettings.GetSettings(this.playerNumber);
 				options.preferredCameraMode = flightCamera.mode;
 			}

@@ -9,6 +9,7 @@ using TinyJSON;
 using UnityEngine;
 using UnityEngine.Networking;
 using Debug = UnityEngine.Debug;
+using SkyRogueModTool;
 
 public class ModLoader
 {

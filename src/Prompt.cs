@@ -77,7 +77,7 @@ public class Prompt : MonoBehaviour
         if (pauseGame && Time.timeScale > 0)
         {
             Time.timeScale = 0;
-            Assets.Scripts.Misc.GameTime.isPaused = true;
+            GameTime.isPaused = true;
             script.pausedByMe = true;
         }
 
@@ -187,7 +187,7 @@ public class Prompt : MonoBehaviour
         if (pausedByMe)
         {
             Time.timeScale = 1;
-            Assets.Scripts.Misc.GameTime.isPaused = false;
+            GameTime.isPaused = false;
             pausedByMe = false;
         }
 

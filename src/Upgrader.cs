@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using Object = UnityEngine.Object;
+using SkyRogueModTool;
 
 /// <summary>
 /// Base for components whose strength grows with a saved upgrade level; subclasses supply the

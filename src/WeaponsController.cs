@@ -133,7 +133,7 @@ public class WeaponsController : MonoBehaviour
 			bool canFire = true;
 
 			// With the lock-on option enabled, guided weapons fire only while locked on.
-			if (GameSettings.options.requireLockOn && weapon.guidanceMethod != GuidanceType.Unguided && !lockon.isLockedOn)
+			if (GameSettings.options.requireLockOn && weapon.guidanceMethod != GuidanceMethod.None && !lockon.isLockedOn)
 			{
 				canFire = false;
 			}

@@ -4,6 +4,7 @@ using DG.Tweening;
 using System.Linq;
 using Rewired;
 using System;
+using SkyRogueModTool;
 
 /// <summary>
 /// Workshop screen: lists starting weapons, unlocked items and available aircraft, and spends scrap

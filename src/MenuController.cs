@@ -1,19 +1,21 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
 /// Moves a cursor over a list of buttons, either linearly or as a grid that is gridSize.x columns
-/// wide, and reports submit and cancel to eventReceiver.
+/// wide, from the menu input of its player. Submit goes to the current button (UI submit event and
+/// "OnGUISubmit") and to eventReceiver ("OnButtonClicked"); cancel goes to eventReceiver.
 /// </summary>
-public class GUIMenuController : MonoBehaviour
+public class MenuController : MonoBehaviour
 {
     public MenuAction nextAction = MenuAction.Down;
     public MenuAction previousAction = MenuAction.Up;
 
     public Transform eventReceiver;
-    public GUIMenuController subMenu;
+    public MenuController subMenu;
     public RectTransform menuCursor;
     public float basicTweenTime;
     public List<RectTransform> buttons;
@@ -21,8 +23,11 @@ public class GUIMenuController : MonoBehaviour
     public bool gridMenu;
     public Vector2 gridSize;
 
-    [HideInInspector]
-    public GUIMenuController parentMenu;
+    // Set in the inspector, or by the parent's subMenu. TitleMenu goes back to it.
+    public MenuController parentMenu;
+
+    // Raised with the new current button whenever the cursor lands on one.
+    public event Action<Transform> onControlSelected;
 
     protected List<GUIMenuOption> currentOptionList;
     protected List<RectTransform> currentButtonList = new List<RectTransform>();
@@ -31,6 +36,8 @@ public class GUIMenuController : MonoBehaviour
     protected GUIMenuScroller scroller;
     protected bool isFocused = false;
     protected bool renderButtons = true;
+    protected bool resetInput;
+    protected int playerNumber;
 
 
     // API public
@@ -44,6 +51,18 @@ public class GUIMenuController : MonoBehaviour
             else {
                 return null;
             }
+        }
+    }
+
+    public Transform currentControl {
+        get { return this.CurrentButton; }
+
+        set {
+            // Menus set this in Awake, before Start has built the list.
+            if (!this.currentButtonList.Contains(value as RectTransform)) {
+                this.RefreshButtonList();
+            }
+            this.CurrentIndex = this.currentButtonList.IndexOf(value as RectTransform);
         }
     }
 
@@ -68,11 +87,35 @@ public class GUIMenuController : MonoBehaviour
         // RefreshButtonList and the scrollbar check use them.
         this.toggleGroup = this.GetComponent<ToggleGroup>();
         this.scroller = this.GetComponent<GUIMenuScroller>();
+        this.playerNumber = HackMenuPlayer.GetPlayerNumber(this.transform);
 
-        this.UpdateMenu(true);
+        // Keeps a control chosen before Start (currentControl set in Awake).
+        this.UpdateMenu(false);
     }
 
-    public virtual void OnFocus() {
+    private void OnEnable() {
+        // Selector and ListSelector hand input back on the same press that closes them.
+        this.resetInput = true;
+    }
+
+    // Read after the Update of the controls, so a control that takes over input on submit
+    // (Selector, ListSelector) doesn't get the same press.
+    private void LateUpdate() {
+        if (this.resetInput) {
+            this.resetInput = false;
+            return;
+        }
+
+        MenuAction menuAction = InputHelper.GetMenuAction(this.playerNumber);
+        if (menuAction != MenuAction.None) {
+            this.HandleMenuAction(menuAction);
+        }
+    }
+
+    // Takes input again from the next frame, so the press that gave focus isn't read here.
+    public virtual void OnGUIFocus() {
+        this.enabled = true;
+        this.resetInput = true;
         this.isFocused = true;
         this.UpdateToggle(true);
         
@@ -86,7 +129,8 @@ public class GUIMenuController : MonoBehaviour
 
     }
 
-    public virtual void OnFocusEnd() {
+    public virtual void OnGUILoseFocus() {
+        this.enabled = false;
         this.isFocused = false;
         this.UpdateToggle(false);
 
@@ -101,13 +145,8 @@ public class GUIMenuController : MonoBehaviour
         }
 
         if (this.subMenu != null) {
-            // Links the submenu back to this menu. A parent that no longer lists this menu as its
-            // submenu is dropped.
+            // Links the submenu back to this menu.
             this.subMenu.parentMenu = this;
-        }
-
-        if (this.parentMenu != null && this.parentMenu.subMenu != this) {
-            this.parentMenu = null;
         }
 
         // When renderButtons is false, the existing button list is kept as it is.
@@ -244,11 +283,23 @@ public class GUIMenuController : MonoBehaviour
 
         // Turns the toggle on regardless of whether this menu is focused.
         this.UpdateToggle(true);
+
+        if (this.CurrentButton != null && this.onControlSelected != null) {
+            this.onControlSelected(this.CurrentButton);
+        }
     }
 
     public void HandleMenuAction(MenuAction menuAction) {
         // Built before any move, so the event carries the index as it was when the action arrived.
         MenuButtonEvent menuEvent = new MenuButtonEvent(this.gameObject.name, currentMenuIndex);
+
+        // A control can name its neighbour for a direction.
+        NextMenuControl nextControl = this.CurrentButton != null ? this.CurrentButton.GetComponent<NextMenuControl>() : null;
+        if (nextControl != null && nextControl.GetNextControl(menuAction) != null) {
+            this.currentControl = nextControl.GetNextControl(menuAction);
+            return;
+        }
+
         // In non-grid menus, Left and Right also nudge a slider in the current button by 0.1.
         // Dispatch below still runs afterwards.
         if (!this.gridMenu && this.CurrentButton != null) {
@@ -271,11 +322,16 @@ public class GUIMenuController : MonoBehaviour
             this.Next();
         }
         else if (menuAction == MenuAction.Submit) {
-            // eventReceiver must be assigned for Submit and Cancel to work.
-            this.eventReceiver.SendMessage("OnButtonClicked", menuEvent);
+            this.Submit(menuEvent);
         }
         else if (menuAction == MenuAction.Cancel) {
-            this.eventReceiver.SendMessage("OnCancelClicked", menuEvent);
+            if (this.eventReceiver != null) {
+                this.eventReceiver.SendMessage("OnCancelClicked", menuEvent, SendMessageOptions.DontRequireReceiver);
+            }
+        }
+        else if (menuAction == MenuAction.AltAction) {
+            // e.g. GUISlotAssigner beside this menu clears the current slot.
+            this.gameObject.SendMessage("OnGUIAltAction", SendMessageOptions.DontRequireReceiver);
         }
 
         // With the defaults (next is Down, previous is Up), a grid menu runs both Next/Previous
@@ -289,6 +345,21 @@ public class GUIMenuController : MonoBehaviour
         }
     }
 
+    private void Submit(MenuButtonEvent menuEvent) {
+        RectTransform button = this.CurrentButton;
+        if (button != null) {
+            // UI widgets get the submit event (Button.onClick, Toggle); Selector, ListSelector and
+            // GUIControl get "OnGUISubmit".
+            ExecuteEvents.Execute(button.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+            button.SendMessage("OnGUISubmit", SendMessageOptions.DontRequireReceiver);
+        }
+
+        // Menus without a list handler (TitleMenu's) leave eventReceiver empty.
+        if (this.eventReceiver != null) {
+            this.eventReceiver.SendMessage("OnButtonClicked", menuEvent);
+        }
+    }
+
     private void OnButtonClicked(MenuButtonEvent menuEvent){
         Debug.Log("clicked " + menuEvent.ToString());
         // Keeps the cursor index in step with a button clicked elsewhere.
@@ -296,6 +367,12 @@ public class GUIMenuController : MonoBehaviour
     }
 
     private void UpdateToggle(bool enable) {
+        // Toggles mark the cursor only in menus with a ToggleGroup; elsewhere they are options
+        // (OptionsMenu) and are left to the player.
+        if (this.toggleGroup == null) {
+            return;
+        }
+
         if (this.CurrentButton != null) {
             var toggle = this.CurrentButton.GetComponentInChildren<Toggle>();
 
@@ -370,7 +447,7 @@ public class GUIMenuOption {
 
     public RectTransform button;
     public string message;
-    public GUIMenuController subMenu;
+    public MenuController subMenu;
 
     /// <summary>
     /// Copy constructor

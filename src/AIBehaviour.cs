@@ -1,0 +1,10 @@
+public enum AIBehaviour
+{
+    None,
+    AirCombat,
+    Follow,
+    LevelBombing,
+    FlightAssist,
+    Patrol,
+    Fly
+}

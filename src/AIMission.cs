@@ -1,0 +1,5 @@
+public enum AIMission
+{
+    None,
+    Escort
+}

@@ -1,0 +1,6 @@
+public enum AIStatus
+{
+    Success,
+    Failure,
+    Running
+}

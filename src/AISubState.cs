@@ -1,0 +1,5 @@
+public enum AISubState
+{
+    Engage,
+    Disengage
+}

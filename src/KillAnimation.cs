@@ -1,0 +1,7 @@
+public enum KillAnimation
+{
+    Destroy,
+    Sink,
+    PopUp,
+    DropOff
+}

@@ -1,0 +1,5 @@
+public enum MultiplayerMethod
+{
+    None,
+    Splitscreen
+}

@@ -1,0 +1,6 @@
+public enum MultiplayerMode
+{
+    Singleplayer,
+    Coop_Splitscreen,
+    PvP_Splitscreen
+}

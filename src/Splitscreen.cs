@@ -1,0 +1,22 @@
+using UnityEngine;
+
+/// <summary>
+/// Splits the screen between the players' flight cameras: player 1 gets the top half and player 2
+/// the bottom half. The Director enables it when more than one player plays.
+/// </summary>
+public class Splitscreen : MonoBehaviour
+{
+    void Start()
+    {
+        FlightController[] controls = GetComponent<Director>().playerControls;
+        for (int i = 0; i < controls.Length; i++)
+        {
+            Rect half = new Rect(0f, 0.5f - i * 0.5f, 1f, 0.5f);
+            // The far camera under the world camera takes the same half.
+            foreach (Camera cam in controls[i].flightCamera.GetComponentsInChildren<Camera>(true))
+            {
+                cam.rect = half;
+            }
+        }
+    }
+}

@@ -1,0 +1,106 @@
+// Stand-in for the engine's audio (Unity is not available here): an AudioSource plays by flipping
+// isPlaying for its clip's length; clips hold a name and length; the mixer keeps its floats.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
+    public enum AudioType { UNKNOWN = 0, OGGVORBIS = 14, WAV = 20, MPEG = 13 }
+    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+
+    public class AudioClip : Object
+    {
+        public float length { get; set; } = 1f;
+        public int samples { get { return (int)(length * frequency); } }
+        public int frequency { get; set; } = 44100;
+        public int channels { get; set; } = 2;
+        public AudioDataLoadState loadState { get; set; } = AudioDataLoadState.Loaded;
+        public bool LoadAudioData() { loadState = AudioDataLoadState.Loaded; return true; }
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) { return new AudioClip { name = name, length = (float)lengthSamples / frequency, channels = channels, frequency = frequency }; }
+    }
+
+    public class AudioSource : Behaviour
+    {
+        float startedAt = -1f;
+        bool paused;
+
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public float spatialBlend { get; set; }
+        public float minDistance { get; set; } = 1f;
+        public float maxDistance { get; set; } = 500f;
+        public float dopplerLevel { get; set; } = 1f;
+        public int priority { get; set; } = 128;
+        public AudioRolloffMode rolloffMode { get; set; }
+        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
+        public AudioClip lastOneShot { get; private set; }
+
+        public float time
+        {
+            get { return startedAt < 0f || clip == null ? 0f : Mathf.Repeat(Time.unscaledTime - startedAt, Mathf.Max(0.0001f, clip.length)); }
+            set { if (startedAt >= 0f) startedAt = Time.unscaledTime - value; }
+        }
+
+        public bool isPlaying
+        {
+            get
+            {
+                if (startedAt < 0f || paused || clip == null)
+                    return false;
+                return loop || Time.unscaledTime - startedAt < clip.length;
+            }
+        }
+
+        public void Play() { startedAt = Time.unscaledTime; paused = false; }
+        public void Play(ulong delay) { Play(); }
+        public void PlayDelayed(float delay) { startedAt = Time.unscaledTime + delay; paused = false; }
+        public void PlayScheduled(double time) { startedAt = Time.unscaledTime + (float)Math.Max(0.0, time - AudioSettings.dspTime); paused = false; }
+        public void SetScheduledEndTime(double time) { }
+        public void Stop() { startedAt = -1f; }
+        public void Pause() { paused = true; }
+        public void UnPause() { paused = false; }
+        public void PlayOneShot(AudioClip clip) { lastOneShot = clip; }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { lastOneShot = clip; }
+    }
+
+    public class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+        public static bool pause { get; set; }
+    }
+
+    public static class AudioSettings
+    {
+        public static double dspTime { get { return Time.unscaledTime; } }
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    public class AudioMixerGroup : Object
+    {
+        public AudioMixer audioMixer { get; internal set; }
+    }
+
+    public class AudioMixer : Object
+    {
+        readonly Dictionary<string, float> values = new Dictionary<string, float>();
+        readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
+
+        public AudioMixer(params string[] groupNames)
+        {
+            foreach (var g in groupNames)
+                groups.Add(new AudioMixerGroup { name = g, audioMixer = this });
+        }
+
+        public bool SetFloat(string name, float value) { values[name] = value; return true; }
+        public bool GetFloat(string name, out float value) { return values.TryGetValue(name, out value); }
+        public AudioMixerGroup[] FindMatchingGroups(string subPath) { return groups.Where(g => g.name.Contains(subPath)).ToArray(); }
+    }
+}
