@@ -65,19 +65,19 @@ public class AchievementTracker : MonoBehaviour
     }
 
     /// <summary>
-    /// The end boss is down: game_beaten in any mode, and skyrogue too when the run qualifies.
+    /// The end boss is down: game_beaten in any mode, and campaign_one_life too when the run qualifies.
     /// </summary>
     public static void OnGameBeaten()
     {
         SetAchievement("game_beaten");
         if (FindObjectOfType<AchievementTracker>().CanAchieveSkyRogue())
         {
-            SetAchievement("skyrogue");
+            SetAchievement("campaign_one_life");
         }
     }
 
     /// <summary>
-    /// Sky Rogue is the whole campaign on one life, from the first island: only the plain campaign
+    /// The whole campaign on one life, from the first island: only the plain campaign
     /// counts (no co-op respawns, no endless mode), and warping past islands rules the run out.
     /// </summary>
     public bool CanAchieveSkyRogue()

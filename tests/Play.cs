@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The host's part shared by the job tests: the game booted as the start does, and scene objects
+/// built as the engine loads them (fields set before the components wake).
+/// </summary>
+public static class Play
+{
+    public static string Persistent(string folder) { return Path.Combine(folder, "Persistent"); }
+    public static string Save(string folder, string file) { return Path.Combine(folder, "Persistent", "Save", file); }
+
+    // Boots on the folder until the game is initialized and has asked for its first menu scene;
+    // with a language given, it is chosen as the language menu would.
+    public static GameSettings Booted(string folder, string language = "en")
+    {
+        var settings = Boot.CreateSettings();
+        Boot.Launch(Path.Combine(folder, "Data"), Persistent(folder), settings);
+        Assert.True(Host.RunUntil(() => GameSettings.isInitialized && Host.ActiveScene != Boot.Scenes[0], 600), string.Join("\n", Host.Errors));
+        if (language != null)
+            Assert.True(GameSettings.options.SetLanguage(language));
+        return settings;
+    }
+
+    // A scene object: inactive while it is built, so every component wakes with its fields set.
+    public static GameObject Object(string name, Action<GameObject> build, Transform parent = null)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        if (parent != null)
+            go.transform.SetParent(parent, false);
+        build(go);
+        go.SetActive(true);
+        return go;
+    }
+
+    public static bool Until(Func<bool> condition, int frames = 1200) { return Host.RunUntil(condition, frames); }
+
+    public static void NoExceptions() { Assert.DoesNotContain(Host.Errors, e => e.StartsWith("Exception")); }
+}
