@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using static JsonShapes;
 
 namespace TinyJSON
 {
@@ -271,88 +272,6 @@ namespace TinyJSON
                 return array;
             }
             throw new InvalidCastException("Cannot make " + type.Name + " from JSON " + token.Type);
-        }
-
-        static Type[] GenericArgs(Type type, Type generic)
-        {
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == generic)
-            {
-                return type.GetGenericArguments();
-            }
-            foreach (Type face in type.GetInterfaces())
-            {
-                if (face.IsGenericType && face.GetGenericTypeDefinition() == generic)
-                {
-                    return face.GetGenericArguments();
-                }
-            }
-            return null;
-        }
-
-        static Type Concrete(Type type, Type[] args)
-        {
-            if (!type.IsInterface && !type.IsAbstract)
-            {
-                return type;
-            }
-            return args.Length == 2 ? typeof(Dictionary<,>).MakeGenericType(args) : typeof(List<>).MakeGenericType(args);
-        }
-
-        static object Create(Type type)
-        {
-            if (type.IsValueType || type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null) != null)
-            {
-                return Activator.CreateInstance(type, true);
-            }
-            return RuntimeHelpers.GetUninitializedObject(type);
-        }
-
-        static object Key(string key, Type type)
-        {
-            type = Nullable.GetUnderlyingType(type) ?? type;
-            if (type == typeof(string) || type == typeof(object))
-            {
-                return key;
-            }
-            if (type.IsEnum)
-            {
-                return Enum.Parse(type, key, true);
-            }
-            return Convert.ChangeType(key, type, CultureInfo.InvariantCulture);
-        }
-
-        static string Text(JValue value)
-        {
-            switch (value.Value)
-            {
-                case string s: return s;
-                case bool b: return b ? "true" : "false";
-                case double d: return d.ToString("R", CultureInfo.InvariantCulture);
-                default: return Convert.ToString(value.Value, CultureInfo.InvariantCulture);
-            }
-        }
-
-        static object Plain(JToken token)
-        {
-            switch (token)
-            {
-                case JObject obj:
-                    var dict = new Dictionary<string, object>();
-                    foreach (var pair in obj)
-                    {
-                        dict[pair.Key] = Plain(pair.Value);
-                    }
-                    return dict;
-                case JArray array:
-                    var list = new List<object>();
-                    foreach (JToken item in array)
-                    {
-                        list.Add(Plain(item));
-                    }
-                    return list;
-                default:
-                    return ((JValue)token).Value;
-            }
         }
     }
 }
