@@ -1352,8 +1352,8 @@ public class GameSettings : ScriptableObject
 
     public void ResetSaveData()
     {
-        this._playerPermanentData.DestroySave();
         this._playerPermanentData = new PlayerPermanentProgress();
+        this._playerPermanentData.DestroySave();
     }
 
 	/// <summary>

@@ -78,8 +78,8 @@ public class PlayerOptions : SerializedData.BaseData
 
     public static void ResetAllPlayers()
     {
-        // Runs for player 1 only; slot i-1 in PlayerSettingsDatas maps to save file i.
-        for (int i = 1; i < 2; i++)
+        // Slot i-1 in PlayerSettingsDatas maps to save file i.
+        for (int i = 1; i <= GameSettings.maxPlayers; i++)
         {
             GameSettings.Instance.PlayerSettingsDatas[i-1] = new PlayerOptions();
             GameSettings.Instance.PlayerSettingsDatas[i-1].Save(i);
