@@ -48,6 +48,7 @@ public class Selector : MonoBehaviour
     {
         // Init runs before UpdateGUI so subclasses can fill keys first. keys must not be empty.
         Init();
+        lastIndex = currentKeyIndex;
         arrows.gameObject.SetActive(false);
         UpdateGUI();
     }

@@ -50,6 +50,7 @@ namespace StandIn
             SceneManager.buildScenes.AddRange(scenes);
             SceneManager.onLoaded = null;
             Rewired.ReInput.Reset();
+            Display.Connect(1);
         }
 
         public static IReadOnlyList<string> Scenes { get { return SceneManager.buildScenes; } }
@@ -140,6 +141,9 @@ namespace StandIn
         // key in a player's keyboard map, and the labels the control mapper shows.
         public static Rewired.Joystick Connect(string joystickName) { return Rewired.ReInput.Connect(joystickName); }
         public static void Disconnect(Rewired.Joystick joystick) { Rewired.ReInput.Disconnect(joystick); }
+
+        // The displays plugged in; the first is the main one.
+        public static void Displays(int count) { Display.Connect(count); }
 
         public static void Bind(int player, string action, string element)
         {
