@@ -291,7 +291,7 @@ namespace UnityEngine
     public class Display
     {
         // The main display is active; the others the host connects wait for Activate.
-        public static Display[] displays { get; internal set; } = { new Display() };
+        public static Display[] displays { get; private set; } = { new Display() };
         public static Display main { get { return displays[0]; } }
         public bool active { get; private set; } = true;
         internal static void Connect(int count) { displays = new Display[count]; for (int i = 0; i < count; i++) displays[i] = new Display { active = i == 0 }; }
