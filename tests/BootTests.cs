@@ -5,7 +5,7 @@ using Xunit;
 
 public class BootTests
 {
-    // Boots on an empty save folder, chooses a language and saves it as the language menu does,
+    // Boots on an empty save folder, chooses a language and saves the options,
     // then boots again on what the first run left.
     [Fact]
     public void SecondBootReadsWhatTheFirstSaved()
