@@ -123,6 +123,10 @@ namespace StandIn
             return go;
         }
 
+        // A component as the scene file lists it: added in the file's order, without the components
+        // its RequireComponent would add (the file lists those itself, perhaps after it).
+        public static T Component<T>(GameObject go) where T : Component { return (T)go.AddComponent(typeof(T), false); }
+
         public static void Resource(string path, UnityEngine.Object asset) { Resources.registered[path] = asset; }
 
         // Legacy input: a held key, a key or button pressed this frame, an axis value.

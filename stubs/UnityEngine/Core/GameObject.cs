@@ -78,7 +78,10 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
-        public Component AddComponent(Type type)
+        public Component AddComponent(Type type) { return AddComponent(type, true); }
+
+        // Without the required components, as a scene file lists them (in its own order).
+        internal Component AddComponent(Type type, bool addRequired)
         {
             if (type == null || type.IsAbstract || !typeof(Component).IsAssignableFrom(type))
             {
@@ -87,7 +90,7 @@ namespace UnityEngine
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (needed != null && GetComponent(needed) == null && !needed.IsAbstract)
+                    if (addRequired && needed != null && GetComponent(needed) == null && !needed.IsAbstract)
                         AddComponent(needed);
             var c = (Component)Activator.CreateInstance(type, true);
             c.owner = this;
