@@ -58,7 +58,7 @@ public class EnvironmentMenu : MonoBehaviour
 
         foreach (var environmentPath in environmentPaths)
         {
-            var environment = EnvironmentSettings.Load(null, environmentPath);
+            var environment = EnvironmentSettings.Load(null, environmentPath + "/");
             // Paths that fail to load are skipped instead of aborting the list.
             if (environment != null)
             {

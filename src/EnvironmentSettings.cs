@@ -50,7 +50,7 @@ public class EnvironmentSettings : ScriptableObject
 
 		try
 		{
-			settings.name = Path.GetDirectoryName( environmentPath );
+			settings.name = Path.GetFileName( Path.GetDirectoryName( environmentPath ) );
 
 			settings.environmentPalette =
 				Utils.LoadTextureFromFile( environmentPath + EnvironmentSettingsData.environmentPalette );
