@@ -61,9 +61,8 @@ public class CustomMissionMenu : MonoBehaviour
 
 	public void OnButtonClicked(MenuButtonEvent buttonEvent)
 	{
-		// buttonNumber indexes modMissions directly, unlike GetCurrentMission, which subtracts
-		// one.
-		GameSettings.Instance.customMission = GameSettings.Instance.modMissions[buttonEvent.buttonNumber];
+		// buttonNumber is the controller's index, shifted by one as in GetCurrentMission.
+		GameSettings.Instance.customMission = GameSettings.Instance.modMissions[buttonEvent.buttonNumber - 1];
 		titleMenu.BeginGame(GameMode.CustomMission.ToString());
 	}
 

@@ -105,6 +105,13 @@ public class SiteRenderer : MonoBehaviour
             return;
         }
 
+        // A custom mission renders the site of the mission chosen in the custom mission menu.
+        if (GameSettings.gameMode == GameMode.CustomMission)
+        {
+            Render(GameSettings.Instance.customMission.site);
+            return;
+        }
+
         DifficultySettings.Instance.ApplyDifficulty(this);
 
         PlayerPermanentProgress permanentProgress = GameSettings.Instance.PlayerPermanentData;
@@ -517,6 +524,7 @@ public class SiteRenderer : MonoBehaviour
 
         generator = GetComponent<SiteGenerator>();
         continentGenerator = GetComponent<SkyRogueContinentGenerator>();
+        occupied = new bool[continentGenerator.grid.GetLength(0), continentGenerator.grid.GetLength(1)];
 
         Vector3 hexPos = SerializedData.BaseData.LoadVector3(data.playerStartPosition);
         // The saved start position is in hex coordinates and is converted using the overworld
@@ -539,6 +547,7 @@ public class SiteRenderer : MonoBehaviour
         }
 
         SpawnTrees();
+        StartCoroutine(DoLazySpawns());
 
         Debug.Log("SiteRenderer: Site render complete");
 
