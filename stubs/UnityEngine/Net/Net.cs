@@ -12,10 +12,14 @@ namespace UnityEngine
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
+        // A file URL is "file://" followed by the path as written, so "file:///" + "/home/x"
+        // reads /home/x as the engine does.
+        internal static string FilePath(string url) { return url.Substring("file://".Length); }
+
         internal static Task<byte[]> Get(string url)
         {
             if (url.StartsWith("file://"))
-                return Task.Run(() => File.ReadAllBytes(new Uri(url).LocalPath));
+                return Task.Run(() => File.ReadAllBytes(FilePath(url)));
             return client.GetByteArrayAsync(url);
         }
     }
@@ -154,7 +158,7 @@ namespace UnityEngine.Networking
                 {
                     downloadHandler.data = t.Result;
                     if (downloadHandler is DownloadHandlerAudioClip audio)
-                        audio.clip = new AudioClip { name = System.IO.Path.GetFileNameWithoutExtension(new Uri(url).LocalPath) };
+                        audio.clip = new AudioClip { name = System.IO.Path.GetFileNameWithoutExtension(url.StartsWith("file://") ? Fetch.FilePath(url) : new Uri(url).LocalPath) };
                 }
                 isDone = true;
                 op.Complete();
