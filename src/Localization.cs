@@ -29,7 +29,7 @@ public static class Localization
 
     public static void AddLocalizationFile(string path)
     {
-        if (path.EndsWith(extension))
+        if (!path.EndsWith(extension))
         {
             Debug.LogError("Invalid localization file: .localization.json");
             Prompt.Print("Invalid localization file: .localization.json");
@@ -49,7 +49,7 @@ public static class Localization
         {
             string path = localizationFilePaths[i];
 
-            string code = System.IO.Path.GetFileNameWithoutExtension(path);
+            string code = System.IO.Path.GetFileName(path).Replace(extension, string.Empty);
 
             if (!codes.Contains(code))
 			    codes.Add(code);
