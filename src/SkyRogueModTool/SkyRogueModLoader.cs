@@ -194,7 +194,7 @@ namespace SkyRogueModTool
             ModLoader.AddCustomComponent<CustomAircraftItem, AircraftItem>(instObj, true);
             ModLoader.AddCustomComponent<CustomWeapon, Weapon>(instObj, true);
 
-            ModLoader.AddCustomComponent<CustomWeaponUpgrader, Upgrader>(instObj, false);
+            ModLoader.AddCustomComponent<CustomWeaponUpgrader, WeaponUpgrader>(instObj, false);
             ModLoader.AddCustomComponent<CustomMIRVSpawner, MIRVSpawner>(instObj, false);
 
             Weapon weapon = instObj.GetComponent<Weapon>();
