@@ -1,0 +1,321 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The campaign scene and what it leads to: the hub, warp, hangar, aerolab, aeropedia and research.
+// The host's part: the game's resources (aircraft, weapons, a skin, techs, an enemy) and the
+// objects of the campaign scene, built when the game loads it.
+public class CampaignTests
+{
+    // ---- resources the bundle and the settings asset hold
+
+    static GameObject Graphics(GameObject parent, string name = "graphics", string material = "palette")
+    {
+        var g = Host.Child(parent, name);
+        g.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+        g.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = material };
+        return g;
+    }
+
+    static GameObject Item(string name, AircraftSlot slot, int payload)
+    {
+        var item = Host.Prefab(name);
+        item.AddComponent<Description>().shortName = name;
+        var a = item.AddComponent<AircraftItem>();
+        a.slot = slot;
+        a.payload = payload;
+        a.avionics = 1;
+        Graphics(item);
+        return item;
+    }
+
+    // A weapon with one upgrade level: +5 clip for 100 scrap.
+    static GameObject Weapon(string name, AircraftSlot slot, int payload)
+    {
+        var bullet = Host.Prefab(name + "_bullet");
+        bullet.AddComponent<Bullet>();
+        var item = Item(name, slot, payload);
+        var weapon = item.AddComponent<Weapon>();
+        weapon.bulletPrefab = bullet;
+        weapon.maxClipSize = 10;
+        var upgrader = item.AddComponent<WeaponUpgrader>();
+        upgrader.upgradeStats = new List<WeaponData> { new WeaponData { maxClipSize = 5 } };
+        upgrader.upgradeCosts = new List<int> { 100 };
+        return item;
+    }
+
+    // An aircraft with payload and avionics 4 and one upgrade level: +50 armour for 200 scrap.
+    static GameObject Aero(string name)
+    {
+        var aero = Host.Prefab(name);
+        aero.AddComponent<Rigidbody>();
+        aero.AddComponent<BoxCollider>();
+        aero.AddComponent<Destroyable>().hitPoints = 100;
+        var airfoil = aero.AddComponent<Airfoil>();
+        airfoil.maxThrust = 6000;
+        airfoil.yprSpeed = new Vector3(40, 40, 40);
+        aero.AddComponent<Fighter>();
+        aero.AddComponent<Description>().shortName = name;
+        var chassis = aero.AddComponent<LoadoutChassis>();
+        chassis.basePayload = 4;
+        chassis.baseAvionics = 4;
+        aero.AddComponent<WeaponSpawner>();
+        var upgrader = aero.AddComponent<AeroUpgrader>();
+        upgrader.upgradePrefabKey = name;
+        upgrader.upgradeCosts = new List<int> { 200 };
+        upgrader.aeroUpgradeStats = new List<AeroData> { new AeroData { hitPoints = 50 } };
+        Graphics(aero);
+        return aero;
+    }
+
+    static T Asset<T>(string name) where T : ScriptableObject
+    {
+        var asset = ScriptableObject.CreateInstance<T>();
+        asset.name = name;
+        return asset;
+    }
+
+    // Weapons: a gun, a missile unlocked by research, a bomb too heavy for any chassis, a skin;
+    // aircraft: Alpha to start with, Beta unlocked by research; one enemy as the mission target.
+    static void Stock(GameSettings settings)
+    {
+        var gun = Weapon("weapon_gun", AircraftSlot.PrimaryWeapon, 1);
+        var missile = Weapon("weapon_missile", AircraftSlot.SecondaryWeapon, 2);
+        var bomb = Weapon("weapon_bomb", AircraftSlot.SecondaryWeapon, 9);
+        var skin = Item("skin_red", AircraftSlot.Skin, 0);
+        Graphics(skin, "decals", "decal");
+        var alpha = Aero("Aeroplane_Alpha");
+        var beta = Aero("Aeroplane_Beta");
+        var techMissile = Asset<Tech>("tech_missile");
+        techMissile.prefab = missile;
+        var techBeta = Asset<Tech>("tech_beta");
+        techBeta.prefab = beta;
+        techBeta.sortOrder = 1;
+        var bomber = Host.Prefab("bomber");
+        bomber.AddComponent<Description>().shortName = "Bomber";
+        var enemy = Asset<EnemyDescription>("enemy_bomber");
+        enemy.prefab = bomber;
+        enemy.difficulty = 1;
+        enemy.maxPatrolSize = 20;
+
+        var bundle = new Dictionary<string, Object>();
+        foreach (var item in new[] { gun, missile, bomb, skin })
+            bundle["Weapons/" + item.name] = item;
+        bundle["Aeroplane/" + alpha.name] = alpha;
+        bundle["Aeroplane/" + beta.name] = beta;
+        bundle["Techs/tech_missile"] = techMissile;
+        bundle["Techs/tech_beta"] = techBeta;
+        bundle["Enemies/enemy_bomber"] = enemy;
+        bundle["ModPrefabs/Airships/bomber"] = bomber;
+        settings.resourceBundle.Init(bundle);
+
+        settings.startingAeros = new List<GameObject> { alpha };
+        settings.startingWeaponPrefabs = new List<GameObject> { gun, bomb };
+        settings.startingSkinPrefabs = new List<GameObject> { skin };
+        settings.defaultLoadout.slotPrefabs[0] = gun;
+        settings.missionTargetDescriptions = new List<EnemyDescription> { enemy };
+        settings.features.warpEnabled = true;
+    }
+
+    // Boots as the start does with the stocked settings, in the mode the title menu would choose;
+    // the campaign scene's objects are created whenever the game loads it.
+    static GameSettings Booted(string folder, GameMode mode = GameMode.Default)
+    {
+        var settings = Boot.CreateSettings();
+        Stock(settings);
+        Boot.Launch(Path.Combine(folder, "Data"), Play.Persistent(folder), settings);
+        Host.SceneLoaded += (scene, _) => { if (scene == "campaign") CampaignScene(); };
+        Assert.True(Host.RunUntil(() => GameSettings.isInitialized && Host.ActiveScene != Boot.Scenes[0], 600));
+        Assert.True(GameSettings.options.SetLanguage("en"));
+        GameSettings.gameMode = mode;
+        return settings;
+    }
+
+    // ---- the campaign scene
+
+    static RectTransform Rect(string name, Transform parent)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        return (RectTransform)go.transform;
+    }
+
+    static GUITemplate Template(string name, Transform parent, params string[] keys)
+    {
+        var root = Rect(name, parent);
+        foreach (var key in keys)
+            Rect(key, root).gameObject.AddComponent<Text>();
+        return root.gameObject.AddComponent<GUITemplate>();
+    }
+
+    static RectTransform Button(string name, Transform parent, Action onClick, params string[] keys)
+    {
+        var button = Template(name, parent, keys).gameObject.AddComponent<Button>();
+        button.onClick.AddListener(() => onClick());
+        return (RectTransform)button.transform;
+    }
+
+    static MenuController Menu(Transform at, params RectTransform[] buttons)
+    {
+        var menu = at.gameObject.AddComponent<MenuController>();
+        menu.buttons = new List<RectTransform>(buttons);
+        return menu;
+    }
+
+    static TextMesh Label(string name, Transform parent) { return Host.Child(parent.gameObject, name).AddComponent<TextMesh>(); }
+
+    static T Chooser<T>(string name, Transform parent) where T : Chooser
+    {
+        var go = Host.Child(parent.gameObject, name);
+        go.SetActive(false);
+        var chooser = go.AddComponent<T>();
+        chooser.pivot = Host.Child(go, "pivot").transform;
+        chooser.label_loadoutStats = Label("loadout", go.transform);
+        return chooser;
+    }
+
+    static void CampaignScene()
+    {
+        Play.Object("Director", go =>
+        {
+            var fade = go.AddComponent<FullScreenTransition>();
+            fade.whiteIn = Host.Child(go, "white").transform;
+            var director = go.AddComponent<Director>();
+            director.freeFlight = true;
+            director.whiteIn = fade;
+            go.AddComponent<AchievementTracker>();
+            var difficulty = go.AddComponent<DifficultySettings>();
+            difficulty.startDifficulty = 3;
+            difficulty.difficultyPerIsland = 2;
+            go.AddComponent<Jukebox>();
+            var team = go.AddComponent<TeamSettings>();
+            team.baseTeamMaterial = new Material((Shader)null) { name = "palette" };
+            team.teamPalettes = new Texture2D[3];
+            team.teamDecals = new Texture2D[3];
+        });
+        var camera = Play.Object("Main Camera", go => go.AddComponent<CameraOrbit>()).AddComponent<Camera>();
+        var loadoutCamera = new GameObject("Loadout Camera").AddComponent<Camera>();
+
+        Play.Object("Campaign", go =>
+        {
+            go.AddComponent<HackMenuPlayer>().playerNumber = 1;
+            var hub = go.AddComponent<CampaignMenu>();
+            hub.playerNumber = 1;
+            hub.mainCamera = camera;
+            hub.loadoutCamera = loadoutCamera;
+            hub.currentSkin = GameSettings.Instance.startingSkinPrefabs[0];
+            hub.playerAirCarrier = Host.Child(go, "carrier").transform;
+            hub.playerGraphics = new[] { Host.Child(go, "p1").transform, Host.Child(go, "p2").transform };
+            hub.quitPrompt = Rect("quit", go.transform);
+            hub.readyPrompt = Rect("ready", go.transform);
+
+            hub.menuRoot = Host.Child(go, "menu").transform;
+            hub.root = Rect("root", hub.menuRoot);
+            hub.topPanelTemplate = Template("top", hub.root, "scrap", "tech", "DayName", "OperationName", "TechLevel", "TechLevelBar", "ProgressBar", "CanAchieveSkyRogue");
+            hub.missionTemplate = Template("mission", hub.root, "TargetList");
+            hub.buttonRoot = Rect("buttons", hub.root);
+            Menu(hub.buttonRoot, Button("launch", hub.buttonRoot, hub.OnLaunch), Button("loadout", hub.buttonRoot, hub.OnLoadout),
+                Button("aerolab", hub.buttonRoot, hub.OnAerolab), Button("aeropedia", hub.buttonRoot, hub.OnAeropedia));
+            hub.aerolabButton = hub.buttonRoot.Find("aerolab").GetComponent<Button>();
+            hub.aeropediaButton = hub.buttonRoot.Find("aeropedia").GetComponent<Button>();
+
+            // The warp menu: a day button per region, what it costs in tech points and the cash it
+            // brings.
+            var warp = Template("warp", go.transform, "techPoints");
+            warp.gameObject.SetActive(false);
+            hub.warpMenuRoot = warp.gameObject.AddComponent<WarpMenu>();
+            hub.warpMenuRoot.warpLevels = new[] { GameSettings.BLUE_ISLAND_SCENE, GameSettings.ARID_ISLAND_SCENE };
+            hub.warpMenuRoot.warpCosts = new[] { 0, 4 };
+            hub.warpMenuRoot.warpCashBonus = new[] { 0, 500 };
+            var days = Rect("days", warp.transform);
+            Menu(days, Button("day_1", days, () => hub.Warp(0), "Text", "cost"), Button("day_5", days, () => hub.Warp(1), "Text", "cost"));
+            hub.warpMenuRoot.warpButtons = new[] { days.GetChild(0).GetComponent<Button>(), days.GetChild(1).GetComponent<Button>() };
+        });
+    }
+
+    static CampaignMenu EnterCampaign()
+    {
+        GameLevel.LoadLevel("campaign");
+        Assert.True(Play.Until(() => Host.ActiveScene == "campaign" && Object.FindObjectOfType<CampaignMenu>() != null));
+        Host.Seconds(1.1f);
+        return Object.FindObjectOfType<CampaignMenu>();
+    }
+
+    static void Press(string action, float sign = 1f)
+    {
+        Host.PressAction(0, action, sign);
+        Host.Frame();
+        Host.Frame();
+    }
+
+    static string Text(Component template, string key) { return Utils.FindInHierarchy(template.transform, key).GetComponent<Text>().text; }
+
+    // ---- 1. the campaign hub
+
+    // The hub makes the day's mission at the difficulty DifficultySettings gives island 1, saves
+    // it, fills its panels, and the launch button asks for the island's scene.
+    [Fact]
+    public void HubGeneratesTheMissionAndLaunchesTheIsland()
+    {
+        Isolated.Run(Hub, Isolated.NewFolder());
+    }
+
+    static void Hub(string folder)
+    {
+        Booted(folder);
+        var hub = EnterCampaign();
+        var progress = GameSettings.GetProgress(1);
+        Assert.Equal(3, progress.currentMission.difficulty);
+        Assert.Equal(3, progress.currentMission.targetCount);
+        Assert.Equal("3x Bomber", Text(hub.missionTemplate, "TargetList"));
+        Assert.Equal("Day 1", Text(hub.topPanelTemplate, "DayName"));
+        Assert.Equal(progress.operationName.ToUpper(), Text(hub.topPanelTemplate, "OperationName"));
+        Assert.True(Play.Until(() => File.Exists(Play.Save(folder, "PlayerProgress_1.sav"))));
+        Assert.Contains("\"targetDescriptionName\":\"enemy_bomber\"", File.ReadAllText(Play.Save(folder, "PlayerProgress_1.sav")));
+
+        Press("UISubmit");
+        Assert.True(Play.Until(() => Host.ActiveScene == GameSettings.BLUE_ISLAND_SCENE, 300));
+        Play.NoExceptions();
+    }
+
+    // Free flight and custom missions show no mission and launch their own scenes; on the final
+    // day the mission is unknown; quitting from the prompt asks for the title.
+    [Fact]
+    public void HubModesAndQuit()
+    {
+        foreach (var run in new[] { "Freeflight", "CustomMission", "Default" })
+            Isolated.Run(HubMode, Isolated.NewFolder() + "|" + run);
+    }
+
+    static void HubMode(string argument)
+    {
+        var mode = Enum.Parse<GameMode>(argument.Split('|')[1]);
+        var settings = Booted(argument.Split('|')[0], mode);
+        settings.customMission = new MissionData { name = "Test run" };
+        GameSettings.GetProgress(1).islandNum = GameSettings.maxIsland;
+        var hub = EnterCampaign();
+        string day = Text(hub.topPanelTemplate, "DayName");
+        if (mode == GameMode.Default)
+        {
+            Assert.Equal("Final day", day);
+            Assert.Equal("???", Text(hub.missionTemplate, "TargetList"));
+            Press("UICancel");
+            Assert.True(hub.quitPrompt.gameObject.activeSelf);
+            Press("UISubmit");
+            Assert.True(Play.Until(() => Host.ActiveScene == "title", 300));
+        }
+        else
+        {
+            Assert.Equal(mode == GameMode.Freeflight ? "Free flight" : "Test run", day);
+            Assert.False(hub.missionTemplate.gameObject.activeSelf);
+            Press("UISubmit");
+            Assert.True(Play.Until(() => Host.ActiveScene == (mode == GameMode.Freeflight ? "island_freeflight" : "island_custommission"), 300));
+        }
+        Play.NoExceptions();
+    }
+}
