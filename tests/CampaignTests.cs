@@ -120,6 +120,9 @@ public class CampaignTests
         settings.defaultLoadout.slotPrefabs[0] = gun;
         settings.missionTargetDescriptions = new List<EnemyDescription> { enemy };
         settings.features.warpEnabled = true;
+        settings.features.uniqueProgressPerGameMode = true;
+        settings.guiAudioPrefab = Host.Prefab("GUIAudio");
+        settings.guiAudioPrefab.AddComponent<GUIAudio>().sounds = new AudioClip[Enum.GetValues(typeof(GUIAudioKey)).Length];
     }
 
     // Boots as the start does with the stocked settings, in the mode the title menu would choose;
@@ -179,6 +182,58 @@ public class CampaignTests
         return chooser;
     }
 
+    // A menu control that sends its message to the recipient when submitted.
+    static RectTransform Control(string name, Transform parent, Component recipient, string message, string argument)
+    {
+        var control = Template(name, parent, "shortName", "upgradeLevel").gameObject.AddComponent<GUIControl>();
+        control.recipient = recipient.transform;
+        control.message = message;
+        control.argument = argument;
+        return (RectTransform)control.transform;
+    }
+
+    // The hangar: the aircraft chooser above the slot assigner, whose menu holds a "done" control
+    // and a control per loadout slot; the item chooser of a slot hands the choice back to it.
+    static MenuList HangarScene(Transform parent)
+    {
+        var hangar = Host.Child(parent.gameObject, "hangar");
+        hangar.SetActive(false);
+        hangar.AddComponent<AudioSource>();
+        var list = hangar.AddComponent<MenuList>();
+        var fighters = Chooser<FighterChooser>("fighters", hangar.transform);
+        fighters.gameObject.SetActive(true);
+        fighters.parentMenu = parent;
+        fighters.menuList = list;
+        fighters.label_stats = Label("stats", fighters.transform);
+        fighters.label_chassisStats = Label("chassis", fighters.transform);
+        fighters.bar_durability = fighters.bar_speed = fighters.bar_maneuver = fighters.bar_acceleration = Host.Child(fighters.gameObject, "bar").transform;
+
+        var slots = Host.Child(hangar, "assigner");
+        slots.AddComponent<AudioSource>();
+        var assigner = slots.AddComponent<GUISlotAssigner>();
+        var controls = Host.Child(slots, "controls").transform;
+        var buttons = new List<RectTransform> { Control("done", slots.transform, fighters, "Finish", "") };
+        for (int i = 0; i < 7; i++)
+        {
+            buttons.Add(Control("slot_" + (i + 1), controls, assigner, "ActivateSlotChooser", i.ToString()));
+            Graphics(Graphics(buttons[i + 1].gameObject), "mesh");
+        }
+        assigner.controller = Menu(slots.transform, buttons.ToArray());
+        assigner.controller.enabled = false;
+        assigner.fighterChooser = fighters;
+        assigner.emptyItem = Item("empty", AircraftSlot.Any, 0);
+        assigner.defaultSkin = GameSettings.Instance.startingSkinPrefabs[0];
+        assigner.fighterGraphics = Host.Child(hangar, "preview").transform;
+        assigner.clearButtonInstruction = Host.Child(slots, "clear").transform;
+        assigner.loadoutInfo = Template("info", slots.transform, "chassis", "payload_max", "avionics_max", "bar_avionics", "bar_payload");
+        assigner.selectedSlotChooser = Chooser<Chooser>("items", hangar.transform);
+        var handBack = assigner.selectedSlotChooser.gameObject.AddComponent<GUIControl>();
+        handBack.recipient = slots.transform;
+        handBack.message = "AssignItemToSlot";
+        list.choosers = new[] { fighters.transform, slots.transform };
+        return list;
+    }
+
     static void CampaignScene()
     {
         Play.Object("Director", go =>
@@ -223,6 +278,7 @@ public class CampaignTests
                 Button("aerolab", hub.buttonRoot, hub.OnAerolab), Button("aeropedia", hub.buttonRoot, hub.OnAeropedia));
             hub.aerolabButton = hub.buttonRoot.Find("aerolab").GetComponent<Button>();
             hub.aeropediaButton = hub.buttonRoot.Find("aeropedia").GetComponent<Button>();
+            hub.preflightChooser = HangarScene(go.transform);
 
             // The warp menu: a day button per region, what it costs in tech points and the cash it
             // brings.
@@ -249,8 +305,17 @@ public class CampaignTests
     static void Press(string action, float sign = 1f)
     {
         Host.PressAction(0, action, sign);
-        Host.Frame();
-        Host.Frame();
+        Host.Frames(4);
+    }
+
+    // Whether the game writes the save with every part given, within the frames allowed.
+    static bool Saved(string folder, string file, params string[] parts)
+    {
+        return Play.Until(() =>
+        {
+            try { return Array.TrueForAll(parts, File.ReadAllText(Play.Save(folder, file)).Contains); }
+            catch (IOException) { return false; }
+        });
     }
 
     static string Text(Component template, string key) { return Utils.FindInHierarchy(template.transform, key).GetComponent<Text>().text; }
@@ -275,8 +340,7 @@ public class CampaignTests
         Assert.Equal("3x Bomber", Text(hub.missionTemplate, "TargetList"));
         Assert.Equal("Day 1", Text(hub.topPanelTemplate, "DayName"));
         Assert.Equal(progress.operationName.ToUpper(), Text(hub.topPanelTemplate, "OperationName"));
-        Assert.True(Play.Until(() => File.Exists(Play.Save(folder, "PlayerProgress_1.sav"))));
-        Assert.Contains("\"targetDescriptionName\":\"enemy_bomber\"", File.ReadAllText(Play.Save(folder, "PlayerProgress_1.sav")));
+        Assert.True(Saved(folder, "PlayerProgress_1.sav", "\"targetDescriptionName\":\"enemy_bomber\""));
 
         Press("UISubmit");
         Assert.True(Play.Until(() => Host.ActiveScene == GameSettings.BLUE_ISLAND_SCENE, 300));
@@ -317,5 +381,105 @@ public class CampaignTests
             Assert.True(Play.Until(() => Host.ActiveScene == (mode == GameMode.Freeflight ? "island_freeflight" : "island_custommission"), 300));
         }
         Play.NoExceptions();
+    }
+
+    // ---- 2. warp
+
+    // With island 5 reached before, the warp menu replaces the hub at the start of an endless
+    // run; warping to day 5 takes 4 of the 10 tech points, brings 500 in cash, saves, and the
+    // campaign scene comes back on day 5 with the cash to spend.
+    [Fact]
+    public void WarpMovesTheRunToALaterIsland()
+    {
+        Isolated.Run(Warp, Isolated.NewFolder());
+    }
+
+    static void Warp(string folder)
+    {
+        Booted(folder, GameMode.Endless);
+        GameSettings.Instance.PlayerPermanentData.techPoints = 10;
+        GameSettings.Instance.PlayerPermanentData.maxIslandNumReached = 5;
+        var hub = EnterCampaign();
+        Assert.True(hub.warpMenuRoot.gameObject.activeSelf);
+        Assert.False(hub.menuRoot.gameObject.activeSelf);
+        Assert.Equal("Day 5", Text(hub.warpMenuRoot.warpButtons[1], "Text"));
+
+        Press("UIVertical", -1f);
+        Press("UISubmit");
+        Assert.True(Play.Until(() => Object.FindObjectOfType<CampaignMenu>() != hub && Object.FindObjectOfType<CampaignMenu>() != null, 300));
+        Assert.Equal("campaign", Host.ActiveScene);
+        hub = Object.FindObjectOfType<CampaignMenu>();
+        Host.Seconds(0.5f);
+        Assert.False(hub.warpMenuRoot.gameObject.activeSelf);
+        Assert.Equal("Endless day 5", Text(hub.topPanelTemplate, "DayName"));
+        Assert.Equal("500", Text(hub.topPanelTemplate, "scrap"));
+        Assert.Equal("6", Text(hub.topPanelTemplate, "tech"));
+        Assert.Equal("11x Bomber", Text(hub.missionTemplate, "TargetList"));
+        Assert.True(Saved(folder, "PlayerProgress_Endless_1.sav", "\"islandNum\":5,", "\"hasWarped\":true"));
+        Assert.True(Saved(folder, "PlayerPermanentProgress.sav", "\"techPoints\":6,", "\"cash\":500,"));
+        Play.NoExceptions();
+    }
+
+    // ---- 3. hangar
+
+    // In the hangar the player picks Beta, opens its first secondary slot, is refused the bomb
+    // (payload 9 of 4), takes the missile and is done: PlayerOptions_1.sav holds the loadout, and
+    // at the next start it is player 1's current loadout.
+    [Fact]
+    public void HangarSavesTheChosenLoadout()
+    {
+        string folder = Isolated.NewFolder();
+        Isolated.Run(Hangar, folder);
+        Isolated.Run(LoadoutComesBack, folder);
+    }
+
+    static void Unlock(params string[] techs)
+    {
+        foreach (var tech in techs)
+            GameSettings.Instance.PlayerPermanentData.AddTech(Tech.GetTech(tech));
+        GameSettings.Instance.PlayerPermanentData.Init();
+    }
+
+    static void Hangar(string folder)
+    {
+        Booted(folder);
+        Unlock("tech_missile", "tech_beta");
+        var hub = EnterCampaign();
+        Press("UIVertical", -1f);
+        Press("UISubmit");
+        Assert.True(hub.preflightChooser.gameObject.activeSelf);
+        var fighters = hub.preflightChooser.GetComponentInChildren<FighterChooser>();
+        var assigner = hub.preflightChooser.GetComponentInChildren<GUISlotAssigner>();
+        Press("UIHorizontal");
+        Assert.Equal("Aeroplane_Beta", fighters.currentSelectedPrefab.name);
+        Press("UISubmit");
+        Press("UIVertical", -1f);
+        Press("UIVertical", -1f);
+        Press("UISubmit");
+        Assert.True(assigner.selectedSlotChooser.gameObject.activeSelf);
+        Press("UIHorizontal");
+        Assert.Equal("weapon_bomb", assigner.selectedSlotChooser.currentSelectedPrefab.name);
+        Press("UISubmit");
+        Assert.Null(assigner.loadout.slotPrefabs[1]);
+        Press("UIHorizontal");
+        Press("UISubmit");
+        Assert.False(assigner.selectedSlotChooser.gameObject.activeSelf);
+        Assert.Equal("weapon_missile", assigner.loadout.slotPrefabs[1].name);
+        Press("UIVertical");
+        Press("UIVertical");
+        Press("UISubmit");
+        Assert.False(hub.preflightChooser.gameObject.activeSelf);
+        Assert.True(Saved(folder, "PlayerOptions_1.sav", "Aeroplane_Beta", "weapon_missile"));
+        Play.NoExceptions();
+    }
+
+    static void LoadoutComesBack(string folder)
+    {
+        Booted(folder);
+        var loadout = GameSettings.GetSettings(1).GetCurrentLoadout();
+        Assert.Equal("Aeroplane_Beta", loadout.aeroPrefab.name);
+        Assert.Equal("weapon_gun", loadout.slotPrefabs[0].name);
+        Assert.Equal("weapon_missile", loadout.slotPrefabs[1].name);
+        Assert.Null(loadout.slotPrefabs[2]);
     }
 }
