@@ -279,6 +279,13 @@ public class CampaignTests
             hub.aerolabButton = hub.buttonRoot.Find("aerolab").GetComponent<Button>();
             hub.aeropediaButton = hub.buttonRoot.Find("aeropedia").GetComponent<Button>();
             hub.preflightChooser = HangarScene(go.transform);
+            hub.aerolabChooser = Chooser<WorkshopChooser>("aerolab", go.transform);
+            hub.aerolabChooser.parentMenu = go.transform;
+            hub.aerolabChooser.label_stats = Label("stats", hub.aerolabChooser.transform);
+            hub.aerolabChooser.label_upgradeStats = Label("upgrade", hub.aerolabChooser.transform);
+            hub.aerolabChooser.label_cost = Label("cost", hub.aerolabChooser.transform);
+            hub.aerolabChooser.label_player_scrap = Label("scrap", hub.aerolabChooser.transform);
+            hub.aerolabChooser.upgradeEffect = hub.aerolabChooser.inLoadoutOverlayPrefab = Host.Prefab("effect");
 
             // The warp menu: a day button per region, what it costs in tech points and the cash it
             // brings.
@@ -481,5 +488,55 @@ public class CampaignTests
         Assert.Equal("weapon_gun", loadout.slotPrefabs[0].name);
         Assert.Equal("weapon_missile", loadout.slotPrefabs[1].name);
         Assert.Null(loadout.slotPrefabs[2]);
+    }
+
+    // ---- 4. aerolab
+
+    // With 300 in scrap the player buys Alpha's next level (200), is sold no third level, and
+    // buys the gun's next level (100). The levels are saved, and at the next start they are what the
+    // aircraft and the weapon are upgraded to.
+    [Fact]
+    public void AerolabBuysUpgrades()
+    {
+        string folder = Isolated.NewFolder();
+        Isolated.Run(BuyUpgrades, folder);
+        Isolated.Run(UpgradesComeBack, folder);
+    }
+
+    static void BuyUpgrades(string folder)
+    {
+        Booted(folder);
+        GameSettings.GetProgress(1).cash = GameSettings.GetProgress(1).bankCash = 300;
+        var hub = EnterCampaign();
+        Press("UIVertical", -1f);
+        Press("UIVertical", -1f);
+        Press("UISubmit");
+        var lab = hub.aerolabChooser;
+        Assert.True(lab.gameObject.activeSelf);
+        Press("UIHorizontal", -1f);
+        Assert.Equal("Aeroplane_Alpha", lab.currentSelectedPrefab.name);
+        Assert.EndsWith(" 200", lab.label_cost.text);
+        Press("UISubmit");
+        Assert.EndsWith(" ----", lab.label_cost.text);
+        Press("UISubmit");
+        Assert.Equal(100, GameSettings.GetProgress(1).cash);
+        Press("UIHorizontal");
+        Assert.Equal("weapon_gun", lab.currentSelectedPrefab.name);
+        Press("UISubmit");
+        Assert.EndsWith(" 0", lab.label_player_scrap.text);
+        Assert.True(Saved(folder, "PlayerProgress_1.sav", "\"upgrades\":{\"Aeroplane_Alpha\":2,\"weapon_gun\":2}", "\"cash\":0,"));
+        Press("UICancel");
+        Assert.False(lab.gameObject.activeSelf);
+        Assert.True(hub.root.gameObject.activeSelf);
+        Play.NoExceptions();
+    }
+
+    static void UpgradesComeBack(string folder)
+    {
+        Booted(folder);
+        var alpha = Loadout.GetAeroPrefab("Aeroplane_Alpha");
+        Assert.Equal(2, alpha.GetComponent<AeroUpgrader>().GetUpgradeLevel());
+        Assert.Equal(150, alpha.GetComponent<Fighter>().GetUpgradedData().hitPoints);
+        Assert.Equal(15, AircraftItem.GetItemPrefab("weapon_gun").GetComponent<Weapon>().GetWeaponData().maxClipSize);
     }
 }
