@@ -98,6 +98,7 @@ public class CampaignTests
         techBeta.sortOrder = 1;
         var bomber = Host.Prefab("bomber");
         bomber.AddComponent<Description>().shortName = "Bomber";
+        Graphics(bomber);
         var enemy = Asset<EnemyDescription>("enemy_bomber");
         enemy.prefab = bomber;
         enemy.difficulty = 1;
@@ -234,7 +235,9 @@ public class CampaignTests
         return list;
     }
 
-    static void CampaignScene()
+    // The director with what every scene here holds beside it. It launches no player: the
+    // campaign has none, and research comes after the last player is down.
+    static void Stage(Action<GameObject> build)
     {
         Play.Object("Director", go =>
         {
@@ -252,7 +255,13 @@ public class CampaignTests
             team.baseTeamMaterial = new Material((Shader)null) { name = "palette" };
             team.teamPalettes = new Texture2D[3];
             team.teamDecals = new Texture2D[3];
+            build(go);
         });
+    }
+
+    static void CampaignScene()
+    {
+        Stage(go => { });
         var camera = Play.Object("Main Camera", go => go.AddComponent<CameraOrbit>()).AddComponent<Camera>();
         var loadoutCamera = new GameObject("Loadout Camera").AddComponent<Camera>();
 
@@ -286,6 +295,18 @@ public class CampaignTests
             hub.aerolabChooser.label_cost = Label("cost", hub.aerolabChooser.transform);
             hub.aerolabChooser.label_player_scrap = Label("scrap", hub.aerolabChooser.transform);
             hub.aerolabChooser.upgradeEffect = hub.aerolabChooser.inLoadoutOverlayPrefab = Host.Prefab("effect");
+
+            var canvas = Host.Child(go, "aeropedia");
+            canvas.SetActive(false);
+            hub.aeropediaCanvas = canvas.AddComponent<Canvas>();
+            var pedia = canvas.AddComponent<AeropediaMenu>();
+            pedia.campaignMenu = hub;
+            pedia.entryTemplate = Template("entry", canvas.transform, "Name", "Kills", "KilledBy");
+            pedia.enemyTemplate = Template("enemy", canvas.transform);
+            pedia.rewardsTemplate = Template("rewards", canvas.transform);
+            pedia.itemTemplate = Template("item", canvas.transform, "ItemText");
+            pedia.descriptionRoot = Rect("description", canvas.transform);
+            pedia.aeropediaChooser = hub.aeropediaChooser = Chooser<Chooser>("entries", go.transform);
 
             // The warp menu: a day button per region, what it costs in tech points and the cash it
             // brings.
@@ -538,5 +559,100 @@ public class CampaignTests
         Assert.Equal(2, alpha.GetComponent<AeroUpgrader>().GetUpgradeLevel());
         Assert.Equal(150, alpha.GetComponent<Fighter>().GetUpgradedData().hitPoints);
         Assert.Equal(15, AircraftItem.GetItemPrefab("weapon_gun").GetComponent<Weapon>().GetWeaponData().maxClipSize);
+    }
+
+    // ---- 5. aeropedia
+
+    // Three bombers shot down and one death by a bomber are counted in the permanent progress
+    // (a death by an enemy never shot down is not); at the next start the aeropedia lists the
+    // bomber with its counts, then the aircraft and weapons known.
+    [Fact]
+    public void AeropediaListsEnemiesAndTechs()
+    {
+        string folder = Isolated.NewFolder();
+        Isolated.Run(CountKills, folder);
+        Isolated.Run(ReadAeropedia, folder);
+    }
+
+    static void CountKills(string folder)
+    {
+        Booted(folder);
+        var aeropedia = GameSettings.Instance.PlayerPermanentData.aeropedia;
+        var bomber = new GameObject("bomber");
+        aeropedia.OnPlayerDeath(new DamageEvent { owner = bomber });
+        for (int i = 0; i < 3; i++)
+            aeropedia.OnPlayerKill(null, new DamageEvent { victim = bomber });
+        aeropedia.OnPlayerDeath(new DamageEvent { owner = bomber });
+        aeropedia.OnPlayerDeath(new DamageEvent { owner = new GameObject("tower") });
+        GameSettings.Instance.SaveGame();
+        Assert.True(Saved(folder, "PlayerPermanentProgress.sav", "\"aeropedia\":{\"entries\":{\"bomber\":{\"kills\":3,\"killedBy\":1}}}"));
+    }
+
+    static void ReadAeropedia(string folder)
+    {
+        Booted(folder);
+        Unlock("tech_missile");
+        var hub = EnterCampaign();
+        Assert.True(hub.aeropediaButton.interactable);
+        for (int i = 0; i < 3; i++)
+            Press("UIVertical", -1f);
+        Press("UISubmit");
+        var pedia = hub.aeropediaCanvas.GetComponent<AeropediaMenu>();
+        Assert.Equal(new[] { "bomber" }, hub.aeropediaChooser.choicePrefabs.ConvertAll(p => p.name));
+        Assert.Equal("'Bomber' ", Text(pedia.entryTemplate, "Name"));
+        Assert.Equal("3", Text(pedia.entryTemplate, "Kills"));
+        Assert.Equal("1", Text(pedia.entryTemplate, "KilledBy"));
+        Press("UIVertical", -1f);
+        Assert.Equal(new[] { "Aeroplane_Alpha", "weapon_gun", "weapon_bomb", "weapon_missile" }, hub.aeropediaChooser.choicePrefabs.ConvertAll(p => p.name));
+        Assert.False(pedia.enemyTemplate.gameObject.activeSelf);
+        Press("UIHorizontal", -1f);
+        Assert.StartsWith("Payload: <color=#fec737>2</color>", Text(pedia.itemTemplate, "ItemText"));
+        Press("UICancel");
+        Assert.True(hub.root.gameObject.activeSelf);
+        Play.NoExceptions();
+    }
+
+    // ---- 6. research
+
+    // After the island the research chooser offers the techs not yet researched; choosing the
+    // missile adds the tech, unlocks the weapon for the hangar, saves, and the game goes on to the
+    // campaign.
+    [Fact]
+    public void ResearchUnlocksTheChosenTech()
+    {
+        Isolated.Run(Research, Isolated.NewFolder());
+    }
+
+    static void Research(string folder)
+    {
+        Booted(folder);
+        Host.SceneLoaded += (scene, _) =>
+        {
+            if (scene != GameSettings.BLUE_ISLAND_SCENE)
+                return;
+            Stage(go =>
+            {
+                var director = go.GetComponent<Director>();
+                director.gameOver = true;
+                director.debriefing = Host.Child(go, "debriefing").transform;
+                director.techChooser = Chooser<TechChooser>("research", go.transform);
+                director.techChooser.gameObject.SetActive(true);
+                director.techChooser.label_stats = Label("stats", director.techChooser.transform);
+                director.techChooser.label_research = Label("research", director.techChooser.transform);
+            });
+        };
+        GameLevel.LoadLevel(GameSettings.BLUE_ISLAND_SCENE);
+        Assert.True(Play.Until(() => Object.FindObjectOfType<TechChooser>() != null));
+        var research = Object.FindObjectOfType<TechChooser>();
+        Host.Frames(4);
+        Assert.Equal(new[] { "weapon_missile", "Aeroplane_Beta" }, research.choicePrefabs.ConvertAll(p => p.name));
+        Assert.DoesNotContain(AircraftItem.GetItemPrefab("weapon_missile"), GameSettings.Instance.GetAvailableWeaponPrefabs());
+        Press("UISubmit");
+        Assert.Contains(Tech.GetTech("tech_missile"), GameSettings.Instance.PlayerPermanentData.GetTechs());
+        Assert.Contains(AircraftItem.GetItemPrefab("weapon_missile"), GameSettings.Instance.GetAvailableWeaponPrefabs());
+        Assert.True(Saved(folder, "PlayerPermanentProgress.sav", "\"techNames\":[\"tech_missile\"]", "\"itemNames\":{\"weapon_missile\":1}"));
+        Assert.True(Saved(folder, "PlayerProgress_1.sav", "\"unlockedWeaponNames\":[\"weapon_missile\"]", "\"islandNum\":1,"));
+        Assert.True(Play.Until(() => Host.ActiveScene == "campaign", 300));
+        Play.NoExceptions();
     }
 }
