@@ -362,6 +362,7 @@ public class CampaignTests
     {
         Booted(folder);
         var hub = EnterCampaign();
+        Assert.False(hub.warpMenuRoot.gameObject.activeSelf);
         var progress = GameSettings.GetProgress(1);
         Assert.Equal(3, progress.currentMission.difficulty);
         Assert.Equal(3, progress.currentMission.targetCount);
@@ -448,6 +449,33 @@ public class CampaignTests
         Play.NoExceptions();
     }
 
+    // A warp the tech points cannot pay for is shown disabled; the warp to day 1 keeps the run
+    // on island 1 and shows the hub in the same scene.
+    [Fact]
+    public void WarpToDayOneStays()
+    {
+        Isolated.Run(WarpToDayOne, Isolated.NewFolder());
+    }
+
+    static void WarpToDayOne(string folder)
+    {
+        Booted(folder, GameMode.Endless);
+        GameSettings.Instance.PlayerPermanentData.techPoints = 2;
+        GameSettings.Instance.PlayerPermanentData.maxIslandNumReached = 5;
+        var hub = EnterCampaign();
+        Assert.True(hub.warpMenuRoot.warpButtons[1].gameObject.activeSelf);
+        Assert.False(hub.warpMenuRoot.warpButtons[1].interactable);
+        Press("UISubmit");
+        Host.Seconds(1);
+        Assert.Same(hub, Object.FindObjectOfType<CampaignMenu>());
+        Assert.False(hub.warpMenuRoot.gameObject.activeSelf);
+        Assert.True(hub.menuRoot.gameObject.activeSelf);
+        Assert.Equal("Endless day 1", Text(hub.topPanelTemplate, "DayName"));
+        Assert.True(GameSettings.GetProgress(1).hasWarped);
+        Assert.Equal("2", Text(hub.topPanelTemplate, "tech"));
+        Play.NoExceptions();
+    }
+
     // ---- 3. hangar
 
     // In the hangar the player picks Beta, opens its first secondary slot, is refused the bomb
@@ -498,6 +526,27 @@ public class CampaignTests
         Press("UISubmit");
         Assert.False(hub.preflightChooser.gameObject.activeSelf);
         Assert.True(Saved(folder, "PlayerOptions_1.sav", "Aeroplane_Beta", "weapon_missile"));
+        Play.NoExceptions();
+    }
+
+    // The last weapon cannot be taken off.
+    [Fact]
+    public void HangarKeepsAWeapon()
+    {
+        Isolated.Run(KeepWeapon, Isolated.NewFolder());
+    }
+
+    static void KeepWeapon(string folder)
+    {
+        Booted(folder);
+        var hub = EnterCampaign();
+        Press("UIVertical", -1f);
+        Press("UISubmit");
+        Press("UISubmit");
+        var assigner = hub.preflightChooser.GetComponentInChildren<GUISlotAssigner>();
+        Press("UIVertical", -1f);
+        Press("UIAltAction");
+        Assert.Equal("weapon_gun", assigner.loadout.slotPrefabs[0].name);
         Play.NoExceptions();
     }
 

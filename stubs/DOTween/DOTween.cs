@@ -120,13 +120,15 @@ namespace DG.Tweening
         public static Tweener DOColor(this Material m, Color endValue, float duration) { return Color(m, () => m.color, c => m.color = c, endValue, duration); }
         public static Tweener DOFade(this Material m, float endValue, float duration) { Color c = m.color; return Color(m, () => m.color, v => m.color = v, new Color(c.r, c.g, c.b, endValue), duration); }
 
-        // Shakes about the start position, weakening over the time, and ends where it began.
+        // Shakes about the start position, weakening over the time, and ends where it began. A
+        // missing target moves nothing, as the plugin's safe mode only drops such a tween.
         public static Tweener DOShakePosition(this Transform t, float duration, float strength, int vibrato = 10, float randomness = 90f, bool snapping = false, bool fadeOut = true)
         {
-            Vector3 origin = t.localPosition;
+            Vector3 origin = t != null ? t.localPosition : Vector3.zero;
             return new Tweener(t, duration, k =>
             {
-                t.localPosition = k >= 1f ? origin : origin + UnityEngine.Random.insideUnitSphere * strength * (fadeOut ? 1f - k : 1f);
+                if (t != null)
+                    t.localPosition = k >= 1f ? origin : origin + UnityEngine.Random.insideUnitSphere * strength * (fadeOut ? 1f - k : 1f);
                 return true;
             });
         }
