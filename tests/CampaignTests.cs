@@ -160,7 +160,7 @@ public class CampaignTests
     static RectTransform Button(string name, Transform parent, Action onClick, params string[] keys)
     {
         var button = Template(name, parent, keys).gameObject.AddComponent<Button>();
-        button.onClick.AddListener(() => onClick());
+        button.onClick.AddListener(onClick);
         return (RectTransform)button.transform;
     }
 
@@ -259,6 +259,8 @@ public class CampaignTests
         });
     }
 
+    // The hub for player 1 with its panels, its buttons (wired as the inspector would), the warp
+    // menu, the hangar, the aerolab and the aeropedia.
     static void CampaignScene()
     {
         Stage(go => { });
@@ -586,12 +588,14 @@ public class CampaignTests
         Press("UIHorizontal", -1f);
         Assert.Equal("Aeroplane_Alpha", lab.currentSelectedPrefab.name);
         Assert.EndsWith(" 200", lab.label_cost.text);
+        Assert.StartsWith("-> 150\n\n", lab.label_upgradeStats.text);
         Press("UISubmit");
         Assert.EndsWith(" ----", lab.label_cost.text);
         Press("UISubmit");
         Assert.Equal(100, GameSettings.GetProgress(1).cash);
         Press("UIHorizontal");
         Assert.Equal("weapon_gun", lab.currentSelectedPrefab.name);
+        Assert.StartsWith("-> 15\n\n", lab.label_upgradeStats.text);
         Press("UISubmit");
         Assert.EndsWith(" 0", lab.label_player_scrap.text);
         Assert.True(Saved(folder, "PlayerProgress_1.sav", "\"upgrades\":{\"Aeroplane_Alpha\":2,\"weapon_gun\":2}", "\"cash\":0,"));
@@ -679,6 +683,7 @@ public class CampaignTests
         {
             if (scene != GameSettings.BLUE_ISLAND_SCENE)
                 return;
+            // The island as research finds it: the game is over and the chooser is open.
             Stage(go =>
             {
                 var director = go.GetComponent<Director>();
