@@ -696,7 +696,7 @@ public class Fighter : MonoBehaviour
 
     public void SetGodMode(bool enabled)
     {
-        destroyable.enabled = enabled;
+        destroyable.enabled = !enabled;
     }
 
     void OnMissileAlert(GuidedMissile incoming)
