@@ -488,6 +488,7 @@ public class TitleMenu : MonoBehaviour, ITopLevelMenu
         else
         {
             GameSettings.playerCount = 1;
+            GameSettings.multiplayerMethod = MultiplayerMethod.None;
             // Single player gives up player 1 below and keeps keyboard input for player 0.
             // Splitscreen turns player 1 on and takes keyboard input away from player 0.
             InputHelper.SetupSingleplayerControllers();
