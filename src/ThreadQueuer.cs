@@ -27,18 +27,25 @@ public class ThreadQueuer : MonoBehaviour
 	// Update is called once per frame
 	void Update () {
 		// Runs on the main thread and empties the queue, including actions queued while it runs.
-		// The list has no lock, so actions queued from a save thread share it with this loop.
-		while (functionsToRunInMainThread.Count > 0)
+		// Save threads queue into the same list, so both sides take its lock.
+		while (true)
 		{
-			Action action = functionsToRunInMainThread[0];
-			functionsToRunInMainThread.RemoveAt(0);
+			Action action;
+			lock (functionsToRunInMainThread)
+			{
+				if (functionsToRunInMainThread.Count == 0)
+					break;
+				action = functionsToRunInMainThread[0];
+				functionsToRunInMainThread.RemoveAt(0);
+			}
 			action();
 		}
 	}
 
 	public void QueueMainThreadFunction(Action someFunction)
 	{
-		functionsToRunInMainThread.Add(someFunction);
+		lock (functionsToRunInMainThread)
+			functionsToRunInMainThread.Add(someFunction);
 	}
 
 	private List<SerializedData.SaveOperation> saveThreadQueue = new List<SerializedData.SaveOperation>();
@@ -47,13 +54,16 @@ public class ThreadQueuer : MonoBehaviour
 	{
 		// Saves run one at a time: only the first in the queue starts here, and each later one
 		// starts when SaveFinished removes the one before it.
-		this.saveThreadQueue.Add(save);
-		
-		// if this was the first save to go in the queue, start it
-		if (this.saveThreadQueue.Count == 1)
+		lock (saveThreadQueue)
 		{
-			this.QueueMainThreadFunction(GameLevel.OnSaveBegin);
-			this.StartSave(save);
+			this.saveThreadQueue.Add(save);
+			
+			// if this was the first save to go in the queue, start it
+			if (this.saveThreadQueue.Count == 1)
+			{
+				this.QueueMainThreadFunction(GameLevel.OnSaveBegin);
+				this.StartSave(save);
+			}
 		}
 	}
 
@@ -61,19 +71,22 @@ public class ThreadQueuer : MonoBehaviour
 	{
 		// The finished save has to be removed before the count is checked; a save missing from the
 		// list leaves the head save to be started again.
-		this.saveThreadQueue.Remove(save);
-		
-		// if there's another save that needs to go, start it
-		if (this.saveThreadQueue.Count > 0)
+		lock (saveThreadQueue)
 		{
-			var nextSave = this.saveThreadQueue[0];
-			StartSave(nextSave);
-		}
-		else
-		{
-			// The end callback is queued to the main thread because SaveFinished can be called
-			// from the save thread.
-			this.QueueMainThreadFunction(GameLevel.OnSaveEnd);
+			this.saveThreadQueue.Remove(save);
+			
+			// if there's another save that needs to go, start it
+			if (this.saveThreadQueue.Count > 0)
+			{
+				var nextSave = this.saveThreadQueue[0];
+				StartSave(nextSave);
+			}
+			else
+			{
+				// The end callback is queued to the main thread because SaveFinished can be called
+				// from the save thread.
+				this.QueueMainThreadFunction(GameLevel.OnSaveEnd);
+			}
 		}
 	}
 

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -97,7 +98,10 @@ public class SaveOptionsTests
         Assert.True(Play.Until(() => !indicator.enabled));
         Assert.True(Time.unscaledTime - opened >= 0.5f);
 
-        foreach (var file in new[] { "GameOptions.sav", "PlayerProfile.sav", "PlayerPermanentProgress.sav", "PlayerProgress_1.sav", "PlayerOptions_2.sav", "ReplacementSettings.cfg.json" })
+        // Saves that finish before the next one is queued open and close the indicator again.
+        var files = new[] { "GameOptions.sav", "PlayerProfile.sav", "PlayerPermanentProgress.sav", "PlayerProgress_1.sav", "PlayerOptions_2.sav", "ReplacementSettings.cfg.json" };
+        Assert.True(Play.Until(() => !indicator.enabled && Array.TrueForAll(files, f => File.Exists(Play.Save(folder, f)))));
+        foreach (var file in files)
             Assert.StartsWith("{\"", File.ReadAllText(Play.Save(folder, file)));
         Assert.Empty(Directory.GetFiles(Play.Save(folder, ""), "*.t*"));
         Play.NoExceptions();
