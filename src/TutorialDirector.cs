@@ -74,7 +74,6 @@ public class TutorialDirector : MonoBehaviour
             GameSettings.options.flightAssist = false;
             GameSettings.options.Save();
             startTutorialImmediately = true;
-            Invoke("StartTutorial", 0.1f);
         }
         if (startTutorialImmediately)
         {

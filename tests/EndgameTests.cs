@@ -92,8 +92,8 @@ public class EndgameTests
         return loadout;
     }
 
-    // Assets the settings asset holds for every island: the dodge every fighter carries and the
-    // resources the islands load (the catapult's steam, the aircraft by name).
+    // What the settings asset holds for the islands: the resources they load (the catapult's
+    // steam, aircraft by name), the mission targets and the dodge every fighter carries.
     static void IslandAssets(params GameObject[] aircraft)
     {
         var assets = new Dictionary<string, UnityEngine.Object> { { "modprefabs/steamcatapulteffect", Host.Prefab("SteamCatapultEffect") } };
@@ -159,7 +159,11 @@ public class EndgameTests
             jukebox.mixer = GameSettings.Instance.mixer;
         });
         Play.Object("DifficultySettings", go => go.AddComponent<DifficultySettings>());
-        Play.Object("Carrier", go => Add<PlayerSpawnPoint>(go, "SpawnPoint").gameObject.tag = "Respawn");
+        Play.Object("Carrier", go =>
+        {
+            go.AddComponent<BoxCollider>();
+            Add<PlayerSpawnPoint>(go, "SpawnPoint").gameObject.tag = "Respawn";
+        });
 
         var reticle = ReticlePrefab();
         var canvas = Host.Prefab("ReticleCanvas", true);
@@ -172,6 +176,7 @@ public class EndgameTests
             cam.guiRoots = new Transform[0];
             cam.reticleCanvasPrefab = canvas.AddComponent<Canvas>();
             Add<Camera>(go, "Camera").gameObject.AddComponent<Shake>();
+            cam.damageEffectAscii = Add<AsciiImageEffect.Ascii>(go, "Camera");
             Add<Camera>(go, "Camera/Far");
         }).GetComponent<FlightCamera>();
         var controls = Play.Object("PlayerControls", go =>
@@ -276,14 +281,13 @@ public class EndgameTests
         Play.Object("TutorialDirector", go =>
         {
             var tutorial = go.AddComponent<TutorialDirector>();
+            tutorial.skipAssistedFlight = skipAssistedFlight;
             tutorial.spawnPoint = Node(go, "Spawn").transform;
             tutorial.spawnPoint.position = new Vector3(0, 100, 0);
             tutorial.loadout = TrainerLoadout();
             tutorial.sixAxisCanvas = Rect(go.transform, "SixAxisCanvas");
             tutorial.sixAxisSelection = Rect(tutorial.sixAxisCanvas, "Selection");
             tutorial.sixAxisMenu = tutorial.sixAxisSelection.gameObject.AddComponent<MenuController>();
-            tutorial.dualGripRoot = Node(go, "DualGrip").transform;
-            tutorial.sixAxisRoot = Node(go, "SixAxis").transform;
             tutorial.assistedFlightCanvas = Rect(go.transform, "AssistedFlightCanvas");
             var panel = Rect(tutorial.assistedFlightCanvas, "Panel");
             var menu = panel.gameObject.AddComponent<MenuController>();
@@ -304,12 +308,8 @@ public class EndgameTests
         Play.Object("MissionDirector", go =>
         {
             go.AddComponent<MissionDirector>();
-            var move = Add<TutorialMission_move>(go, "move");
-            move.sixAxisCamera = Node(go, "move/SixAxisCamera").transform;
-            move.standardImage = Rect(move.transform, "Image");
-            var throttle = Add<TutorialMission_throttle>(go, "throttle");
-            throttle.sixAxisCamera = Node(go, "throttle/SixAxisCamera").transform;
-            throttle.standardImage = Rect(throttle.transform, "Image");
+            Add<TutorialMission_move>(go, "move").sixAxisCamera = Node(go, "move/SixAxisCamera").transform;
+            Add<TutorialMission_throttle>(go, "throttle").sixAxisCamera = Node(go, "throttle/SixAxisCamera").transform;
             Add<TutorialMission_look>(go, "look");
             Add<TutorialMission_target>(go, "target").targetDronePrefab = drone;
             Add<TutorialMission_focus>(go, "focus");
@@ -334,7 +334,12 @@ public class EndgameTests
         Host.ReleaseInput();
     }
 
-    static string Saved(string folder, string file) { return File.ReadAllText(Play.Save(folder, file)); }
+    // Whether the save file comes to hold the text (saves are written on the save thread).
+    static bool Saved(string folder, string file, string text)
+    {
+        string path = Play.Save(folder, file);
+        return Play.Until(() => File.Exists(path) && File.ReadAllText(path).Contains(text), 60);
+    }
 
     // The scenes the game asked for, in order, as the host loaded them.
     static readonly List<string> loads = new List<string>();
@@ -375,7 +380,7 @@ public class EndgameTests
         Host.PressAction(0, "UISubmit");
         Assert.True(Play.Until(() => Director.Instance.ActivePlayer != null));
         Assert.True(tutorial.assistedFlightCanvas == null);
-        Assert.Contains("\"flightAssist\":true", Saved(folder, "GameOptions.sav"));
+        Assert.True(Saved(folder, "GameOptions.sav", "\"flightAssist\":true"));
         Fighter player = Director.Instance.ActivePlayer;
         Assert.False(tutorial.landingTrigger.enabled);
 
@@ -424,19 +429,61 @@ public class EndgameTests
         tutorial.landingTrigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
         Assert.True(Play.Until(() => Host.ActiveScene == "island_1_blue"));
         Assert.True(GameSettings.Instance.PlayerPermanentData.tutorialComplete);
-        Assert.Contains("\"tutorialComplete\":true", Saved(folder, "PlayerPermanentProgress.sav"));
+        Assert.True(Saved(folder, "PlayerPermanentProgress.sav", "\"tutorialComplete\":true"));
         Assert.Equal(GameMode.Default, GameSettings.gameMode);
-        Assert.Contains("\"tutorial\":true", Saved(folder, "PlayerAchievements.sav"));
+        Assert.True(Saved(folder, "PlayerAchievements.sav", "\"tutorial\":true"));
+        Play.NoExceptions();
+    }
+
+    static bool skipAssistedFlight;
+
+    // The scene's director set to skip the assisted-flight menu: flight assist is turned off and
+    // the player launched once. A crash reloads the island, which launches at once and goes on
+    // from the step the player was on.
+    [Fact]
+    public void TutorialWithoutTheMenuLaunchesOnceAndResumesAfterACrash()
+    {
+        Isolated.Run(TutorialCrash, Isolated.NewFolder());
+    }
+
+    static void TutorialCrash(string folder)
+    {
+        Play.Booted(folder);
+        IslandAssets();
+        skipAssistedFlight = true;
+        LoadScenes(scene => { if (scene == "island_tutorial") TutorialScene(); });
+        GameSettings.gameMode = GameMode.Tutorial;
+        GameSettings.Instance.PlayerPermanentData.ResetTutorial();
+        GameSettings.options.flightAssist = true;
+        GameLevel.LoadLevel("island_tutorial");
+        Assert.True(Play.Until(() => Director.Instance != null && Director.Instance.ActivePlayer != null));
+        Host.Seconds(1);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Fighter>());
+        Assert.False(GameSettings.options.flightAssist);
+        Assert.True(Saved(folder, "GameOptions.sav", "\"flightAssist\":false"));
+        Host.Action(0, "Pitch", 1f);
+        Host.Action(0, "Roll", 1f);
+        UntilStep(1);
+        Host.Action(0, "Throttle", -1f);
+        UntilStep(2);
+
+        var player = Director.Instance.ActivePlayer;
+        player.SendMessage("OnCollisionEnter", new Collision { collider = GameObject.Find("Carrier").GetComponent<Collider>() });
+        Assert.True(Play.Until(() => loads.Count == 2 && Director.Instance.ActivePlayer != null));
+        Assert.Equal("island_tutorial", loads[1]);
+        Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<TutorialMission_look>().enabled));
+        Assert.Equal(2, TutorialStep());
+        Assert.False(UnityEngine.Object.FindObjectOfType<TutorialMission_move>().enabled);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Fighter>());
         Play.NoExceptions();
     }
 
     // ---- End boss and credits ----
 
-    static Destroyable Part(GameObject root, string path, string shortName, int hitPoints = 100)
+    static Destroyable Part(GameObject root, string path, string shortName)
     {
         var part = Add<Destroyable>(root, path);
         part.team = 2;
-        part.hitPoints = hitPoints;
         part.gameObject.AddComponent<Description>().shortName = shortName;
         return part;
     }
@@ -444,7 +491,7 @@ public class EndgameTests
     static void BossScene()
     {
         Island();
-        var rules = Play.Object("EndBoss", go =>
+        Play.Object("EndBoss", go =>
         {
             var boss = go.AddComponent<MechaBossStages>();
             var ending = go.AddComponent<EndBossGameRules>();
@@ -456,6 +503,7 @@ public class EndgameTests
             mecha.transform.position = new Vector3(0, 0, 1000);
             boss.mechaRoot = ending.mechaRoot = mecha.transform;
             var hull = mecha.AddComponent<Destroyable>();
+            hull.team = 2;
             hull.boom = Host.Prefab("BigBoom");
             hull.enabled = false;
             boss.mecha = mecha.AddComponent<MechaMover>();
@@ -579,8 +627,8 @@ public class EndgameTests
         Host.Frame();
         Assert.Equal(MechaBossStage.Win, boss.currentStage);
         Assert.True(Play.Until(() => Host.ActiveScene == "credits"));
-        Assert.Contains("\"gameBeaten\":true", Saved(folder, "PlayerPermanentProgress.sav"));
-        Assert.Contains("\"game_beaten\":true", Saved(folder, "PlayerAchievements.sav"));
+        Assert.True(Saved(folder, "PlayerPermanentProgress.sav", "\"gameBeaten\":true"));
+        Assert.True(Saved(folder, "PlayerAchievements.sav", "\"game_beaten\":true"));
 
         // The credits scroll by, then the stats of the run come up.
         var stats = UnityEngine.Object.FindObjectOfType<CreditsSequence>().endgameStats;
@@ -595,9 +643,11 @@ public class EndgameTests
         Assert.Contains("2 x ARM", kills);
 
         Host.PressAction(0, "UISubmit");
-        Assert.True(Play.Until(() => loads[loads.Count - 1] == "boot"));
+        Host.Frame();
         Assert.Empty(GameSettings.GetProgress(1).killList);
-        Assert.DoesNotContain("CORE", Saved(folder, "PlayerProgress_1.sav"));
+        string operation = GameSettings.GetProgress(1).operationName;
+        Assert.True(Play.Until(() => loads.Contains("boot")));
+        Assert.True(Saved(folder, "PlayerProgress_1.sav", operation));
         Play.NoExceptions();
     }
 }
