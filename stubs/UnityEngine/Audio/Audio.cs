@@ -23,7 +23,7 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        float startedAt = -1f;
+        float startedAt = float.NaN;
         bool paused;
 
         public AudioClip clip { get; set; }
@@ -43,15 +43,15 @@ namespace UnityEngine
 
         public float time
         {
-            get { return startedAt < 0f || clip == null ? 0f : Mathf.Repeat(Time.unscaledTime - startedAt, Mathf.Max(0.0001f, clip.length)); }
-            set { if (startedAt >= 0f) startedAt = Time.unscaledTime - value; }
+            get { return float.IsNaN(startedAt) || clip == null ? 0f : Mathf.Repeat(Time.unscaledTime - startedAt, Mathf.Max(0.0001f, clip.length)); }
+            set { if (!float.IsNaN(startedAt)) startedAt = Time.unscaledTime - value; }
         }
 
         public bool isPlaying
         {
             get
             {
-                if (startedAt < 0f || paused || clip == null)
+                if (float.IsNaN(startedAt) || paused || clip == null)
                     return false;
                 return loop || Time.unscaledTime - startedAt < clip.length;
             }
@@ -62,7 +62,7 @@ namespace UnityEngine
         public void PlayDelayed(float delay) { startedAt = Time.unscaledTime + delay; paused = false; }
         public void PlayScheduled(double time) { startedAt = Time.unscaledTime + (float)Math.Max(0.0, time - AudioSettings.dspTime); paused = false; }
         public void SetScheduledEndTime(double time) { }
-        public void Stop() { startedAt = -1f; }
+        public void Stop() { startedAt = float.NaN; }
         public void Pause() { paused = true; }
         public void UnPause() { paused = false; }
         public void PlayOneShot(AudioClip clip) { lastOneShot = clip; }

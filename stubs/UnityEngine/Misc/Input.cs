@@ -15,7 +15,7 @@ namespace UnityEngine
     public static class Input
     {
         internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>();
-        internal static readonly HashSet<string> buttonsDown = new HashSet<string>();
+        internal static readonly HashSet<string> buttonsDown = new HashSet<string>(), guiClicks = new HashSet<string>();
         internal static readonly HashSet<int> mouse = new HashSet<int>(), mouseDown = new HashSet<int>();
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
@@ -32,6 +32,7 @@ namespace UnityEngine
         {
             keysDown.Clear();
             buttonsDown.Clear();
+            guiClicks.Clear();
             mouseDown.Clear();
         }
     }

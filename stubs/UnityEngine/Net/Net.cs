@@ -79,7 +79,8 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static void Label(Rect position, string text) { }
         public static void Box(Rect position, string text) { }
-        public static bool Button(Rect position, string text) { return false; }
+        // True in the frame the host clicks a button with that label.
+        public static bool Button(Rect position, string text) { return Input.guiClicks.Contains(text); }
     }
 
     public class GUILayoutOption { }
@@ -89,7 +90,7 @@ namespace UnityEngine
         public static void BeginArea(Rect screenRect) { }
         public static void EndArea() { }
         public static void Label(string text, params GUILayoutOption[] options) { }
-        public static bool Button(string text, params GUILayoutOption[] options) { return false; }
+        public static bool Button(string text, params GUILayoutOption[] options) { return Input.guiClicks.Contains(text); }
         public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
     }
 
