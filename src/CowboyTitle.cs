@@ -22,8 +22,6 @@ public class CowboyTitle : MonoBehaviour {
 	}
 	
 	void Update () {
-		// This is set true every frame, so the countdown always ends in a one-player game.
-		forceSingleplayer = true;
 		if(forceSingleplayer){
 			P1Graphics.gameObject.SetActive(true);
 			GetComponent<AudioSource>().PlayOneShot(activateSound);

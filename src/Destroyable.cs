@@ -199,7 +199,7 @@ public class Destroyable : MonoBehaviour {
 		// at the end.
 		if(!IsSubSection){
 			if(Director.Instance!=null && lastDamage != null){
-				Director.Instance.OnDestroyed(lastDamage);
+				Director.Instance.SendMessage("OnDestroyed", lastDamage);
 			}else{
 				Debug.LogError("Destroyable has been destroyed, but no Director or lastDamage has been found, kill won't be recorded");
 			}

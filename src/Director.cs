@@ -737,7 +737,7 @@ public class Director : MonoBehaviour {
 		// relaunches after three seconds.
 		if(GameSettings.gameMode == GameMode.PvP_Splitscreen)
 		{
-			StartCoroutine(DoPvPDied(player, loadoutUsed));
+			StartCoroutine(DoPvPDied(player, controller, loadoutUsed));
 			return;
 		}
 
@@ -1246,13 +1246,12 @@ public class Director : MonoBehaviour {
         }
     }
 
-    IEnumerator DoPvPDied(Fighter player, Loadout playerLoadout)
+    IEnumerator DoPvPDied(Fighter player, FlightController controller, Loadout playerLoadout)
     {
         // won't show a score panel just print YOU DIED on their camera
         if (gameOver || player == null)
             yield break;
 
-        FlightController controller = player.GetComponentInChildren<FlightController>();
         // Zero-based index into the per-player tween texts.
         int playerIndex = controller.playerNumber - 1;
         controller.flightCamera.SwitchCameraMode(EFlightCameraMode.FlyBy);

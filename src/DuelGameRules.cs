@@ -68,10 +68,10 @@ public class DuelGameRules : MonoBehaviour {
 			return;
 			
 		GameObject killer = deathEvent.owner;
-		int killerPlayerNum = deathEvent.owner.GetComponentInChildren<FlightController>().playerNumber;
+		int killerPlayerNum = Director.Instance.GetPlayerNumber(deathEvent.owner);
 
 		GameObject victim = deathEvent.victim;
-		int victimPlayerNum = deathEvent.victim.GetComponentInChildren<FlightController>().playerNumber;
+		int victimPlayerNum = Director.Instance.GetPlayerNumber(deathEvent.victim);
 
 		// A self-kill scores for the other player.
 		if (deathEvent.owner == deathEvent.victim) {

@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using System.IO;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+public class AchievementTests
+{
+    // Boots as Play.Booted does, with the research techs the build's resources hold.
+    static void BootWithTechs(string folder, params string[] techs)
+    {
+        var settings = Boot.CreateSettings();
+        var assets = new Dictionary<string, Object>();
+        foreach (var name in techs)
+        {
+            var tech = ScriptableObject.CreateInstance<Tech>();
+            tech.name = name;
+            assets["techs/" + name] = tech;
+        }
+        settings.resourceBundle.Init(assets);
+        Boot.Launch(Path.Combine(folder, "Data"), Play.Persistent(folder), settings);
+        Assert.True(Play.Until(() => GameSettings.isInitialized && Host.ActiveScene != Boot.Scenes[0], 600));
+        Play.NoExceptions();
+    }
+
+    static string Saved(string folder) { return File.ReadAllText(Play.Save(folder, "PlayerAchievements.sav")); }
+
+    // With every tech researched, the next start awards all_techs through the platform and keeps
+    // it in PlayerAchievements.sav.
+    [Fact]
+    public void AllTechsResearchedIsAwardedAtStart()
+    {
+        string folder = Isolated.NewFolder();
+        Isolated.Run(Research, folder);
+        Isolated.Run(Restart, folder);
+    }
+
+    static void Research(string folder)
+    {
+        BootWithTechs(folder, "radar", "armor");
+        Assert.False(File.Exists(Play.Save(folder, "PlayerAchievements.sav")));
+        var progress = GameSettings.Instance.PlayerPermanentData;
+        foreach (var tech in Tech.GetAllTechs())
+            progress.AddTech(tech);
+        progress.Save();
+        Assert.True(Play.Until(() => File.Exists(Play.Save(folder, "PlayerPermanentProgress.sav"))));
+    }
+
+    static void Restart(string folder)
+    {
+        BootWithTechs(folder, "radar", "armor");
+        Assert.Equal(2, GameSettings.Instance.PlayerPermanentData.GetTechs().Count);
+        Assert.True(Play.Until(() => File.Exists(Play.Save(folder, "PlayerAchievements.sav"))));
+        Assert.Contains("\"all_techs\":true", Saved(folder));
+    }
+}
