@@ -571,6 +571,7 @@ public class Director : MonoBehaviour {
             landingCount = 0;
             respawnCount = 0;
             StartCoroutine(OnBeginIsland());
+            SendMessage("OnBeginGame");
 
             if(GameSettings.options.mods)
             {

@@ -128,9 +128,9 @@ public static class Arena
         return Play.Object("Text" + player, go => go.AddComponent<TweenText>().waveDisplay = Host.Child(go, "wave").AddComponent<TextMesh>()).GetComponent<TweenText>();
     }
 
-    // The scene's jukebox, spawn points and the Director (with the given rules on its object),
-    // launching the given number of players.
-    public static Director Director(int players, params Type[] rules)
+    // The scene's jukebox, spawn points and the Director launching the given number of players,
+    // with the game's rules on its object (their components before or after the Director's).
+    public static Director Director(int players, Action<GameObject> rules, bool rulesFirst = false)
     {
         Play.Object("Jukebox", go =>
         {
@@ -156,6 +156,8 @@ public static class Arena
         }
         return Play.Object("Director", go =>
         {
+            if (rulesFirst)
+                rules(go);
             var director = go.AddComponent<Director>();
             director.playerControls = controls;
             director.tweenTexts = texts;
@@ -163,8 +165,8 @@ public static class Arena
             director.whiteIn = go.AddComponent<FullScreenTransition>();
             director.whiteIn.whiteIn = Host.Child(go, "white").transform;
             go.AddComponent<AchievementTracker>();
-            foreach (var rule in rules)
-                go.AddComponent(rule);
+            if (!rulesFirst)
+                rules(go);
         }).GetComponent<Director>();
     }
 
@@ -181,10 +183,11 @@ public class DuelTests
     static void DuelScene()
     {
         Play.Object("GameModeSetter", go => go.AddComponent<GameModeSetter>().mode = GameMode.PvP_Splitscreen);
-        var director = Arena.Director(2, typeof(DuelGameRules), typeof(TweenText));
-        var text = director.GetComponent<TweenText>();
-        text.waveDisplay = Host.Child(director.gameObject, "score").AddComponent<TextMesh>();
-        director.GetComponent<DuelGameRules>().maxScore = 2;
+        Arena.Director(2, go =>
+        {
+            go.AddComponent<DuelGameRules>().maxScore = 2;
+            go.AddComponent<TweenText>().waveDisplay = Host.Child(go, "score").AddComponent<TextMesh>();
+        });
     }
 
     // The title starts the two-player duel; each crash scores for the other player and the round
