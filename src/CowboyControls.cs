@@ -190,10 +190,13 @@ public class CowboyControls : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Any damage event restarts the heal delay. It uses fixedTime to match the FixedUpdate check.
+	/// Damage restarts the heal delay (the healing itself, negative damage, does not). It uses
+	/// fixedTime to match the FixedUpdate check.
 	/// </summary>
 	void OnPuppetDamaged(DamageEvent d){
-		lastStickMotion = Time.fixedTime;
+		if(d.damage > 0){
+			lastStickMotion = Time.fixedTime;
+		}
 	}
 
 	/// <summary>

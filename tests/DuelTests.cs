@@ -5,6 +5,7 @@ using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using Object = UnityEngine.Object;
 
 // The island's flight set-up as the mini-game scenes hold it: the Director, a jukebox, the
 // players' spawn points, controls and cameras, and aircraft prefabs in the build's resources.
@@ -54,8 +55,8 @@ public static class Arena
     }
 
     // One player's camera and controls: flight controller, HUD telemetry (its template hidden),
-    // player controls.
-    public static FlightController Controls(int player)
+    // player controls; the aircraft they fly may be set in the scene.
+    public static FlightController Controls(int player, Transform puppet = null, Action<GameObject> more = null)
     {
         var camera = Play.Object("FlightCamera" + player, go =>
         {
@@ -65,6 +66,7 @@ public static class Arena
             Host.Child(lockon, "graphics");
             lockon.AddComponent<WorldToScreen>().activeCanvas = (RectTransform)canvas.transform;
             go.AddComponent<FlightCamera>().reticleCanvasPrefab = canvas.AddComponent<Canvas>();
+            go.GetComponent<FlightCamera>().pilot = puppet;
             var cam = Host.Child(go, "Camera");
             cam.AddComponent<Camera>();
             cam.AddComponent<Shake>();
@@ -76,6 +78,7 @@ public static class Arena
         {
             var controls = go.AddComponent<FlightController>();
             controls.playerNumber = player;
+            controls.puppet = puppet;
             var reticle = Host.Prefab("Reticle");
             reticle.AddComponent<WorldToScreen>();
             reticle.AddComponent<GUITemplate>();
@@ -120,6 +123,8 @@ public static class Arena
                 field.SetValue(reticles, reticle);
             reticles.lostMissile.reticlePrefab = reticles.missionReticle.reticlePrefab = reticle;
             reticles.detectedArrowPrefab = reticles.wingmanArrowPrefab = reticles.incomingArrowPrefab = reticles.baseArrowPrefab = reticles.missionReticle.arrowPrefab = arrow;
+            if (more != null)
+                more(go);
         }).GetComponent<FlightController>();
     }
 
@@ -180,6 +185,82 @@ public static class Arena
 
 public class DuelTests
 {
+    // The duel aircraft: a kill count on its graphics, a gun and a charged cannon mounted.
+    static GameObject Duelist()
+    {
+        var aero = Arena.Aero("duelist");
+        aero.AddComponent<CowboyFighter>();
+        Host.Child(aero.transform.Find("graphics").gameObject, "killcount").AddComponent<TextMesh>();
+        foreach (var group in new[] { "primary", "secondary" })
+        {
+            var weapon = Host.Child(aero.transform.Find(group).gameObject, "mount").AddComponent<Weapon>();
+            weapon.owner = aero.transform;
+            weapon.bulletPrefab = FoxRunTests.BulletPrefab(group + "_shot");
+            weapon.replaceMaterial = false;
+            weapon.rate = 0.1f;
+        }
+        return aero;
+    }
+
+    // Cowboy controls on a duel aircraft set in the scene: the gun fires while Fire is held, a tap
+    // on Target thrusts, Special charges the cannon and fires it on release once charged, and a
+    // damaged aircraft heals after ten quiet seconds.
+    [Fact]
+    public void CowboyControlsFireChargeAndHeal() { Isolated.Run(Cowboy, Isolated.NewFolder()); }
+
+    static void Cowboy(string folder)
+    {
+        var aero = Duelist();
+        Arena.Booted(folder, aero);
+        var duelist = Object.Instantiate(aero, new Vector3(0, 500, 0), Quaternion.identity);
+        var charge = Host.Prefab("Charge");
+        charge.AddComponent<AudioSource>();
+        charge.AddComponent<ParticleSystem>();
+        Host.Child(charge, "glow").AddComponent<ParticleSystem>();
+        var ready = Host.Prefab("Ready");
+        Arena.Controls(1, duelist.transform, go =>
+        {
+            var cowboy = go.AddComponent<CowboyControls>();
+            cowboy.secondaryChargeEffectPrefab = charge;
+            cowboy.secondaryChargeReadyPrefab = ready;
+        });
+        Arena.Director(0, go => go.GetComponent<Director>().freeFlight = true);
+        Host.MousePosition(new Vector3(Screen.width / 2, Screen.height / 2, 0));
+        Host.Frames(2);
+        Bullet[] Shots(string name) { return Object.FindObjectsOfType<Bullet>().Where(b => b.name == name + "(Clone)" && b.owner == duelist).ToArray(); }
+
+        Host.Action(0, "Fire", 1f);
+        Host.Seconds(0.5f);
+        Host.Action(0, "Fire", 0f);
+        Assert.InRange(Shots("primary_shot").Length, 3, 6);
+
+        var airfoil = duelist.GetComponent<Airfoil>();
+        float throttle = airfoil.throttle;
+        Host.PressAction(0, "Target");
+        Host.Frame();
+        Assert.True(airfoil.throttle > throttle);
+
+        Host.PressAction(0, "Special");
+        Host.Action(0, "Special", 1f);
+        Host.Seconds(0.5f);
+        Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "Charge(Clone)");
+        Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == "Ready(Clone)");
+        Host.Seconds(0.6f);
+        Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "Ready(Clone)");
+        Host.Action(0, "Special", 0f);
+        Host.Frames(2);
+        Assert.Single(Shots("secondary_shot"));
+        Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == "Charge(Clone)");
+
+        var hull = duelist.GetComponent<Destroyable>();
+        Shots("primary_shot")[0].SendMessage("OnTriggerEnter", duelist.GetComponent<Collider>());
+        Assert.Equal(75, hull.currentHitPoints);
+        Host.Seconds(9f);
+        Assert.Equal(75, hull.currentHitPoints);
+        Assert.True(Play.Until(() => hull.currentHitPoints == 100, 200));
+        Play.NoExceptions();
+    }
+
     static void DuelScene()
     {
         Play.Object("GameModeSetter", go => go.AddComponent<GameModeSetter>().mode = GameMode.PvP_Splitscreen);
@@ -197,9 +278,7 @@ public class DuelTests
 
     static void Duel(string folder)
     {
-        var aero = Arena.Aero("duelist");
-        aero.AddComponent<CowboyFighter>();
-        Arena.Booted(folder, aero);
+        Arena.Booted(folder, Duelist());
         Host.SceneLoaded += (scene, mode) =>
         {
             if (scene == "duel_title")

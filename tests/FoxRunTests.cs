@@ -8,7 +8,7 @@ using Xunit;
 public class FoxRunTests
 {
     // A shot: the Bullet, its body and collider, and the "graphics" child weapons read the mesh of.
-    static GameObject BulletPrefab(string name)
+    internal static GameObject BulletPrefab(string name)
     {
         var prefab = Host.Prefab(name);
         prefab.AddComponent<Rigidbody>().useGravity = false;

@@ -132,6 +132,7 @@ namespace StandIn
         public static void Axis(string name, float value) { Input.axes[name] = value; }
         public static void Click(int button) { Input.mouseDown.Add(button); }
         public static void ClickGUI(string label) { Input.guiClicks.Add(label); }
+        public static void MousePosition(Vector3 position) { Input.mousePosition = position; }
 
         // Rewired input of one player: an action held at a value, or pressed for this frame.
         public static void Action(int player, string action, float value) { Rewired.ReInput.SetAction(player, action, value); }
