@@ -53,4 +53,41 @@ public class AchievementTests
         Assert.True(Play.Until(() => File.Exists(Play.Save(folder, "PlayerAchievements.sav"))));
         Assert.Contains("\"all_techs\":true", Saved(folder));
     }
+
+    // Reaching a new region in a progress mode names the region's scene (not the first one, not
+    // in free flight); the ace needs five air kills, and ground kills do not count.
+    [Fact]
+    public void RegionsAndAceFollowTheirRules() { Isolated.Run(Rules, Isolated.NewFolder()); }
+
+    static void Rules(string folder)
+    {
+        Play.Booted(folder);
+        var progress = GameSettings.GetProgress(1);
+        progress.islandNum = 3;
+        AchievementTracker.OnCampaignMenu();
+        progress.islandNum = 6;
+        GameSettings.gameMode = GameMode.Freeflight;
+        AchievementTracker.OnCampaignMenu();
+        Host.Frames(5);
+        Assert.False(File.Exists(Play.Save(folder, "PlayerAchievements.sav")));
+        GameSettings.gameMode = GameMode.Default;
+        AchievementTracker.OnCampaignMenu();
+        Assert.True(Play.Until(() => File.Exists(Play.Save(folder, "PlayerAchievements.sav"))));
+        Assert.Contains("\"island_2_arid\":true", Saved(folder));
+
+        var tracker = Play.Object("Director", go => go.AddComponent<AchievementTracker>()).GetComponent<AchievementTracker>();
+        var ace = Play.Object("Player", go => go.AddComponent<Fighter>()).GetComponent<Fighter>();
+        var air = new DamageEvent { victimDestroyable = new GameObject().AddComponent<Destroyable>() };
+        var ground = new DamageEvent { victimDestroyable = new GameObject().AddComponent<Destroyable>() };
+        air.victimDestroyable.isAirTarget = true;
+        for (int i = 0; i < 4; i++)
+        {
+            tracker.OnPlayerKill(ace, air);
+            tracker.OnPlayerKill(ace, ground);
+        }
+        Host.Frames(5);
+        Assert.DoesNotContain("\"ace\"", Saved(folder));
+        tracker.OnPlayerKill(ace, air);
+        Assert.True(Play.Until(() => Saved(folder).Contains("\"ace\":true")));
+    }
 }

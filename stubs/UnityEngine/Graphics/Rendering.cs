@@ -165,7 +165,23 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
+
+        // Like the instance material, reading mesh gives this filter its own copy.
+        public Mesh mesh
+        {
+            get
+            {
+                if (sharedMesh != null && !instanced)
+                {
+                    sharedMesh = Object.Instantiate(sharedMesh);
+                    instanced = true;
+                }
+                return sharedMesh;
+            }
+            set { sharedMesh = value; instanced = true; }
+        }
+
+        bool instanced;
     }
 
     public class Camera : Behaviour
