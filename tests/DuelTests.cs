@@ -192,13 +192,7 @@ public class DuelTests
         aero.AddComponent<CowboyFighter>();
         Host.Child(aero.transform.Find("graphics").gameObject, "killcount").AddComponent<TextMesh>();
         foreach (var group in new[] { "primary", "secondary" })
-        {
-            var weapon = Host.Child(aero.transform.Find(group).gameObject, "mount").AddComponent<Weapon>();
-            weapon.owner = aero.transform;
-            weapon.bulletPrefab = FoxRunTests.BulletPrefab(group + "_shot");
-            weapon.replaceMaterial = false;
-            weapon.rate = 0.1f;
-        }
+            FoxRunTests.Group(aero, group, FoxRunTests.BulletPrefab(group + "_shot"), 0.1f);
         return aero;
     }
 

@@ -18,10 +18,11 @@ public class FoxRunTests
         return prefab;
     }
 
-    // A weapon group under the owner: one weapon firing the bullet.
-    static void Group(GameObject owner, string name, GameObject bullet, float rate)
+    // A weapon group under the owner (made if missing): one weapon firing the bullet.
+    internal static void Group(GameObject owner, string name, GameObject bullet, float rate)
     {
-        var weapon = Host.Child(Host.Child(owner, name), "weapon").AddComponent<Weapon>();
+        var group = owner.transform.Find(name);
+        var weapon = Host.Child(group != null ? group.gameObject : Host.Child(owner, name), "weapon").AddComponent<Weapon>();
         weapon.owner = owner.transform;
         weapon.bulletPrefab = bullet;
         weapon.replaceMaterial = false;

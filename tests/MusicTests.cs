@@ -1,3 +1,4 @@
+using System.Linq;
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
@@ -15,8 +16,8 @@ public class MusicTests
         track.combatMusic = Clip(name + "_combat", 32f);
         track.transitionTimes = new[] { 0f, 8f, 16f, 24f };
         track.playTransitionClips = true;
-        track.flightToCombatTransitions = new[] { Clip("fc0", 2f), Clip("fc1", 2f), Clip("fc2", 2f), Clip("fc3", 2f) };
-        track.combatToFlightTransitions = new[] { Clip("cf0", 2f), Clip("cf1", 2f), Clip("cf2", 2f), Clip("cf3", 2f) };
+        track.flightToCombatTransitions = track.transitionTimes.Select(t => Clip("fc" + t, 2f)).ToArray();
+        track.combatToFlightTransitions = track.transitionTimes.Select(t => Clip("cf" + t, 2f)).ToArray();
         return track;
     }
 
@@ -113,8 +114,8 @@ public class MusicTests
         Assert.False(jukebox.inDanger);
         Assert.True(jukebox.IsPlayingMenuMusic);
 
-        // Music volume 0 in the options stops the jukebox and mutes the mixer; the gym cannot
-        // start a track then; a volume above 0 plays again.
+        // Music volume 0 in the options stops the jukebox and mutes the mixer, and the gym starts
+        // no track; a volume above 0 plays again.
         var menu = Object.FindObjectOfType<OptionsMenu>();
         menu.musicVolumeSlider.value = 0f;
         Assert.False(sources[0].isPlaying);

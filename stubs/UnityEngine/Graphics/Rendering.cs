@@ -181,7 +181,7 @@ namespace UnityEngine
             set { sharedMesh = value; instanced = true; }
         }
 
-        bool instanced;
+        [System.NonSerialized] bool instanced;
     }
 
     public class Camera : Behaviour
