@@ -23,7 +23,7 @@ public class AchievementTests
         Play.NoExceptions();
     }
 
-    static string Saved(string folder) { return File.ReadAllText(Play.Save(folder, "PlayerAchievements.sav")); }
+    static string Saved(string folder) { return Play.Read(folder, "PlayerAchievements.sav") ?? ""; }
 
     // With every tech researched, the next start awards all_techs through the platform and keeps
     // it in PlayerAchievements.sav.

@@ -338,16 +338,6 @@ public class CampaignTests
         Host.Frames(4);
     }
 
-    // Whether the game writes the save with every part given, within the frames allowed.
-    static bool Saved(string folder, string file, params string[] parts)
-    {
-        return Play.Until(() =>
-        {
-            try { return Array.TrueForAll(parts, File.ReadAllText(Play.Save(folder, file)).Contains); }
-            catch (IOException) { return false; }
-        });
-    }
-
     static string Text(Component template, string key) { return Utils.FindInHierarchy(template.transform, key).GetComponent<Text>().text; }
 
     // ---- 1. the campaign hub
@@ -371,7 +361,7 @@ public class CampaignTests
         Assert.Equal("3x Bomber", Text(hub.missionTemplate, "TargetList"));
         Assert.Equal("Day 1", Text(hub.topPanelTemplate, "DayName"));
         Assert.Equal(progress.operationName.ToUpper(), Text(hub.topPanelTemplate, "OperationName"));
-        Assert.True(Saved(folder, "PlayerProgress_1.sav", "\"targetDescriptionName\":\"enemy_bomber\""));
+        Assert.True(Play.Saved(folder, "PlayerProgress_1.sav", "\"targetDescriptionName\":\"enemy_bomber\""));
 
         Press("UISubmit");
         Assert.True(Play.Until(() => Host.ActiveScene == GameSettings.BLUE_ISLAND_SCENE, 300));
@@ -446,8 +436,8 @@ public class CampaignTests
         Assert.Equal("500", Text(hub.topPanelTemplate, "scrap"));
         Assert.Equal("6", Text(hub.topPanelTemplate, "tech"));
         Assert.Equal("11x Bomber", Text(hub.missionTemplate, "TargetList"));
-        Assert.True(Saved(folder, "PlayerProgress_Endless_1.sav", "\"islandNum\":5,", "\"hasWarped\":true"));
-        Assert.True(Saved(folder, "PlayerPermanentProgress.sav", "\"techPoints\":6,", "\"cash\":500,"));
+        Assert.True(Play.Saved(folder, "PlayerProgress_Endless_1.sav", "\"islandNum\":5,", "\"hasWarped\":true"));
+        Assert.True(Play.Saved(folder, "PlayerPermanentProgress.sav", "\"techPoints\":6,", "\"cash\":500,"));
         Play.NoExceptions();
     }
 
@@ -527,7 +517,7 @@ public class CampaignTests
         Press("UIVertical");
         Press("UISubmit");
         Assert.False(hub.preflightChooser.gameObject.activeSelf);
-        Assert.True(Saved(folder, "PlayerOptions_1.sav", "Aeroplane_Beta", "weapon_missile"));
+        Assert.True(Play.Saved(folder, "PlayerOptions_1.sav", "Aeroplane_Beta", "weapon_missile"));
         Play.NoExceptions();
     }
 
@@ -598,7 +588,7 @@ public class CampaignTests
         Assert.StartsWith("-> 15\n\n", lab.label_upgradeStats.text);
         Press("UISubmit");
         Assert.EndsWith(" 0", lab.label_player_scrap.text);
-        Assert.True(Saved(folder, "PlayerProgress_1.sav", "\"upgrades\":{\"Aeroplane_Alpha\":2,\"weapon_gun\":2}", "\"cash\":0,"));
+        Assert.True(Play.Saved(folder, "PlayerProgress_1.sav", "\"upgrades\":{\"Aeroplane_Alpha\":2,\"weapon_gun\":2}", "\"cash\":0,"));
         Press("UICancel");
         Assert.False(lab.gameObject.activeSelf);
         Assert.True(hub.root.gameObject.activeSelf);
@@ -638,7 +628,7 @@ public class CampaignTests
         aeropedia.OnPlayerDeath(new DamageEvent { owner = bomber });
         aeropedia.OnPlayerDeath(new DamageEvent { owner = new GameObject("tower") });
         GameSettings.Instance.SaveGame();
-        Assert.True(Saved(folder, "PlayerPermanentProgress.sav", "\"aeropedia\":{\"entries\":{\"bomber\":{\"kills\":3,\"killedBy\":1}}}"));
+        Assert.True(Play.Saved(folder, "PlayerPermanentProgress.sav", "\"aeropedia\":{\"entries\":{\"bomber\":{\"kills\":3,\"killedBy\":1}}}"));
     }
 
     static void ReadAeropedia(string folder)
@@ -704,8 +694,8 @@ public class CampaignTests
         Press("UISubmit");
         Assert.Contains(Tech.GetTech("tech_missile"), GameSettings.Instance.PlayerPermanentData.GetTechs());
         Assert.Contains(AircraftItem.GetItemPrefab("weapon_missile"), GameSettings.Instance.GetAvailableWeaponPrefabs());
-        Assert.True(Saved(folder, "PlayerPermanentProgress.sav", "\"techNames\":[\"tech_missile\"]", "\"itemNames\":{\"weapon_missile\":1}"));
-        Assert.True(Saved(folder, "PlayerProgress_1.sav", "\"unlockedWeaponNames\":[\"weapon_missile\"]", "\"islandNum\":1,"));
+        Assert.True(Play.Saved(folder, "PlayerPermanentProgress.sav", "\"techNames\":[\"tech_missile\"]", "\"itemNames\":{\"weapon_missile\":1}"));
+        Assert.True(Play.Saved(folder, "PlayerProgress_1.sav", "\"unlockedWeaponNames\":[\"weapon_missile\"]", "\"islandNum\":1,"));
         Assert.True(Play.Until(() => Host.ActiveScene == "campaign", 300));
         Play.NoExceptions();
     }

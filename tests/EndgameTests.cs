@@ -334,13 +334,6 @@ public class EndgameTests
         Host.ReleaseInput();
     }
 
-    // Whether the save file comes to hold the text (saves are written on the save thread).
-    static bool Saved(string folder, string file, string text)
-    {
-        string path = Play.Save(folder, file);
-        return Play.Until(() => File.Exists(path) && File.ReadAllText(path).Contains(text), 60);
-    }
-
     // The scenes the game asked for, in order, as the host loaded them.
     static readonly List<string> loads = new List<string>();
 
@@ -380,7 +373,7 @@ public class EndgameTests
         Host.PressAction(0, "UISubmit");
         Assert.True(Play.Until(() => Director.Instance.ActivePlayer != null));
         Assert.True(tutorial.assistedFlightCanvas == null);
-        Assert.True(Saved(folder, "GameOptions.sav", "\"flightAssist\":true"));
+        Assert.True(Play.Saved(folder, "GameOptions.sav", "\"flightAssist\":true"));
         Fighter player = Director.Instance.ActivePlayer;
         Assert.False(tutorial.landingTrigger.enabled);
 
@@ -429,9 +422,9 @@ public class EndgameTests
         tutorial.landingTrigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
         Assert.True(Play.Until(() => Host.ActiveScene == "island_1_blue"));
         Assert.True(GameSettings.Instance.PlayerPermanentData.tutorialComplete);
-        Assert.True(Saved(folder, "PlayerPermanentProgress.sav", "\"tutorialComplete\":true"));
+        Assert.True(Play.Saved(folder, "PlayerPermanentProgress.sav", "\"tutorialComplete\":true"));
         Assert.Equal(GameMode.Default, GameSettings.gameMode);
-        Assert.True(Saved(folder, "PlayerAchievements.sav", "\"tutorial\":true"));
+        Assert.True(Play.Saved(folder, "PlayerAchievements.sav", "\"tutorial\":true"));
         Play.NoExceptions();
     }
 
@@ -460,7 +453,7 @@ public class EndgameTests
         Host.Seconds(1);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<Fighter>());
         Assert.False(GameSettings.options.flightAssist);
-        Assert.True(Saved(folder, "GameOptions.sav", "\"flightAssist\":false"));
+        Assert.True(Play.Saved(folder, "GameOptions.sav", "\"flightAssist\":false"));
         Host.Action(0, "Pitch", 1f);
         Host.Action(0, "Roll", 1f);
         UntilStep(1);
@@ -627,8 +620,8 @@ public class EndgameTests
         Host.Frame();
         Assert.Equal(MechaBossStage.Win, boss.currentStage);
         Assert.True(Play.Until(() => Host.ActiveScene == "credits"));
-        Assert.True(Saved(folder, "PlayerPermanentProgress.sav", "\"gameBeaten\":true"));
-        Assert.True(Saved(folder, "PlayerAchievements.sav", "\"game_beaten\":true"));
+        Assert.True(Play.Saved(folder, "PlayerPermanentProgress.sav", "\"gameBeaten\":true"));
+        Assert.True(Play.Saved(folder, "PlayerAchievements.sav", "\"game_beaten\":true"));
 
         // The credits scroll by, then the stats of the run come up.
         var stats = UnityEngine.Object.FindObjectOfType<CreditsSequence>().endgameStats;
@@ -647,7 +640,7 @@ public class EndgameTests
         Assert.Empty(GameSettings.GetProgress(1).killList);
         string operation = GameSettings.GetProgress(1).operationName;
         Assert.True(Play.Until(() => loads.Contains("boot")));
-        Assert.True(Saved(folder, "PlayerProgress_1.sav", operation));
+        Assert.True(Play.Saved(folder, "PlayerProgress_1.sav", operation));
         Play.NoExceptions();
     }
 }

@@ -13,6 +13,27 @@ public static class Play
     public static string Persistent(string folder) { return Path.Combine(folder, "Persistent"); }
     public static string Save(string folder, string file) { return Path.Combine(folder, "Persistent", "Save", file); }
 
+    // A save file's text, or null when there is none. A write in progress moves the old file aside
+    // for a moment, so a missing file is looked for again briefly.
+    public static string Read(string folder, string file)
+    {
+        for (int i = 0; ; i++)
+        {
+            try
+            {
+                return File.ReadAllText(Save(folder, file));
+            }
+            catch (IOException) when (i < 50)
+            {
+                System.Threading.Thread.Sleep(2);
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+        }
+    }
+
     // Boots on the folder until the game is initialized and has asked for its first menu scene;
     // with a language given, it is chosen as the language menu would.
     public static GameSettings Booted(string folder, string language = "en")
@@ -35,6 +56,18 @@ public static class Play
         build(go);
         go.SetActive(true);
         return go;
+    }
+
+    // Whether the save file comes to hold every part within a few seconds: saves are written on
+    // the save thread, so each frame waits a moment for it.
+    public static bool Saved(string folder, string file, params string[] parts)
+    {
+        return Until(() =>
+        {
+            System.Threading.Thread.Sleep(1);
+            string text = Read(folder, file);
+            return text != null && Array.TrueForAll(parts, text.Contains);
+        }, 3000);
     }
 
     public static bool Until(Func<bool> condition, int frames = 1200) { return Host.RunUntil(condition, frames); }

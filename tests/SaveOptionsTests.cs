@@ -55,7 +55,7 @@ public class SaveOptionsTests
     }
 
     static string Text(GameObject go) { return go.GetComponentInChildren<Text>().text; }
-    static JObject Saved(string folder, string file) { return JObject.Parse(File.ReadAllText(Play.Save(folder, file))); }
+    static JObject Saved(string folder, string file) { return JObject.Parse(Play.Read(folder, file)); }
 
     static void Press(string action, float sign = 1f)
     {
@@ -102,7 +102,7 @@ public class SaveOptionsTests
         var files = new[] { "GameOptions.sav", "PlayerProfile.sav", "PlayerPermanentProgress.sav", "PlayerProgress_1.sav", "PlayerOptions_2.sav", "ReplacementSettings.cfg.json" };
         Assert.True(Play.Until(() => !indicator.enabled && Array.TrueForAll(files, f => File.Exists(Play.Save(folder, f)))));
         foreach (var file in files)
-            Assert.StartsWith("{\"", File.ReadAllText(Play.Save(folder, file)));
+            Assert.StartsWith("{\"", Play.Read(folder, file));
         Assert.Empty(Directory.GetFiles(Play.Save(folder, ""), "*.t*"));
         Play.NoExceptions();
     }

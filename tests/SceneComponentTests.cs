@@ -48,7 +48,7 @@ public class SceneComponentTests
         Assert.Equal(2, GameSettings.GetProgress(1).upgrades["booth_aero"]);
         Assert.True(Play.Until(() => Host.ActiveScene == "island_1_blue", 200));
         Assert.True(File.Exists(Play.Save(folder, "PlayerProgress_1.sav")));
-        Assert.Contains("booth_aero", File.ReadAllText(Play.Save(folder, "PlayerOptions_1.sav")));
+        Assert.Contains("booth_aero", Play.Read(folder, "PlayerOptions_1.sav"));
 
         Host.SceneLoaded += (scene, mode) =>
         {

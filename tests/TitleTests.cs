@@ -257,21 +257,11 @@ public class TitleTests
         Press("UISubmit");
         Assert.Equal(GameMode.Default, GameSettings.gameMode);
         Assert.True(Play.Until(() => Host.ActiveScene == "campaign", 200));
-        Assert.True(Saved(folder, "PlayerProgress_1.sav", "\"currentGameMode\":\"Default\""));
+        Assert.True(Play.Saved(folder, "PlayerProgress_1.sav", "\"currentGameMode\":\"Default\""));
         Play.NoExceptions();
     }
 
     // A save file, once the save thread has written it with the text.
-    static bool Saved(string folder, string file, string text)
-    {
-        return Play.Until(() =>
-        {
-            System.Threading.Thread.Sleep(1);
-            try { return File.ReadAllText(Play.Save(folder, file)).Contains(text); }
-            catch (IOException) { return false; }
-        }, 2000);
-    }
-
     static bool KeyboardOn(int player)
     {
         return ReInput.players.GetPlayer(player).controllers.maps.GetMaps(ControllerType.Keyboard, 0).All(m => m.enabled);
@@ -317,7 +307,7 @@ public class TitleTests
             Assert.True((players == 1) == KeyboardOn(0), mode);
             Assert.True(Play.Until(() => Host.ActiveScene == scene, 200), mode);
             if (save != null)
-                Assert.True(Saved(folder, save, "\"currentGameMode\":\"" + mode + "\""), mode);
+                Assert.True(Play.Saved(folder, save, "\"currentGameMode\":\"" + mode + "\""), mode);
             SceneManager.LoadScene("title");
             Host.Frames(2);
         }
@@ -341,7 +331,7 @@ public class TitleTests
         progress.OnEndIsland();
         progress.OnEndIsland();
         progress.Save(1);
-        Assert.True(Saved(folder, "PlayerProgress_1.sav", "\"islandNum\":3,"));
+        Assert.True(Play.Saved(folder, "PlayerProgress_1.sav", "\"islandNum\":3,"));
     }
 
     static void WipeAfterConfirm(string folder)
@@ -362,7 +352,7 @@ public class TitleTests
         Assert.True(Prompt.IsActive);
         Press("UISubmit");
         Assert.Equal(1, GameSettings.GetProgress(1).GetIslandNum());
-        Assert.True(Saved(folder, "PlayerProgress_1.sav", "\"islandNum\":1,"));
+        Assert.True(Play.Saved(folder, "PlayerProgress_1.sav", "\"islandNum\":1,"));
         Assert.True(Play.Until(() => Host.ActiveScene == "island_tutorial", 200));
         Play.NoExceptions();
     }
