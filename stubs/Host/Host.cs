@@ -107,10 +107,10 @@ namespace StandIn
         }
 
         // A prefab asset: it lives outside the scenes, never wakes or updates, and each Instantiate
-        // of it makes an active scene object.
-        public static GameObject Prefab(string name)
+        // of it makes an active scene object. A UI prefab's root has a RectTransform.
+        public static GameObject Prefab(string name, bool rectTransform = false)
         {
-            var go = new GameObject(name);
+            var go = rectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
             go.asset = true;
             return go;
         }
