@@ -55,7 +55,7 @@ public static class Island
         var w = p.AddComponent<Weapon>();
         w.bulletPrefab = bullet;
         w.rate = 0.1f;
-        w.maxClipSize = 4;
+        w.maxClipSize = 10;
         w.isGun = gun;
         p.AddComponent<Description>().shortName = shortName;
         Add<MeshFilter>(p, "graphics");
@@ -69,7 +69,9 @@ public static class Island
     public static GameObject Aero(string name, string shortName, int hitPoints = 100)
     {
         var p = Host.Prefab(name);
-        p.AddComponent<Rigidbody>();
+        var body = p.AddComponent<Rigidbody>();
+        body.mass = 10f;
+        body.drag = 0.5f;
         p.AddComponent<BoxCollider>();
         Rend(p, "graphics");
         var spawner = p.AddComponent<WeaponSpawner>();
@@ -78,8 +80,10 @@ public static class Island
         airfoil.maxThrust = 3000f;
         airfoil.ceiling = 3000f;
         airfoil.yprSpeed = new Vector3(60f, 30f, 90f);
-        p.AddComponent<Destroyable>().hitPoints = hitPoints;
-        p.AddComponent<Fighter>();
+        var destroyable = p.AddComponent<Destroyable>();
+        destroyable.hitPoints = hitPoints;
+        destroyable.destroyOnKill = false;
+        p.AddComponent<Fighter>().deathFX = new DeathFXSettings { boomPrefab = Host.Prefab("Boom") };
         p.AddComponent<LockOn>();
         p.AddComponent<Description>().shortName = shortName;
         return p;
@@ -88,9 +92,20 @@ public static class Island
     public static GameSettings Settings(string folder)
     {
         var settings = Play.Booted(folder);
-        var gun = Weapon("weapon_gun", "Gun", Bullet("bullet_gun", 10), true);
+        var gun = Weapon("weapon_gun", "Gun", Bullet("bullet_gun", 60), true);
         var aero = Aero("aero_hawk", "Hawk");
         settings.startingAeros = new List<GameObject> { aero };
+        var reward = aero.AddComponent<KillReward>();
+        reward.cash = 100;
+        reward.techPoints = 50;
+        reward.threat = 500;
+        var bandit = ScriptableObject.CreateInstance<EnemyDescription>();
+        bandit.prefab = aero;
+        bandit.shortName = "Bandit";
+        bandit.difficulty = 1;
+        bandit.maxPatrolSize = 2;
+        settings.endlessEnemySet = ScriptableObject.CreateInstance<EnemySet>();
+        settings.endlessEnemySet.enemyList = new List<EnemyDescription> { bandit };
         settings.defaultLoadout = new Loadout();
         settings.defaultLoadout.slotPrefabs[0] = gun;
         var guiAudio = Host.Prefab("GUIAudio");
@@ -111,7 +126,9 @@ public static class Island
     {
         var p = Host.Prefab("ReticleCanvas", true);
         Node(p, "reticle_bombsight");
-        Node(Add<WorldToScreen>(p, "reticle_lockon").gameObject, "graphics");
+        var lockOn = Add<WorldToScreen>(p, "reticle_lockon");
+        lockOn.activeCanvas = (RectTransform)p.transform;
+        Node(lockOn.gameObject, "graphics");
         return p.AddComponent<Canvas>();
     }
 
@@ -241,7 +258,7 @@ public static class Island
             jukebox.gameMusic = new List<AudioClip> { new AudioClip { name = "flight" } };
             jukebox.menuMusic = new AudioClip { name = "menu" };
         });
-        Play.Object("DifficultySettings", go => go.AddComponent<DifficultySettings>().enemySet = ScriptableObject.CreateInstance<EnemySet>());
+        Play.Object("DifficultySettings", go => go.AddComponent<DifficultySettings>().enemySet = GameSettings.Instance.endlessEnemySet);
         Play.Object("Carrier", go =>
         {
             for (int i = 1; i <= 2; i++)
@@ -285,6 +302,9 @@ public static class Island
             }
             d.debriefing = Node(go, "Debriefing").transform;
             go.AddComponent<AchievementTracker>();
+            var reinforcements = go.AddComponent<ReinforcementSpawner>();
+            reinforcements.levelGainText = Node(go, "Reinforcements").transform;
+            reinforcements.intervalMultiplierPerThreatLevel = new AnimationCurve(new Keyframe(0f, 1f, 0f, 0f), new Keyframe(5f, 0.5f, 0f, 0f));
             go.AddComponent<Splitscreen>().enabled = false;
         }).GetComponent<Director>();
     }
@@ -295,6 +315,7 @@ public static class Island
         var go = Object.Instantiate(prefab, position, Quaternion.identity);
         go.GetComponent<Rigidbody>().isKinematic = true;
         go.GetComponent<Destroyable>().team = 2;
+        go.name = prefab.name;
         go.GetComponent<Description>().shortName = name;
         return go.GetComponent<Fighter>();
     }
@@ -303,6 +324,40 @@ public static class Island
     {
         string first = Host.Errors.FirstOrDefault(e => e.StartsWith("Exception"));
         Assert.True(first == null, first);
+    }
+
+    // A ground object of the scene: hit points, a collider and a name; its reward pays cash.
+    public static Destroyable Target(string name, int team, int hitPoints, Transform parent = null, Action<GameObject> build = null)
+    {
+        return Play.Object(name, go =>
+        {
+            var d = go.AddComponent<Destroyable>();
+            d.team = team;
+            d.hitPoints = hitPoints;
+            go.AddComponent<BoxCollider>();
+            go.AddComponent<Description>().shortName = name;
+            go.AddComponent<KillReward>().cash = 10;
+            if (build != null)
+                build(go);
+        }, parent).GetComponent<Destroyable>();
+    }
+
+    // The player's fighter off the catapult, with its controls back.
+    public static Fighter Launched(Director director, int player = 0)
+    {
+        Assert.True(Play.Until(() => director.players[player] != null && !director.players[player].launching, 600));
+        return director.players[player];
+    }
+
+    // What the engine sends a bullet that touches the target's collider.
+    public static void Hit(Bullet bullet, Component target) { bullet.SendMessage("OnTriggerEnter", target.GetComponent<Collider>()); }
+
+    public static Bullet Fire(string action = "Fire")
+    {
+        var before = Object.FindObjectsOfType<Bullet>();
+        Host.PressAction(0, action);
+        Host.Seconds(0.1f);
+        return Object.FindObjectsOfType<Bullet>().Except(before).Single();
     }
 
     public static string Text(Transform root, string path) { return root.Find(path).GetComponent<TextMesh>().text; }
@@ -368,4 +423,174 @@ public class IslandTests
         Island.NoExceptions();
     }
 
+
+    // Job 2: the gun fires the active group, two hits kill the enemy through its Destroyable, and
+    // the kill pays cash, tech points and an aeropedia entry; its threat calls in reinforcements.
+    [Fact]
+    public void Combat() { Isolated.Run(CombatBody, Isolated.NewFolder()); }
+
+    static void CombatBody(string folder)
+    {
+        var settings = Island.Settings(folder);
+        var director = Island.Load();
+        var fighter = Island.Launched(director);
+        var bandit = Island.Enemy(settings.startingAeros[0], fighter.transform.position + fighter.transform.forward * 300f);
+        Host.Seconds(0.2f);
+
+        var bullet = Island.Fire();
+        Assert.Equal(fighter.gameObject, bullet.owner);
+        Island.Hit(bullet, bandit);
+        var destroyable = bandit.GetComponent<Destroyable>();
+        Assert.Equal(40, destroyable.currentHitPoints);
+        Host.Seconds(0.2f);
+        Island.Hit(Island.Fire(), bandit);
+        Host.Frame();
+
+        Assert.True(bandit == null);
+        Assert.False(destroyable.enabled);
+        Assert.NotNull(destroyable.GetComponent<AirfoilCorpse>());
+        var progress = GameSettings.GetProgress(1);
+        Assert.Equal(100, progress.cash);
+        Assert.Equal(1, progress.missionAirKills);
+        Assert.Equal(1, progress.killList["Bandit"]);
+        var permanent = settings.PlayerPermanentData;
+        Assert.Equal(50, permanent.techPoints);
+        Assert.Equal(1, permanent.aeropedia.entries["aero_hawk"].kills);
+        Assert.Equal("+100", Island.Text(director.playerControls[0].transform, "HUD/Telemetry/scrap_up"));
+
+        var reinforcements = director.GetComponent<ReinforcementSpawner>();
+        Assert.Equal(1, reinforcements.threatLevel);
+        var patrol = Object.FindObjectOfType<WingmanSpawner>();
+        Assert.Equal(2, patrol.team);
+        Host.Frame();
+        Assert.Contains(Object.FindObjectsOfType<Destroyable>(), d => d.team == 2 && d.enabled && d.GetComponent<Description>().shortName == "Bandit");
+        Island.NoExceptions();
+    }
+
+    // Guided weapons fire only when locked (with the option on), the missile homes on the locked
+    // target and alerts it; the special slot's boost spends its ammo.
+    [Fact]
+    public void GuidedMissileAndSpecial() { Isolated.Run(GuidedMissileAndSpecialBody, Isolated.NewFolder()); }
+
+    static void GuidedMissileAndSpecialBody(string folder)
+    {
+        var settings = Island.Settings(folder);
+        var missile = Island.Bullet("bullet_missile", 100, 5000f);
+        missile.GetComponent<Bullet>().continuousForce = true;
+        var guidance = missile.AddComponent<GuidedMissile>();
+        guidance.guidance = GuidanceMethod.Infrared;
+        guidance.aspect = GuidanceAspect.Air;
+        guidance.targettingCone = 30f;
+        guidance.maxTurnSpeed = 5f;
+        settings.defaultLoadout.slotPrefabs[1] = Island.Weapon("weapon_missile", "Missile", missile);
+        var boost = Host.Prefab("special_boost");
+        boost.AddComponent<AudioSource>();
+        var dodge = boost.AddComponent<AeroDodge>();
+        dodge.forwardBoost = true;
+        dodge.maxAmmo = 2;
+        dodge.dodgeForce = 100000f;
+        boost.AddComponent<Description>().shortName = "Boost";
+        Island.Add<MeshFilter>(boost, "graphics");
+        settings.defaultLoadout.slotPrefabs[4] = boost;
+        GameSettings.options.requireLockOn = true;
+
+        var director = Island.Load();
+        var fighter = Island.Launched(director);
+        var hud = director.playerControls[0].transform.Find("HUD");
+        Host.PressAction(0, "Weapon2");
+        Host.Frames(2);
+        Assert.Equal("Missile", Island.Text(hud, "Telemetry/weapon_shortName"));
+
+        // Behind the fighter the target cannot be locked, so nothing fires.
+        var bandit = Island.Enemy(settings.startingAeros[0], fighter.transform.position - fighter.transform.forward * 300f);
+        Host.Seconds(0.3f);
+        Assert.Equal(bandit.transform, fighter.guidedTarget);
+        Host.PressAction(0, "Fire");
+        Host.Frames(2);
+        Assert.Empty(Object.FindObjectsOfType<GuidedMissile>());
+
+        bandit.transform.position = fighter.transform.position + fighter.transform.forward * 300f;
+        Host.Seconds(0.2f);
+        Assert.True(fighter.GetComponent<LockOn>().isLockedOn);
+        var shot = Island.Fire().GetComponent<GuidedMissile>();
+        Assert.Equal(bandit.transform, shot.guidedTarget);
+        Assert.Contains(shot.gameObject, bandit.incomingMissiles);
+        // The target flies off to the right and the missile turns after it.
+        var right = fighter.transform.right;
+        var banditBody = bandit.GetComponent<Rigidbody>();
+        bandit.GetComponent<Airfoil>().enabled = false;
+        banditBody.useGravity = banditBody.isKinematic = false;
+        banditBody.velocity = right * 30f;
+        Host.Seconds(1f);
+        Assert.Equal(bandit.transform, shot.guidedTarget);
+        Assert.True(Vector3.Dot(shot.transform.forward, right) > 0.02f);
+        Island.Hit(shot.GetComponent<Bullet>(), bandit);
+        Host.Frame();
+        Assert.True(bandit == null);
+
+        // The boost fires once per second while its two charges last.
+        var body = fighter.GetComponent<Rigidbody>();
+        for (int i = 0; i < 3; i++)
+        {
+            float speed = Vector3.Dot(body.velocity, fighter.transform.forward);
+            Host.PressAction(0, "Special");
+            Host.Seconds(0.3f);
+            Assert.Equal(i < 2, Vector3.Dot(body.velocity, fighter.transform.forward) > speed + 20f);
+            Assert.Equal("x" + Math.Max(0, 1 - i), Island.Text(hud, "Telemetry/special_clipSize"));
+            Host.Seconds(1f);
+        }
+        Island.NoExceptions();
+    }
+
+    // Damage rules: a part standing in for its owner passes hits on; an object with subsections
+    // takes no plain hits and dies with its last subsection, crediting that shot; a player's kill
+    // of its own side pays nothing; ramming hurts both aircraft.
+    [Fact]
+    public void DamageRules() { Isolated.Run(DamageRulesBody, Isolated.NewFolder()); }
+
+    static void DamageRulesBody(string folder)
+    {
+        var settings = Island.Settings(folder);
+        var director = Island.Load();
+        var fighter = Island.Launched(director);
+        var progress = GameSettings.GetProgress(1);
+
+        var ship = Island.Target("Ship", 2, 100);
+        var hull = Island.Target("Hull", 2, 1, ship.transform);
+        Object.DestroyImmediate(hull);
+        hull.gameObject.AddComponent<DestroyableProxy>().owner = ship.gameObject;
+        Island.Hit(Island.Fire(), hull);
+        Assert.Equal(40, ship.currentHitPoints);
+
+        Destroyable[] turrets = null;
+        var fort = Island.Target("Fort", 2, 100, null, go =>
+        {
+            turrets = new[] { Island.Target("TurretA", 2, 50, go.transform), Island.Target("TurretB", 2, 50, go.transform) };
+            go.GetComponent<Destroyable>().subsections = turrets.ToList();
+        });
+        Island.Hit(Island.Fire(), fort);
+        Assert.Equal(100, fort.currentHitPoints);
+        Island.Hit(Island.Fire(), turrets[0]);
+        Assert.Equal(0, progress.cash);
+        Island.Hit(Island.Fire(), turrets[1]);
+        Host.Frame();
+        Assert.False(fort.enabled);
+        Assert.Equal(10, progress.cash);
+        Assert.Equal(1, progress.killList["Fort"]);
+        Assert.Equal(1, progress.missionGroundKills);
+
+        var friendly = Island.Target("Depot", 1, 50);
+        Island.Hit(Island.Fire(), friendly);
+        Host.Frame();
+        Assert.False(friendly.enabled);
+        Assert.Equal(10, progress.cash);
+
+        var bandit = Island.Enemy(settings.startingAeros[0], fighter.transform.position + fighter.transform.forward * 5f);
+        Host.Frame();
+        fighter.SendMessage("OnCollisionEnter", new Collision { collider = bandit.GetComponent<Collider>() });
+        Host.Frame();
+        Assert.True(bandit == null);
+        Assert.True(director.gameOver || director.players[0] == null);
+        Island.NoExceptions();
+    }
 }

@@ -178,10 +178,10 @@ namespace UnityEngine
                     Messages.Call(mb, name);
         }
 
-        // One frame of the player loop.
-        internal static void Frame(float deltaTime)
+        // Start for every enabled behaviour not yet started; the loop runs it before each of its
+        // update passes, so an object made during one pass starts within the same frame.
+        static void StartPending()
         {
-            Time.BeginFrame(deltaTime);
             foreach (var mb in Live())
             {
                 if (!mb.destroyed && !mb.started && mb.isActiveAndEnabled)
@@ -190,8 +190,16 @@ namespace UnityEngine
                     Messages.Call(mb, "Start");
                 }
             }
+        }
+
+        // One frame of the player loop.
+        internal static void Frame(float deltaTime)
+        {
+            Time.BeginFrame(deltaTime);
+            StartPending();
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)
             {
+                StartPending();
                 inFixedUpdate = true;
                 Time.fixedTime += Time.fixedDeltaTime;
                 CallAll(Live(), "FixedUpdate");
@@ -200,10 +208,12 @@ namespace UnityEngine
                 Coroutines.Resume(Coroutines.Phase.FixedUpdate);
                 inFixedUpdate = false;
             }
+            StartPending();
             CallAll(Live(), "Update");
             Invokes.Run();
             Coroutines.Resume(Coroutines.Phase.Update);
             Tweens.Step();
+            StartPending();
             CallAll(Live(), "LateUpdate");
             foreach (var cam in Object.FindObjectsOfType<Camera>())
             {
