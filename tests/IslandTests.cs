@@ -35,7 +35,7 @@ public static class Island
         return r;
     }
 
-    public static GameObject Bullet(string name, int damage, float speed = 500f)
+    public static GameObject Bullet(string name, int damage, float speed = 50000f)
     {
         var p = Host.Prefab(name);
         p.tag = "Bullet";
@@ -57,6 +57,7 @@ public static class Island
         w.rate = 0.1f;
         w.maxClipSize = 10;
         w.isGun = gun;
+        w.accuracy = 2f;
         p.AddComponent<Description>().shortName = shortName;
         Add<MeshFilter>(p, "graphics");
         return p;
@@ -70,14 +71,15 @@ public static class Island
     {
         var p = Host.Prefab(name);
         var body = p.AddComponent<Rigidbody>();
-        body.mass = 10f;
-        body.drag = 0.5f;
+        body.mass = 3f;
+        body.drag = 2f;
         p.AddComponent<BoxCollider>();
         Rend(p, "graphics");
         var spawner = p.AddComponent<WeaponSpawner>();
         spawner.weaponGroups = groups.Select(g => new WeaponGroupData { root = Node(p, g + "/mount").transform.parent }).ToArray();
         var airfoil = p.AddComponent<Airfoil>();
-        airfoil.maxThrust = 3000f;
+        airfoil.maxThrust = 15000f;
+        airfoil.wingArea = 150f;
         airfoil.ceiling = 3000f;
         airfoil.yprSpeed = new Vector3(60f, 30f, 90f);
         var destroyable = p.AddComponent<Destroyable>();
@@ -92,6 +94,7 @@ public static class Island
     public static GameSettings Settings(string folder)
     {
         var settings = Play.Booted(folder);
+        settings.mouseControls = false;
         var gun = Weapon("weapon_gun", "Gun", Bullet("bullet_gun", 60), true);
         var aero = Aero("aero_hawk", "Hawk");
         settings.startingAeros = new List<GameObject> { aero };
@@ -265,7 +268,7 @@ public static class Island
             {
                 var spawn = Node(go, "SpawnPoint" + i);
                 spawn.tag = "Respawn";
-                spawn.transform.localPosition = new Vector3(i * 20f, 20f, 0f);
+                spawn.transform.localPosition = new Vector3(i * 20f, 600f, 0f);
                 spawn.AddComponent<PlayerSpawnPoint>().playerNumber = i;
             }
         });
@@ -326,6 +329,33 @@ public static class Island
         Assert.True(first == null, first);
     }
 
+    // An enemy type flown by an AI brain with the given behaviour, armed with the gun.
+    public static EnemyDescription Pilot(string name, int team, AIBehaviour behaviour, AIMission mission = AIMission.None)
+    {
+        var brain = Host.Prefab("ai_" + name);
+        var ai = brain.AddComponent<AIFlyer>();
+        ai.behaviour = behaviour;
+        ai.mission = mission;
+        ai.skipGracePeriod = true;
+        var desc = ScriptableObject.CreateInstance<EnemyDescription>();
+        desc.prefab = GameSettings.Instance.startingAeros[0];
+        desc.aiPrefab = brain;
+        desc.shortName = name;
+        desc.loadout = new Loadout(GameSettings.Instance.defaultLoadout);
+        return desc;
+    }
+
+    // The island's terrain, as far as the AI reads it.
+    public static void Terrain()
+    {
+        Play.Object("Overworld", go =>
+        {
+            var world = go.AddComponent<Overworld>();
+            world.enabled = false;
+            world.terrainBounds = new Bounds(Vector3.zero, Vector3.one * 20000f);
+        });
+    }
+
     // A ground object of the scene: hit points, a collider and a name; its reward pays cash.
     public static Destroyable Target(string name, int team, int hitPoints, Transform parent = null, Action<GameObject> build = null)
     {
@@ -366,6 +396,7 @@ public static class Island
     public static Director Load(int players = 1)
     {
         GameSettings.playerCount = players;
+        UnityEngine.Random.seed = 1;
         Director director = null;
         Host.SceneLoaded += (scene, mode) => { if (scene == "island_1_blue") director = Scene(players); };
         UnityEngine.SceneManagement.SceneManager.LoadScene("island_1_blue");
@@ -591,6 +622,71 @@ public class IslandTests
         Host.Frame();
         Assert.True(bandit == null);
         Assert.True(director.gameOver || director.players[0] == null);
+        Island.NoExceptions();
+    }
+
+    // Job 3: the enemy airbase puts a patrol at its zone and scrambles a fighter at the player,
+    // whose AI closes in and shoots; the tower turns its gun on the player and fires; an allied
+    // escort joins the player.
+    [Fact]
+    public void Enemies() { Isolated.Run(EnemiesBody, Isolated.NewFolder()); }
+
+    static void EnemiesBody(string folder)
+    {
+        Island.Settings(folder);
+        var gun = GameSettings.Instance.defaultLoadout.slotPrefabs[0];
+        var bandit = Island.Pilot("Bandit", 2, AIBehaviour.AirCombat);
+        var escort = Island.Pilot("Escort", 1, AIBehaviour.Follow, AIMission.Escort);
+        AirbaseSpawner spawner = null;
+        Weapon towerGun = null;
+        Host.SceneLoaded += (scene, mode) =>
+        {
+            Island.Terrain();
+            Play.Object("PatrolZone", go => go.transform.position = new Vector3(0f, 600f, 3000f)).AddComponent<PatrolZone>();
+            Island.Target("Airbase", 2, 500, null, go =>
+            {
+                go.transform.position = new Vector3(0f, 600f, 900f);
+                spawner = Island.Add<AirbaseSpawner>(go, "Spawner");
+                spawner.team = 2;
+                spawner.spawnPoint = Island.Node(go, "Pad").transform;
+                spawner.fighterDescription = bandit;
+                spawner.patrolCount = 1;
+                spawner.maxCount = 2;
+                spawner.spawnRate = 2f;
+                spawner.isHelipad = true;
+            });
+            Island.Target("Tower", 2, 200, null, go =>
+            {
+                go.transform.position = new Vector3(200f, 0f, 500f);
+                Island.Add<AITower>(go, "Turret").targetCheckRate = 1f;
+                var weapon = Object.Instantiate(gun, Island.Node(go, "Turret").transform);
+                towerGun = weapon.GetComponent<Weapon>();
+                towerGun.owner = go.transform;
+            });
+            Play.Object("Wingmen", go =>
+            {
+                go.transform.position = new Vector3(-1500f, 600f, 0f);
+                go.AddComponent<WingmanSpawner>().descriptions = new[] { escort };
+            });
+        };
+        var director = Island.Load();
+        Host.Seconds(0.5f);
+        var zone = Object.FindObjectOfType<PatrolZone>();
+        var patrol = Assert.Single(zone.patrollers);
+        Assert.True(Vector3.Distance(patrol.transform.position, zone.transform.position) <= zone.zoneSize);
+        Assert.Equal(2, patrol.team);
+
+        var fighter = Island.Launched(director);
+        var scrambled = Object.FindObjectsOfType<AIFlyer>().Select(a => a.puppet).Single(p => p != patrol.transform && p.GetComponent<Destroyable>().team == 2);
+        var ai = scrambled.GetComponentInChildren<AIFlyer>();
+        var turret = towerGun.transform.parent;
+        Assert.True(Play.Until(() => Object.FindObjectsOfType<Bullet>().Any(b => b.owner == towerGun.owner.gameObject), 600));
+        Assert.True(Vector3.Angle(turret.forward, fighter.transform.position - turret.position) < 10f);
+        Assert.True(Play.Until(() => ai.combatTarget == fighter.transform && Object.FindObjectsOfType<Bullet>().Any(b => b.owner == scrambled.gameObject), 1800));
+
+        var wingman = Object.FindObjectsOfType<AIFlyer>().Single(a => a.mission == AIMission.Escort);
+        Assert.Equal(fighter.transform, wingman.protectTarget);
+        Assert.Equal(1, wingman.puppet.GetComponent<Destroyable>().team);
         Island.NoExceptions();
     }
 }
