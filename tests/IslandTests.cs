@@ -271,6 +271,16 @@ public static class Island
                 spawn.transform.localPosition = new Vector3(i * 20f, 600f, 0f);
                 spawn.AddComponent<PlayerSpawnPoint>().playerNumber = i;
             }
+            var dock = Add<DockingArea>(go, "Dock");
+            dock.airbaseParent = go.transform;
+            dock.spawnPoint = go.transform.Find("SpawnPoint1");
+            dock.team = 1;
+            dock.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            var landing = Add<AirbaseLanding>(go, "Landing");
+            landing.airbaseParent = go.transform;
+            landing.spawnPoint = dock.spawnPoint;
+            landing.dockingArea = dock;
+            landing.team = 1;
         });
         var controls = Enumerable.Range(1, players).Select(Controls).ToArray();
         return Play.Object("Director", go =>
@@ -303,7 +313,12 @@ public static class Island
                 tech.SetActive(false);
                 d.techLevelDisplays[i] = tech.transform;
             }
-            d.debriefing = Node(go, "Debriefing").transform;
+            var debriefing = Add<DebriefingMenu>(go, "Debriefing");
+            debriefing.statsTemplate = debriefing.gameObject.AddComponent<GUITemplate>();
+            foreach (var label in new[] { "Kills", "AirKills", "GroundKills", "IslandNum", "KillList" })
+                Add<TextMesh>(debriefing.gameObject, label);
+            debriefing.gameObject.SetActive(false);
+            d.debriefing = debriefing.transform;
             go.AddComponent<AchievementTracker>();
             var reinforcements = go.AddComponent<ReinforcementSpawner>();
             reinforcements.levelGainText = Node(go, "Reinforcements").transform;
@@ -687,6 +702,46 @@ public class IslandTests
         var wingman = Object.FindObjectsOfType<AIFlyer>().Single(a => a.mission == AIMission.Escort);
         Assert.Equal(fighter.transform, wingman.protectTarget);
         Assert.Equal(1, wingman.puppet.GetComponent<Destroyable>().team);
+        Island.NoExceptions();
+    }
+
+    // Job 4: the command centre falls and the mission is complete; docking at the carrier ends
+    // the island, the debriefing counts the kills, and Submit saves the progress and goes on to
+    // the campaign.
+    [Fact]
+    public void EndOfIsland() { Isolated.Run(EndOfIslandBody, Isolated.NewFolder()); }
+
+    static void EndOfIslandBody(string folder)
+    {
+        Island.Settings(folder);
+        var director = Island.Load();
+        var fighter = Island.Launched(director);
+        var hq = Island.Target("HQ", 2, 60, null, go => go.AddComponent<CommandCenter>());
+        var dock = Object.FindObjectOfType<DockingArea>();
+        Assert.Equal(100, dock.cost);
+        Island.Hit(Island.Fire(), hq);
+        Host.Seconds(0.2f);
+        Assert.True(director.EndIslandOnLanding);
+        Assert.Equal(0, dock.cost);
+        Assert.Equal(Localization.Get("mission_complete"), director.tweenTexts[0].waveDisplay.text);
+
+        dock.SendMessage("OnTriggerEnter", fighter.GetComponent<Collider>());
+        Host.Frame();
+        var controls = director.playerControls[0].transform;
+        Assert.True(controls.Find("HUD/Telemetry/interaction_prompt").gameObject.activeSelf);
+        Host.PressAction(0, "UISubmit");
+        Host.Frame();
+        Assert.True(fighter.isLanding);
+        Assert.True(Play.Until(() => director.debriefing.gameObject.activeSelf, 400));
+        Assert.Equal("1", Island.Text(director.debriefing, "GroundKills"));
+        Host.Seconds(3f);
+        Assert.True(fighter == null);
+
+        Host.PressAction(0, "UISubmit");
+        Assert.True(Play.Until(() => Host.ActiveScene == "campaign", 200));
+        Assert.True(Play.Until(() => System.IO.File.Exists(Play.Save(folder, "PlayerProgress_1.sav")), 200));
+        Assert.Contains("\"islandNum\":2", System.IO.File.ReadAllText(Play.Save(folder, "PlayerProgress_1.sav")));
+        Assert.Contains("\"maxIslandNumReached\":2", System.IO.File.ReadAllText(Play.Save(folder, "PlayerPermanentProgress.sav")));
         Island.NoExceptions();
     }
 }
