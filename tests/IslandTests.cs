@@ -111,6 +111,12 @@ public static class Island
         settings.endlessEnemySet.enemyList = new List<EnemyDescription> { bandit };
         settings.defaultLoadout = new Loadout();
         settings.defaultLoadout.slotPrefabs[0] = gun;
+        var rocket = Weapon("weapon_rocket", "Rocket", Bullet("bullet_rocket", 80));
+        rocket.AddComponent<AircraftItem>().slot = AircraftSlot.SecondaryWeapon;
+        var tech = ScriptableObject.CreateInstance<Tech>();
+        tech.name = "tech_rocket";
+        tech.prefab = rocket;
+        tech.prereqs = new List<Tech>();
         var guiAudio = Host.Prefab("GUIAudio");
         guiAudio.AddComponent<AudioSource>();
         guiAudio.AddComponent<GUIAudio>().sounds = new AudioClip[Enum.GetValues(typeof(GUIAudioKey)).Length];
@@ -119,6 +125,8 @@ public static class Island
         {
             { "Aeroplane/aero_hawk", aero },
             { "Weapons/weapon_gun", gun },
+            { "Weapons/weapon_rocket", rocket },
+            { "Techs/tech_rocket", tech },
             { "ModPrefabs/SteamCatapultEffect", Host.Prefab("SteamCatapultEffect") },
         });
         return settings;
@@ -319,6 +327,14 @@ public static class Island
                 Add<TextMesh>(debriefing.gameObject, label);
             debriefing.gameObject.SetActive(false);
             d.debriefing = debriefing.transform;
+            var chooser = Add<TechChooser>(go, "TechChooser");
+            chooser.pivot = Node(go, "TechChooser/Frame/Pivot").transform;
+            chooser.label_techlevel = Add<TextMesh>(go, "TechChooser/techlevel");
+            chooser.label_stats = Add<TextMesh>(go, "TechChooser/stats");
+            chooser.label_research = Add<TextMesh>(go, "TechChooser/research");
+            chooser.label_loadoutStats = Add<TextMesh>(go, "TechChooser/loadout");
+            chooser.gameObject.SetActive(false);
+            d.techChooser = chooser;
             go.AddComponent<AchievementTracker>();
             var reinforcements = go.AddComponent<ReinforcementSpawner>();
             reinforcements.levelGainText = Node(go, "Reinforcements").transform;
@@ -387,6 +403,20 @@ public static class Island
         }, parent).GetComponent<Destroyable>();
     }
 
+    // A turret on the ground with the gun, aimed by its AI.
+    public static Weapon Tower(Vector3 position)
+    {
+        Weapon gun = null;
+        Target("Tower", 2, 200, null, go =>
+        {
+            go.transform.position = position;
+            Add<AITower>(go, "Turret").targetCheckRate = 1f;
+            gun = Object.Instantiate(GameSettings.Instance.defaultLoadout.slotPrefabs[0], Node(go, "Turret").transform).GetComponent<Weapon>();
+            gun.owner = go.transform;
+        });
+        return gun;
+    }
+
     // The player's fighter off the catapult, with its controls back.
     public static Fighter Launched(Director director, int player = 0)
     {
@@ -397,12 +427,12 @@ public static class Island
     // What the engine sends a bullet that touches the target's collider.
     public static void Hit(Bullet bullet, Component target) { bullet.SendMessage("OnTriggerEnter", target.GetComponent<Collider>()); }
 
-    public static Bullet Fire(string action = "Fire")
+    public static Bullet Fire(int player = 0)
     {
         var before = Object.FindObjectsOfType<Bullet>();
-        Host.PressAction(0, action);
+        Host.PressAction(player, "Fire");
         Host.Seconds(0.1f);
-        return Object.FindObjectsOfType<Bullet>().Except(before).Single();
+        return Object.FindObjectsOfType<Bullet>().Except(before).Single(b => b.owner.CompareTag("Player"));
     }
 
     public static string Text(Transform root, string path) { return root.Find(path).GetComponent<TextMesh>().text; }
@@ -649,7 +679,6 @@ public class IslandTests
     static void EnemiesBody(string folder)
     {
         Island.Settings(folder);
-        var gun = GameSettings.Instance.defaultLoadout.slotPrefabs[0];
         var bandit = Island.Pilot("Bandit", 2, AIBehaviour.AirCombat);
         var escort = Island.Pilot("Escort", 1, AIBehaviour.Follow, AIMission.Escort);
         AirbaseSpawner spawner = null;
@@ -670,14 +699,7 @@ public class IslandTests
                 spawner.spawnRate = 2f;
                 spawner.isHelipad = true;
             });
-            Island.Target("Tower", 2, 200, null, go =>
-            {
-                go.transform.position = new Vector3(200f, 0f, 500f);
-                Island.Add<AITower>(go, "Turret").targetCheckRate = 1f;
-                var weapon = Object.Instantiate(gun, Island.Node(go, "Turret").transform);
-                towerGun = weapon.GetComponent<Weapon>();
-                towerGun.owner = go.transform;
-            });
+            towerGun = Island.Tower(new Vector3(200f, 0f, 500f));
             Play.Object("Wingmen", go =>
             {
                 go.transform.position = new Vector3(-1500f, 600f, 0f);
@@ -742,6 +764,117 @@ public class IslandTests
         Assert.True(Play.Until(() => System.IO.File.Exists(Play.Save(folder, "PlayerProgress_1.sav")), 200));
         Assert.Contains("\"islandNum\":2", System.IO.File.ReadAllText(Play.Save(folder, "PlayerProgress_1.sav")));
         Assert.Contains("\"maxIslandNumReached\":2", System.IO.File.ReadAllText(Play.Save(folder, "PlayerPermanentProgress.sav")));
+        Island.NoExceptions();
+    }
+
+    // Job 5: the tower shoots the player down; the scoreboard names the killer, the game over
+    // counts the tech points up to a new level, the research screen takes the new tech, and the
+    // run starts again from the campaign.
+    [Fact]
+    public void Death() { Isolated.Run(DeathBody, Isolated.NewFolder()); }
+
+    static void DeathBody(string folder)
+    {
+        Island.Settings(folder);
+        Weapon tower = null;
+        Host.SceneLoaded += (scene, mode) => tower = Island.Tower(new Vector3(200f, 0f, 900f));
+        var director = Island.Load();
+        var fighter = Island.Launched(director);
+        var radar = Island.Target("Radar", 2, 50, null, go => go.GetComponent<KillReward>().techPoints = 5);
+        Island.Hit(Island.Fire(), radar);
+        Assert.Equal(5, GameSettings.Instance.PlayerPermanentData.techPoints);
+
+        for (int i = 0; i < 2; i++)
+        {
+            Bullet shot = null;
+            Assert.True(Play.Until(() => (shot = Object.FindObjectsOfType<Bullet>().FirstOrDefault(b => b.owner == tower.owner.gameObject)) != null, 600));
+            Host.Frame();
+            Island.Hit(shot, fighter);
+            Host.Frame();
+        }
+        Assert.Null(director.players[0]);
+        Assert.Null(director.playerControls[0].transform.parent);
+        Assert.Equal(0, GameSettings.GetProgress(1).cash);
+        Host.Seconds(3.2f);
+        var board = director.scoreDisplays[0];
+        Assert.True(board.gameObject.activeInHierarchy);
+        Assert.Equal("Tower", Island.Text(board, "right/content/KilledBy"));
+        Assert.Equal("1", Island.Text(board, "right/content/Deaths"));
+        Assert.Contains("Radar", Island.Text(board, "right/content/Kills"));
+
+        Assert.True(Play.Until(() => director.debriefingOver, 600));
+        Assert.Equal("1", Island.Text(director.techLevelDisplays[0], "techlevel"));
+        Host.PressAction(0, "UISubmit");
+        Host.Frames(3);
+        Assert.True(director.techChooser.gameObject.activeSelf);
+        Host.PressAction(0, "UISubmit");
+        Assert.True(Play.Until(() => Host.ActiveScene == "campaign", 200));
+        var saved = System.IO.File.ReadAllText(Play.Save(folder, "PlayerPermanentProgress.sav"));
+        Assert.Contains("tech_rocket", saved);
+        Assert.Contains("\"deaths\":1", saved);
+        Island.NoExceptions();
+    }
+
+    // Job 5 in co-op: the two players split the screen; when one is shot down the other plays on
+    // and the fallen one comes back by the island's respawn rule: paying from the shared cash,
+    // after the other player's kills, or after a countdown.
+    [Theory]
+    [InlineData("Pay")]
+    [InlineData("Kills")]
+    [InlineData("Countdown")]
+    public void CoopRespawn(string rule) { Isolated.Run(CoopRespawnBody, Isolated.NewFolder() + "|" + rule); }
+
+    static void CoopRespawnBody(string argument)
+    {
+        var settings = Island.Settings(argument.Split('|')[0]);
+        var rule = (RespawnRules)Enum.Parse(typeof(RespawnRules), argument.Split('|')[1]);
+        settings.features.coopRespawnRules = rule;
+        GameSettings.gameMode = GameMode.Coop_Splitscreen;
+        Weapon tower = null;
+        Host.SceneLoaded += (scene, mode) => tower = Island.Tower(new Vector3(200f, 0f, 900f));
+        var director = Island.Load(2);
+        var first = Island.Launched(director);
+        Island.Launched(director, 1);
+        Camera[] cameras = director.playerControls.Select(c => c.flightCamera.WorldCamera).ToArray();
+        Assert.Equal(new Rect(0f, 0.5f, 1f, 0.5f), cameras[0].rect);
+        Assert.Equal(new Rect(0f, 0f, 1f, 0.5f), cameras[1].rect);
+
+        for (int i = 0; i < 2; i++)
+        {
+            Bullet shot = null;
+            Assert.True(Play.Until(() => (shot = Object.FindObjectsOfType<Bullet>().FirstOrDefault(b => b.owner == tower.owner.gameObject)) != null, 600));
+            Host.Frame();
+            Island.Hit(shot, first);
+            Host.Frame();
+        }
+        Assert.Null(director.players[0]);
+        Assert.False(director.gameOver);
+        var board = director.scoreDisplays[0];
+        var wait = Island.Text(board, "right/content/RespawnTime");
+        if (rule == RespawnRules.Pay)
+        {
+            Assert.Equal("500", wait);
+            Host.PressAction(0, "UISubmit");
+            Host.Seconds(4f);
+            Assert.Null(director.players[0]);
+            var bank = Island.Target("Bank", 2, 50, null, go => go.GetComponent<KillReward>().cash = 500);
+            Island.Hit(Island.Fire(1), bank);
+            Host.PressAction(0, "UISubmit");
+            Host.Frame();
+            Assert.Equal(0, GameSettings.GetProgress(1).cash);
+        }
+        else if (rule == RespawnRules.Kills)
+        {
+            Assert.Equal("2", wait);
+            for (int i = 0; i < 2; i++)
+                Island.Hit(Island.Fire(1), Island.Target("Hut" + i, 2, 50));
+            Host.Frame();
+        }
+        else
+            Assert.Equal("20", wait);
+        Assert.True(Play.Until(() => director.players[0] != null, rule == RespawnRules.Countdown ? 1300 : 200));
+        Assert.Equal(1, director.respawnCount);
+        Island.Launched(director);
         Island.NoExceptions();
     }
 }
