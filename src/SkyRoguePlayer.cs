@@ -8,6 +8,16 @@ using UnityEngine;
 /// </summary>
 public class SkyRoguePlayer : MonoBehaviour
 {
+    void Update()
+    {
+        // Any player's pause action pauses the island, or resumes it when paused; hackCanPause is
+        // cleared while a menu that must not be paused over is open.
+        if (GameSettings.Instance.hackCanPause && InputHelper.GetButtonDownAnyPlayer("Pause"))
+        {
+            OnPauseGame(!GameTime.isPaused);
+        }
+    }
+
     public void OnPauseGame(bool paused)
     {
         foreach (PlayerControls controls in FindObjectsOfType<PlayerControls>())

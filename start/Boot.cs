@@ -27,7 +27,7 @@ public static class Boot
         "Fire", "Gun", "Special", "Target", "TrackTarget", "Dodge", "ChangeWeapon", "ChangeCamera", "Weapon1", "Weapon2",
         "Weapon3", "Weapon4", "Yaw", "Pitch", "Roll", "Throttle", "Zoom", "Look", "LookHorizontal", "LookVertical",
         "Look Horizontal", "Look Vertical", "UIHorizontal", "UIVertical", "UIPage", "UISubmit", "UICancel", "UIAltAction",
-        "Move Horizontal", "Move Vertical", "Missile", "Thrust", "Quit"
+        "Move Horizontal", "Move Vertical", "Missile", "Thrust", "Quit", "Pause"
     };
 
     public static string DataFolder { get { return Path.Combine(AppContext.BaseDirectory, "Data"); } }

@@ -340,6 +340,7 @@ public static class Island
             reinforcements.levelGainText = Node(go, "Reinforcements").transform;
             reinforcements.intervalMultiplierPerThreatLevel = new AnimationCurve(new Keyframe(0f, 1f, 0f, 0f), new Keyframe(5f, 0.5f, 0f, 0f));
             go.AddComponent<Splitscreen>().enabled = false;
+            go.AddComponent<SkyRoguePlayer>();
         }).GetComponent<Director>();
     }
 
@@ -875,6 +876,45 @@ public class IslandTests
         Assert.True(Play.Until(() => director.players[0] != null, rule == RespawnRules.Countdown ? 1300 : 200));
         Assert.Equal(1, director.respawnCount);
         Island.Launched(director);
+        Island.NoExceptions();
+    }
+
+    // Job 6: the pause action stops time and shows the pause screen, and again resumes; it is
+    // ignored while the research screen is open; pulling out the player's controller pauses too,
+    // and quitting from the pause screen goes to the title.
+    [Fact]
+    public void Pause() { Isolated.Run(PauseBody, Isolated.NewFolder()); }
+
+    static void PauseBody(string folder)
+    {
+        Island.Settings(folder);
+        var joystick = Host.Connect("Gamepad");
+        var director = Island.Load();
+        var fighter = Island.Launched(director);
+        var screen = director.playerControls[0].transform.Find("HUD/Paused").gameObject;
+        Assert.False(screen.activeSelf);
+        Host.PressAction(0, "Pause");
+        Host.Frame();
+        var position = fighter.transform.position;
+        Host.Seconds(1f);
+        Assert.True(screen.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal(position, fighter.transform.position);
+        Host.PressAction(0, "Pause");
+        Host.Frames(2);
+        Assert.False(screen.activeSelf);
+        Assert.NotEqual(position, fighter.transform.position);
+
+        director.techChooser.gameObject.SetActive(true);
+        Host.PressAction(0, "Pause");
+        Host.Frame();
+        Assert.False(screen.activeSelf);
+        director.techChooser.gameObject.SetActive(false);
+
+        Host.Disconnect(joystick);
+        Assert.True(screen.activeSelf);
+        director.TryQuit();
+        Assert.True(Play.Until(() => Host.ActiveScene == "title", 200));
         Island.NoExceptions();
     }
 }
