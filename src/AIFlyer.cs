@@ -442,7 +442,7 @@ public class AIFlyer : MonoBehaviour {
 				debugStatus += "\n" + fighter.currentWeaponInfo.shortName;
 			}
 			AirCombat ();
-		} else if (behaviour == AIBehaviour.LevelBombing) {
+		} else if (behaviour == AIBehaviour.LevelBombing && combatTarget != null) {
 			LevelBombing (combatTarget, minAltitude + 50f);
 		} else if (behaviour == AIBehaviour.Patrol) {
 			debugStatus = "patrolling";

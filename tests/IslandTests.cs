@@ -917,4 +917,52 @@ public class IslandTests
         Assert.True(Play.Until(() => Host.ActiveScene == "title", 200));
         Island.NoExceptions();
     }
+
+    // Job 3's other flyers: a level bomber with no target yet flies on, then finds the friendly
+    // depot and bombs it from its second group; a drone round fired by the player turns into an
+    // escort flying with the player, its kills credited to the player.
+    [Fact]
+    public void BomberAndDrone() { Isolated.Run(BomberAndDroneBody, Isolated.NewFolder()); }
+
+    static void BomberAndDroneBody(string folder)
+    {
+        var settings = Island.Settings(folder);
+        var round = Island.Bullet("bullet_drone", 0, 5000f);
+        var drones = round.AddComponent<DroneSpawner>();
+        drones.droneDescription = Island.Pilot("Drone", 1, AIBehaviour.Follow);
+        drones.effectPrefab = Host.Prefab("DroneEffect");
+        settings.defaultLoadout.slotPrefabs[1] = Island.Weapon("weapon_drone", "Drone", round);
+        var bomber = Island.Pilot("Bomber", 2, AIBehaviour.LevelBombing);
+        var bomb = Island.Bullet("bomb", 100, 0f);
+        bomb.GetComponent<Rigidbody>().useGravity = true;
+        bomber.loadout.slotPrefabs[1] = Island.Weapon("weapon_bomb", "Bomb", bomb);
+        Host.SceneLoaded += (scene, mode) =>
+        {
+            Island.Terrain();
+            Play.Object("Bombers", go =>
+            {
+                go.transform.position = new Vector3(0f, 600f, 3300f);
+                go.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+                var spawner = go.AddComponent<WingmanSpawner>();
+                spawner.team = 2;
+                spawner.descriptions = new[] { bomber };
+            });
+        };
+        var director = Island.Load();
+        var fighter = Island.Launched(director);
+        Host.PressAction(0, "Weapon2");
+        Host.Frames(2);
+        Host.PressAction(0, "Fire");
+        Host.Seconds(2f);
+        var drone = Object.FindObjectsOfType<AIFlyer>().Single(a => a.puppet.GetComponent<Destroyable>().team == 1);
+        Assert.Equal(AIMission.Escort, drone.mission);
+        Assert.Equal(fighter.transform, drone.protectTarget);
+        Assert.Equal(fighter.gameObject, drone.puppet.GetComponent<Fighter>().killerOverride);
+
+        var depot = Island.Target("Depot", 1, 100, null, go => go.transform.position = new Vector3(0f, 0f, 1500f));
+        var bombs = Object.FindObjectsOfType<AIFlyer>().Single(a => a.behaviour == AIBehaviour.LevelBombing);
+        Assert.True(Play.Until(() => Object.FindObjectsOfType<Bullet>().Any(b => b.owner == bombs.puppet.gameObject), 4000));
+        Assert.Equal(depot.transform, bombs.combatTarget);
+        Island.NoExceptions();
+    }
 }
