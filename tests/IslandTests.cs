@@ -432,7 +432,7 @@ public static class Island
     {
         var before = Object.FindObjectsOfType<Bullet>();
         Host.PressAction(player, "Fire");
-        Host.Seconds(0.1f);
+        Host.Seconds(0.15f);
         return Object.FindObjectsOfType<Bullet>().Except(before).Single(b => b.owner.CompareTag("Player"));
     }
 
@@ -963,6 +963,40 @@ public class IslandTests
         var bombs = Object.FindObjectsOfType<AIFlyer>().Single(a => a.behaviour == AIBehaviour.LevelBombing);
         Assert.True(Play.Until(() => Object.FindObjectsOfType<Bullet>().Any(b => b.owner == bombs.puppet.gameObject), 4000));
         Assert.Equal(depot.transform, bombs.combatTarget);
+        Island.NoExceptions();
+    }
+
+    // Landing before the mission is done: the carrier's deck takes only a player who can pay the
+    // docking fee from the shared cash; in co-op the landed player is launched again at once and
+    // the next landing costs more.
+    [Fact]
+    public void LandingFee() { Isolated.Run(LandingFeeBody, Isolated.NewFolder()); }
+
+    static void LandingFeeBody(string folder)
+    {
+        var settings = Island.Settings(folder);
+        GameSettings.gameMode = GameMode.Coop_Splitscreen;
+        var director = Island.Load(2);
+        var fighter = Island.Launched(director);
+        Island.Launched(director, 1);
+        var landing = Object.FindObjectOfType<AirbaseLanding>();
+        Host.Seconds(3f);
+        landing.SendMessage("OnTriggerEnter", fighter.GetComponent<Collider>());
+        Assert.False(fighter.isLanding);
+
+        var bandit = Island.Enemy(settings.startingAeros[0], fighter.transform.position + fighter.transform.forward * 300f);
+        Host.Frame();
+        Island.Hit(Island.Fire(), bandit);
+        Island.Hit(Island.Fire(), bandit);
+        Assert.Equal(100, GameSettings.GetProgress(1).cash);
+        landing.SendMessage("OnTriggerEnter", fighter.GetComponent<Collider>());
+        Assert.True(fighter.isLanding);
+        Assert.Equal(0, GameSettings.GetProgress(1).cash);
+        Host.Seconds(5.2f);
+        Assert.True(fighter == null);
+        Assert.NotNull(director.players[0]);
+        Assert.Equal(1, director.landingCount);
+        Assert.Equal(200, Object.FindObjectOfType<DockingArea>().cost);
         Island.NoExceptions();
     }
 }
