@@ -751,9 +751,7 @@ public class FlightCamera : MonoBehaviour
 		float shakeAmount = Mathf.Lerp(minShake, maxShake, damageFactor);
 
 		if (SystemInfo.supportsImageEffects && !GameSettings.options.lowGraphics) {
-			// Arguments go in as (time, amount) while DoDamageEffect declares (amount, time), so
-			// its "amount" receives the Lerp of 0.4..1 and its "time" the Lerp of 0.1..1.
-			StartCoroutine(DoDamageEffect(time, amount));
+			StartCoroutine(DoDamageEffect(amount, time));
 		}
 		transform.Rotate(UnityEngine.Random.insideUnitSphere * shakeAmount);
 	}

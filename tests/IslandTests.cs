@@ -791,6 +791,8 @@ public class IslandTests
             Assert.True(Play.Until(() => (shot = Object.FindObjectsOfType<Bullet>().FirstOrDefault(b => b.owner == tower.owner.gameObject)) != null, 600));
             Host.Frame();
             Island.Hit(shot, fighter);
+            // The hit of 60 distorts the view at 0.64 of full strength, fading over 0.76 s.
+            Assert.InRange(director.playerControls[0].flightCamera.damageEffectAscii.amount, 0.6f, 0.64f);
             Host.Frame();
         }
         Assert.Null(director.players[0]);
