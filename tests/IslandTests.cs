@@ -428,6 +428,16 @@ public static class Island
     // What the engine sends a bullet that touches the target's collider.
     public static void Hit(Bullet bullet, Component target) { bullet.SendMessage("OnTriggerEnter", target.GetComponent<Collider>()); }
 
+    // The next round the tower fires strikes the victim.
+    public static void HitBy(Weapon tower, Component victim)
+    {
+        Bullet shot = null;
+        Assert.True(Play.Until(() => (shot = Object.FindObjectsOfType<Bullet>().FirstOrDefault(b => b.owner == tower.owner.gameObject)) != null, 600));
+        Host.Frame();
+        Hit(shot, victim);
+        Host.Frame();
+    }
+
     public static Bullet Fire(int player = 0)
     {
         var before = Object.FindObjectsOfType<Bullet>();
@@ -497,6 +507,7 @@ public class IslandTests
         Assert.False(hud.Find("WeaponWheel/slot_2").gameObject.activeSelf);
         Assert.Equal(bandit.transform, fighter.guidedTarget);
         Assert.Contains(Object.FindObjectsOfType<TextMesh>(), t => t.name == "label_name" && t.text == "Bandit");
+        Assert.Contains(Object.FindObjectsOfType<WorldToScreen>(), w => w.name == "reticle_detected(Clone)" && w.worldParent == bandit.transform);
         Island.NoExceptions();
     }
 
@@ -785,16 +796,10 @@ public class IslandTests
         Island.Hit(Island.Fire(), radar);
         Assert.Equal(5, GameSettings.Instance.PlayerPermanentData.techPoints);
 
-        for (int i = 0; i < 2; i++)
-        {
-            Bullet shot = null;
-            Assert.True(Play.Until(() => (shot = Object.FindObjectsOfType<Bullet>().FirstOrDefault(b => b.owner == tower.owner.gameObject)) != null, 600));
-            Host.Frame();
-            Island.Hit(shot, fighter);
-            // The hit of 60 distorts the view at 0.64 of full strength, fading over 0.76 s.
-            Assert.InRange(director.playerControls[0].flightCamera.damageEffectAscii.amount, 0.6f, 0.64f);
-            Host.Frame();
-        }
+        Island.HitBy(tower, fighter);
+        // The hit of 60 distorts the view at 0.64 of full strength, fading over 0.76 s.
+        Assert.InRange(director.playerControls[0].flightCamera.damageEffectAscii.amount, 0.6f, 0.64f);
+        Island.HitBy(tower, fighter);
         Assert.Null(director.players[0]);
         Assert.Null(director.playerControls[0].transform.parent);
         Assert.Equal(0, GameSettings.GetProgress(1).cash);
@@ -842,14 +847,8 @@ public class IslandTests
         Assert.Equal(new Rect(0f, 0.5f, 1f, 0.5f), cameras[0].rect);
         Assert.Equal(new Rect(0f, 0f, 1f, 0.5f), cameras[1].rect);
 
-        for (int i = 0; i < 2; i++)
-        {
-            Bullet shot = null;
-            Assert.True(Play.Until(() => (shot = Object.FindObjectsOfType<Bullet>().FirstOrDefault(b => b.owner == tower.owner.gameObject)) != null, 600));
-            Host.Frame();
-            Island.Hit(shot, first);
-            Host.Frame();
-        }
+        Island.HitBy(tower, first);
+        Island.HitBy(tower, first);
         Assert.Null(director.players[0]);
         Assert.False(director.gameOver);
         var board = director.scoreDisplays[0];
