@@ -512,6 +512,33 @@ public class IslandTests
     }
 
 
+    // The levels bought in the aerolab come on when the Director spawns the aircraft and its
+    // weapons.
+    [Fact]
+    public void BoughtUpgradesApplyAtLaunch() { Isolated.Run(BoughtUpgradesBody, Isolated.NewFolder()); }
+
+    static void BoughtUpgradesBody(string folder)
+    {
+        var settings = Island.Settings(folder);
+        var aeroUpgrader = settings.startingAeros[0].AddComponent<AeroUpgrader>();
+        aeroUpgrader.upgradePrefabKey = "aero_hawk";
+        aeroUpgrader.upgradeCosts = new List<int> { 200 };
+        aeroUpgrader.aeroUpgradeStats = new List<AeroData> { new AeroData { hitPoints = 50 } };
+        var gun = settings.defaultLoadout.slotPrefabs[0];
+        var gunUpgrader = gun.AddComponent<WeaponUpgrader>();
+        gunUpgrader.upgradeStats = new List<WeaponData> { new WeaponData { maxClipSize = 5 } };
+        gunUpgrader.upgradeCosts = new List<int> { 100 };
+        GameSettings.GetProgress(1).upgrades["aero_hawk"] = 2;
+        GameSettings.GetProgress(1).upgrades["weapon_gun"] = 2;
+
+        var director = Island.Load();
+        Host.Frames(2);
+        var fighter = director.players[0];
+        Assert.Equal(150, fighter.GetComponent<Destroyable>().hitPoints);
+        Assert.Equal(gun.GetComponent<Weapon>().maxClipSize + 5, fighter.transform.Find("primary/mount").GetChild(0).GetComponent<Weapon>().maxClipSize);
+        Island.NoExceptions();
+    }
+
     // Job 2: the gun fires the active group, two hits kill the enemy through its Destroyable, and
     // the kill pays cash, tech points and an aeropedia entry; its threat calls in reinforcements.
     [Fact]
