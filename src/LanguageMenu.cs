@@ -70,6 +70,7 @@ public class LanguageMenu : MonoBehaviour
         string languageCode = codes[buttonEvent.buttonNumber];
         Debug.Log("Language menu selection: " + languageCode);
         GameSettings.options.SetLanguage(languageCode);
+        GameSettings.options.Save();
 
         StartCoroutine(doLoad());
     }

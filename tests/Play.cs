@@ -14,16 +14,17 @@ public static class Play
     public static string Save(string folder, string file) { return Path.Combine(folder, "Persistent", "Save", file); }
 
     // A save file's text, or null when there is none. A write in progress moves the old file aside
-    // for a moment, so a missing file is looked for again briefly.
+    // to ".trash" for a moment, so the file is looked for again while that is there.
     public static string Read(string folder, string file)
     {
-        for (int i = 0; ; i++)
+        string path = Save(folder, file);
+        for (int i = 0; i < 50; i++)
         {
             try
             {
-                return File.ReadAllText(Save(folder, file));
+                return File.ReadAllText(path);
             }
-            catch (IOException) when (i < 50)
+            catch (IOException) when (File.Exists(path) || File.Exists(path + ".trash"))
             {
                 System.Threading.Thread.Sleep(2);
             }
@@ -32,6 +33,7 @@ public static class Play
                 return null;
             }
         }
+        return null;
     }
 
     // Boots on the folder until the game is initialized and has asked for its first menu scene;

@@ -247,6 +247,7 @@ public class SaveOptionsTests
         Press("UISubmit");
         Assert.Equal(Text(buttons[1].gameObject), Localization.Get("language_name"));
         Assert.Equal(Localization.currentLanguage, GameSettings.options.language);
+        Assert.True(Play.Saved(folder, "GameOptions.sav", "\"language\":\"" + Localization.currentLanguage + "\""));
         Assert.True(Play.Until(() => Host.ActiveScene == "loading"));
 
         // Options: Cancel keeps the language, Submit takes the next one and restarts the scene.
