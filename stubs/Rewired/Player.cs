@@ -56,7 +56,6 @@ namespace Rewired
         public float GetAxis(string actionName) { return Value(actionName); }
         public Vector2 GetAxis2D(string xAction, string yAction) { return new Vector2(GetAxis(xAction), GetAxis(yAction)); }
         public bool GetButton(string actionName) { return Value(actionName) > 0f; }
-        public bool GetNegativeButton(string actionName) { return Value(actionName) < 0f; }
         public bool GetButtonDown(string actionName) { var s = Get(actionName); return s.pressedSign > 0f || s.value > 0f && s.previous <= 0f; }
         public bool GetNegativeButtonDown(string actionName) { var s = Get(actionName); return s.pressedSign < 0f || s.value < 0f && s.previous >= 0f; }
         public bool GetButtonUp(string actionName) { var s = Get(actionName); return s.value <= 0f && s.previous > 0f; }

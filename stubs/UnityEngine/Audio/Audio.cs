@@ -8,17 +8,11 @@ namespace UnityEngine
 {
     public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
     public enum AudioType { UNKNOWN = 0, OGGVORBIS = 14, WAV = 20, MPEG = 13 }
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 
     public class AudioClip : Object
     {
         public float length { get; set; } = 1f;
-        public int samples { get { return (int)(length * frequency); } }
-        public int frequency { get; set; } = 44100;
-        public int channels { get; set; } = 2;
         public AudioDataLoadState loadState { get; set; } = AudioDataLoadState.Loaded;
-        public bool LoadAudioData() { loadState = AudioDataLoadState.Loaded; return true; }
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) { return new AudioClip { name = name, length = (float)lengthSamples / frequency, channels = channels, frequency = frequency }; }
     }
 
     public class AudioSource : Behaviour
@@ -30,16 +24,11 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
-        public float dopplerLevel { get; set; } = 1f;
         public int priority { get; set; } = 128;
-        public AudioRolloffMode rolloffMode { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public AudioClip lastOneShot { get; private set; }
 
         public float time
         {
@@ -58,15 +47,13 @@ namespace UnityEngine
         }
 
         public void Play() { startedAt = Time.unscaledTime; paused = false; }
-        public void Play(ulong delay) { Play(); }
         public void PlayDelayed(float delay) { startedAt = Time.unscaledTime + delay; paused = false; }
         public void PlayScheduled(double time) { startedAt = Time.unscaledTime + (float)Math.Max(0.0, time - AudioSettings.dspTime); paused = false; }
-        public void SetScheduledEndTime(double time) { }
         public void Stop() { startedAt = float.NaN; }
         public void Pause() { paused = true; }
         public void UnPause() { paused = false; }
-        public void PlayOneShot(AudioClip clip) { lastOneShot = clip; }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { lastOneShot = clip; }
+        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public class AudioListener : Behaviour
@@ -85,7 +72,6 @@ namespace UnityEngine.Audio
 {
     public class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer { get; internal set; }
     }
 
     public class AudioMixer : Object
@@ -96,7 +82,7 @@ namespace UnityEngine.Audio
         public AudioMixer(params string[] groupNames)
         {
             foreach (var g in groupNames)
-                groups.Add(new AudioMixerGroup { name = g, audioMixer = this });
+                groups.Add(new AudioMixerGroup { name = g });
         }
 
         public bool SetFloat(string name, float value) { values[name] = value; return true; }

@@ -12,7 +12,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator routine;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingOn;
         internal float resumeAt;
@@ -84,7 +83,7 @@ namespace UnityEngine
         {
             if (routine == null)
                 return null;
-            var co = new Coroutine { owner = owner, routine = routine };
+            var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             if (!owner.gameObject.activeInHierarchy)
             {
@@ -177,18 +176,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void Stop(MonoBehaviour owner, object which)
-        {
-            foreach (var co in running.Where(c => c.owner == owner).ToArray())
-            {
-                bool match = which is Coroutine ? co == which
-                    : which is IEnumerator ? co.routine == which
-                    : which is string s && co.routine.GetType().Name.Contains("<" + s + ">");
-                if (match)
-                    Finish(co);
-            }
-        }
-
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (var co in running.Where(c => ReferenceEquals(c.owner, owner)).ToArray())
@@ -217,11 +204,6 @@ namespace UnityEngine
         internal static void Cancel(MonoBehaviour owner, string method)
         {
             entries.RemoveAll(e => ReferenceEquals(e.owner, owner) && (method == null || e.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return entries.Any(e => e.owner == owner && (method == null || e.method == method));
         }
 
         internal static void Run()

@@ -104,14 +104,5 @@ namespace UnityEngine
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("BroadcastMessage " + name + " has no receiver!");
         }
-
-        internal static void Upwards(GameObject go, string name, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            for (Transform t = go.transform; t != null; t = t.parentTransform)
-                received |= SendTo(t.gameObject, name, value, true);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessageUpwards " + name + " has no receiver!");
-        }
     }
 }

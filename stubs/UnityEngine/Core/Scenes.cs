@@ -16,7 +16,6 @@ namespace UnityEngine.SceneManagement
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
         public bool isLoaded { get { return name != null; } }
-        public bool IsValid() { return name != null; }
     }
 
     public static class SceneManager
@@ -26,7 +25,6 @@ namespace UnityEngine.SceneManagement
         internal static readonly List<string> buildScenes = new List<string>();
         internal static Action<string, LoadSceneMode> onLoaded;
 
-        public static int sceneCountInBuildSettings { get { return buildScenes.Count; } }
         public static Scene GetActiveScene() { return active; }
 
         internal static void Reset()

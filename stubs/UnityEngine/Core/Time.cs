@@ -17,11 +17,8 @@ namespace UnityEngine
         public static int frameCount { get; private set; }
         public static float time { get { return Runtime.inFixedUpdate ? fixedTime : scaledTime; } }
         public static float deltaTime { get { return Runtime.inFixedUpdate ? fixedDeltaTime : scaledDelta; } }
-        public static float smoothDeltaTime { get { return scaledDelta; } }
         public static float unscaledTime { get { return realTime; } }
         public static float unscaledDeltaTime { get { return unscaledDelta; } }
-        public static float realtimeSinceStartup { get { return realTime; } }
-        public static float timeSinceLevelLoad { get { return scaledTime - levelLoadTime; } }
         internal static float levelLoadTime;
 
         internal static void Reset()

@@ -8,31 +8,20 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool isStopped { get { return !isPlaying; } }
-        public int particleCount { get; private set; }
         [Obsolete] public float duration { get; set; } = 5f;
         [Obsolete] public bool loop { get; set; } = true;
         [Obsolete] public bool enableEmission { get; set; } = true;
         [Obsolete] public float startSize { get; set; } = 1f;
-        [Obsolete] public float startSpeed { get; set; } = 5f;
-        [Obsolete] public float startLifetime { get; set; } = 5f;
         [Obsolete] public float emissionRate { get; set; } = 10f;
         [Obsolete] public Color startColor { get; set; } = Color.white;
         public void Play() { isPlaying = true; }
-        public void Play(bool withChildren) { isPlaying = true; }
         public void Stop() { isPlaying = false; }
-        public void Stop(bool withChildren) { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
-        public void Clear() { particleCount = 0; }
-        public void Emit(int count) { particleCount += count; }
+        public void Emit(int count) { }
     }
-
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
 
     public class AnimationClip : Object
     {
         public float length { get; set; } = 1f;
-        public WrapMode wrapMode { get; set; }
     }
 
     public class AnimationState
@@ -41,21 +30,16 @@ namespace UnityEngine
         public string name;
         public float length { get { return clip != null ? clip.length : 0f; } }
         public float speed { get; set; } = 1f;
-        public float time { get; set; }
-        public float normalizedTime { get; set; }
-        public WrapMode wrapMode { get; set; }
     }
 
     // Legacy Animation: clips by name; playing lasts the clip's length at its speed.
-    public class Animation : Behaviour, IEnumerable<AnimationState>
+    public class Animation : Behaviour
     {
         readonly List<AnimationState> states = new List<AnimationState>();
         AnimationState playing;
         float playStarted;
 
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
-        public WrapMode wrapMode { get; set; }
 
         public AnimationState this[string name] { get { return State(name); } }
 
@@ -67,7 +51,6 @@ namespace UnityEngine
             return s;
         }
 
-        public void AddClip(AnimationClip clip, string newName) { states.Add(new AnimationState { name = newName, clip = clip }); }
         public AnimationClip GetClip(string name) { return State(name)?.clip; }
 
         public bool isPlaying
@@ -76,12 +59,10 @@ namespace UnityEngine
             {
                 if (playing == null)
                     return false;
-                bool loops = playing.wrapMode == WrapMode.Loop || wrapMode == WrapMode.Loop;
-                return loops || Time.time - playStarted < playing.length / Mathf.Max(0.0001f, Mathf.Abs(playing.speed));
+                return Time.time - playStarted < playing.length / Mathf.Max(0.0001f, Mathf.Abs(playing.speed));
             }
         }
 
-        public bool IsPlaying(string name) { return isPlaying && playing.name == name; }
         public bool Play() { return clip != null && Play(clip.name); }
 
         public bool Play(string name)
@@ -95,18 +76,6 @@ namespace UnityEngine
         }
 
         public void Blend(string name) { Play(name); }
-        public void CrossFade(string name) { Play(name); }
         public void Stop() { playing = null; }
-        public IEnumerator<AnimationState> GetEnumerator() { return states.GetEnumerator(); }
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return states.GetEnumerator(); }
-    }
-
-    public class Animator : Behaviour
-    {
-        public float speed { get; set; } = 1f;
-        public void SetTrigger(string name) { }
-        public void SetBool(string name, bool value) { }
-        public void SetFloat(string name, float value) { }
-        public void Play(string name) { }
     }
 }

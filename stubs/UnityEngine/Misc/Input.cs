@@ -48,7 +48,6 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
-        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
         public static Resolution[] resolutions { get { return new[] { new Resolution { width = 1280, height = 720, refreshRate = 60 }, new Resolution { width = 1920, height = 1080, refreshRate = 60 } }; } }
 
         public static void SetResolution(int width, int height, bool fullscreen)
@@ -91,7 +90,6 @@ namespace UnityEngine
         internal static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "GUI", "P1Only", "P2Only", "NoFlyZone" };
 
         public static int NameToLayer(string layerName) { return names.IndexOf(layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Count ? names[layer] : ""; }
 
         public static int GetMask(params string[] layerNames)
         {

@@ -52,7 +52,6 @@ namespace UnityEngine
         public string[] GetAllAssetNames() { return new string[0]; }
         public Object LoadAsset(string name) { return null; }
         public T LoadAsset<T>(string name) where T : Object { return null; }
-        public Object[] LoadAllAssets() { return new Object[0]; }
         public void Unload(bool unloadAllLoadedObjects) { }
     }
 
@@ -103,17 +102,13 @@ namespace UnityEngine
         float[,] heights = new float[33, 33];
         [Obsolete] public int heightmapWidth { get { return heights.GetLength(1); } }
         [Obsolete] public int heightmapHeight { get { return heights.GetLength(0); } }
-        public int heightmapResolution { get { return heights.GetLength(0); } set { heights = new float[value, value]; } }
         public Vector3 size { get; set; } = new Vector3(1000, 600, 1000);
-        public float[,] GetHeights(int xBase, int yBase, int width, int height) { var r = new float[height, width]; for (int y = 0; y < height; y++) for (int x = 0; x < width; x++) r[y, x] = heights[yBase + y, xBase + x]; return r; }
         public void SetHeights(int xBase, int yBase, float[,] values) { for (int y = 0; y < values.GetLength(0); y++) for (int x = 0; x < values.GetLength(1); x++) heights[yBase + y, xBase + x] = values[y, x]; }
     }
 
     public class Terrain : Behaviour
     {
         public TerrainData terrainData { get; set; }
-        public static Terrain activeTerrain { get { return FindObjectOfType<Terrain>(); } }
-        public float SampleHeight(Vector3 worldPosition) { return 0f; }
     }
 }
 
@@ -140,7 +135,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
-        public bool isHttpError { get { return false; } }
         public bool isDone { get; private set; }
 
         public static UnityWebRequest Get(string url) { return new UnityWebRequest(url); }
@@ -182,7 +176,6 @@ namespace UnityEngine.AI
     {
         public Vector3 destination { get; set; }
         public float speed { get; set; } = 3.5f;
-        public bool SetDestination(Vector3 target) { destination = target; return false; }
     }
 }
 
