@@ -151,14 +151,13 @@ public class CampaignMenu : MonoBehaviour, ITopLevelMenu {
 			aeropediaButton.interactable = false;
 		}
 
-		// generate mission (if we haven't yet); a new one is saved with the resets below
-		bool resetMission = false;
+		// generate mission (if we haven't yet)
 		if (progress.currentMission == null) {
 			progress.currentMission = GenerateMission();
-			resetMission = true;
 		}
 
 		// determine if we need to reset mission
+		bool resetMission = false;
 		// Every player's reset is checked, not just the first, so one save covers all resets.
 		foreach (var playerProgress in GameSettings.GetAllPlayersProgress()) {
 			if (playerProgress != null && playerProgress.OnResetMission()) {

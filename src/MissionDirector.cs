@@ -2,10 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Runs the mission's steps: the TutorialMissionScripts below this object, one at a time in
-/// hierarchy order, each begun when the one before it completes. The tutorial scene orders them
-/// move, throttle, look, target, focus, shoot, weapon, special, dodge, drones, command, end:
-/// flying first, then picking and tracking the drones that target spawns, shooting, the other
-/// weapons and the dodge, clearing the drones and the command center, and landing last.
+/// hierarchy order, each begun when the one before it completes.
 /// </summary>
 public class MissionDirector : MonoBehaviour
 {

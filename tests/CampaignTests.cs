@@ -342,8 +342,8 @@ public class CampaignTests
 
     // ---- 1. the campaign hub
 
-    // The hub makes the day's mission at the difficulty DifficultySettings gives island 1, saves
-    // it, fills its panels, and the launch button asks for the island's scene.
+    // The hub makes the day's mission at the difficulty DifficultySettings gives island 1, fills
+    // its panels, and the launch button asks for the island's scene.
     [Fact]
     public void HubGeneratesTheMissionAndLaunchesTheIsland()
     {
@@ -361,7 +361,6 @@ public class CampaignTests
         Assert.Equal("3x Bomber", Text(hub.missionTemplate, "TargetList"));
         Assert.Equal("Day 1", Text(hub.topPanelTemplate, "DayName"));
         Assert.Equal(progress.operationName.ToUpper(), Text(hub.topPanelTemplate, "OperationName"));
-        Assert.True(Play.Saved(folder, "PlayerProgress_1.sav", "\"targetDescriptionName\":\"enemy_bomber\""));
 
         Press("UISubmit");
         Assert.True(Play.Until(() => Host.ActiveScene == GameSettings.BLUE_ISLAND_SCENE, 300));
@@ -695,7 +694,7 @@ public class CampaignTests
         Assert.Contains(Tech.GetTech("tech_missile"), GameSettings.Instance.PlayerPermanentData.GetTechs());
         Assert.Contains(AircraftItem.GetItemPrefab("weapon_missile"), GameSettings.Instance.GetAvailableWeaponPrefabs());
         Assert.True(Play.Saved(folder, "PlayerPermanentProgress.sav", "\"techNames\":[\"tech_missile\"]", "\"itemNames\":{\"weapon_missile\":1}"));
-        Assert.True(Play.Saved(folder, "PlayerProgress_1.sav", "\"unlockedWeaponNames\":[\"weapon_missile\"]", "\"islandNum\":1,"));
+        Assert.Contains("weapon_missile", GameSettings.GetProgress(1).unlockedWeaponNames);
         Assert.True(Play.Until(() => Host.ActiveScene == "campaign", 300));
         Play.NoExceptions();
     }

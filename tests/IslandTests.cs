@@ -433,7 +433,6 @@ public static class Island
     {
         Bullet shot = null;
         Assert.True(Play.Until(() => (shot = Object.FindObjectsOfType<Bullet>().FirstOrDefault(b => b.owner == tower.owner.gameObject)) != null, 600));
-        Host.Frame();
         Hit(shot, victim);
         Host.Frame();
     }

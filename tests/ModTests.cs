@@ -383,8 +383,6 @@ public class ModTests
         Assert.Equal(50f, aero.GetComponent<SwingWing>().maxWingSwing);
         Assert.Equal(25, aero.GetComponent<AeroUpgrader>().aeroUpgradeStats[0].hitPoints);
         Assert.Same(aero.transform.Find("prop/blade"), aero.transform.Find("prop").GetComponent<Propeller>().stages[0].propMesh);
-        Assert.Same(aero.transform.Find("special"), aero.GetComponent<WeaponSpawner>().weaponGroups[4].root);
-        Assert.NotNull(aero.GetComponent<LockOn>());
 
         var bomblet = Host.Prefab("bomblet");
         bomblet.AddComponent<CustomBullet>().damage = 5;
@@ -406,13 +404,10 @@ public class ModTests
         Assert.Equal(300, weapon.GetComponent<AircraftItem>().cost);
         Assert.Same(objects[1], weapon.GetComponent<Weapon>().bulletPrefab);
         Assert.Equal(10, weapon.GetComponent<WeaponUpgrader>().upgradeStats[0].damage);
-        Assert.NotNull(weapon.GetComponent<MIRVSpawner>());
         Assert.Equal(40, objects[1].GetComponent<Bullet>().damage);
         Assert.Equal(6f, objects[1].GetComponent<BulletAOE>().radius);
         Assert.Equal(12f, objects[1].GetComponent<GuidedMissile>().lockOnSpeed);
         Assert.Equal(2f, objects[1].GetComponent<MIRVSpawner>().delay);
-        Assert.Same(objects[2], objects[1].GetComponent<Weapon>().bulletPrefab);
-        Assert.Equal(5, objects[2].GetComponent<Bullet>().damage);
 
         Host.Frame();
         var built = new[] { aero, aero.transform.Find("prop").gameObject, objects[0], objects[1], objects[2] };

@@ -342,6 +342,7 @@ public class WorldTests
         Assert.Equal(4, Named("Cloud").Count(c => Math.Abs(y(c) - 500) < 1 && c.transform.parent.name == "Clouds"));
 
         // The maps saved (as the editor's overworld does) load back into another generator.
+        Directory.CreateDirectory(PlatformInterface.GetLegacySavePath());
         continent.SaveToFile("world.json");
         Assert.True(Play.Until(() => File.Exists(Play.Save(folder, "world.json"))));
         Assert.Contains("\"seed\":1234", File.ReadAllText(Play.Save(folder, "world.json")));

@@ -191,7 +191,6 @@ namespace SerializedData {
         public static void SaveTextureToFile(Texture2D tex, string saveAs){
           byte[] bytes  = tex.EncodeToPNG();
           // Writes under the legacy save path; FileMode.Create overwrites any existing image.
-          Directory.CreateDirectory(PlatformInterface.GetLegacySavePath());
           FileStream fs = File.Open(PlatformInterface.GetLegacySavePath()+saveAs, FileMode.Create);
           fs.Write(bytes, 0, bytes.Length);
           fs.Close();
