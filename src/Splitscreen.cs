@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Splits the screen between the players' flight cameras: player 1 gets the top half and player 2
+/// Splits the screen between the players' flight cameras: with the vertical split option player 1
+/// gets the left half and player 2 the right half, otherwise player 1 gets the top half and player 2
 /// the bottom half. The Director enables it when more than one player plays.
 /// </summary>
 public class Splitscreen : MonoBehaviour
@@ -11,7 +12,7 @@ public class Splitscreen : MonoBehaviour
         FlightController[] controls = GetComponent<Director>().playerControls;
         for (int i = 0; i < controls.Length; i++)
         {
-            Rect half = new Rect(0f, 0.5f - i * 0.5f, 1f, 0.5f);
+            Rect half = GameSettings.options.verticalSplit ? new Rect(i * 0.5f, 0f, 0.5f, 1f) : new Rect(0f, 0.5f - i * 0.5f, 1f, 0.5f);
             // The far camera under the world camera takes the same half.
             foreach (Camera cam in controls[i].flightCamera.GetComponentsInChildren<Camera>(true))
             {

@@ -849,9 +849,10 @@ public class IslandTests
         Island.NoExceptions();
     }
 
-    // Job 5 in co-op: the two players split the screen; when one is shot down the other plays on
-    // and the fallen one comes back by the island's respawn rule: paying from the shared cash,
-    // after the other player's kills, or after a countdown.
+    // Job 5 in co-op: the two players split the screen, side by side with the vertical split
+    // option and stacked without it; when one is shot down the other plays on and the fallen one
+    // comes back by the island's respawn rule: paying from the shared cash, after the other
+    // player's kills, or after a countdown.
     [Theory]
     [InlineData("Pay")]
     [InlineData("Kills")]
@@ -864,14 +865,16 @@ public class IslandTests
         var rule = (RespawnRules)Enum.Parse(typeof(RespawnRules), argument.Split('|')[1]);
         settings.features.coopRespawnRules = rule;
         GameSettings.gameMode = GameMode.Coop_Splitscreen;
+        bool vertical = rule != RespawnRules.Countdown;
+        GameSettings.options.verticalSplit = vertical;
         Weapon tower = null;
         Host.SceneLoaded += (scene, mode) => tower = Island.Tower(new Vector3(200f, 0f, 900f));
         var director = Island.Load(2);
         var first = Island.Launched(director);
         Island.Launched(director, 1);
         Camera[] cameras = director.playerControls.Select(c => c.flightCamera.WorldCamera).ToArray();
-        Assert.Equal(new Rect(0f, 0.5f, 1f, 0.5f), cameras[0].rect);
-        Assert.Equal(new Rect(0f, 0f, 1f, 0.5f), cameras[1].rect);
+        Assert.Equal(vertical ? new Rect(0f, 0f, 0.5f, 1f) : new Rect(0f, 0.5f, 1f, 0.5f), cameras[0].rect);
+        Assert.Equal(vertical ? new Rect(0.5f, 0f, 0.5f, 1f) : new Rect(0f, 0f, 1f, 0.5f), cameras[1].rect);
 
         Island.HitBy(tower, first);
         Island.HitBy(tower, first);
