@@ -656,6 +656,31 @@ public class IslandTests
         Island.NoExceptions();
     }
 
+    // A laser shot fired through the weapons controller shows its beam along the fighter's aim for
+    // its duration and is gone after.
+    [Fact]
+    public void LaserBeam() { Isolated.Run(LaserBeamBody, Isolated.NewFolder()); }
+
+    static void LaserBeamBody(string folder)
+    {
+        var settings = Island.Settings(folder);
+        var beam = Island.Bullet("bullet_laser", 30, 1000f);
+        beam.AddComponent<LaserBullet>().duration = 0.5f;
+        Host.Child(beam, "beam").AddComponent<LineRenderer>();
+        settings.defaultLoadout.slotPrefabs[0] = Island.Weapon("weapon_laser", "Laser", beam, true);
+
+        var director = Island.Load();
+        var fighter = Island.Launched(director);
+        var shot = Island.Fire();
+        Assert.NotNull(shot.GetComponentInChildren<LineRenderer>());
+        Assert.Same(fighter.transform, shot.transform.parent);
+        Host.Seconds(0.25f);
+        Assert.False(shot == null);
+        Host.Seconds(0.25f);
+        Assert.True(shot == null);
+        Island.NoExceptions();
+    }
+
     // Damage rules: a part standing in for its owner passes hits on; an object with subsections
     // takes no plain hits and dies with its last subsection, crediting that shot; a player's kill
     // of its own side pays nothing; ramming hurts both aircraft.

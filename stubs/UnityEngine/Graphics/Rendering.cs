@@ -237,8 +237,7 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        Vector3[] points = new Vector3[0];
-        public int positionCount { get { return points.Length; } set { Array.Resize(ref points, value); } }
+        Vector3[] points = new Vector3[2];
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public void SetPosition(int index, Vector3 position) { points[index] = position; }
