@@ -104,14 +104,18 @@ public class Jukebox : MonoBehaviour {
 
             // start playing our flight music
             audioSources[0].Stop();
-            // Flight starts audible and combat plays silent is not the case: combat stays stopped
-            // until a transition schedules it.
+            // Flight starts audible; on a cross-fade track combat plays silent beside it, so the
+            // cross-fade only raises its volume. With transition clips combat stays stopped until a
+            // transition schedules it.
             audioSources[0].volume = 1f;
             audioSources[0].Play();
 
             // stop and silence our combat music
             audioSources[1].Stop();
             audioSources[1].volume = 0f;
+            if (!dynamicMusic.playTransitionClips) {
+                audioSources[1].Play();
+            }
 
             // stop our transition music
             audioSources[2].Stop();

@@ -129,4 +129,30 @@ public class MusicTests
         Assert.Equal(-10f, MusicDb(settings), 3);
         Play.NoExceptions();
     }
+
+    // A cross-fade track (no transition clips): when danger begins the combat track is heard
+    // rising while the flight track fades out.
+    [Fact]
+    public void CrossFadeTrackPlaysCombatOnDanger() { Isolated.Run(CrossFade, Isolated.NewFolder()); }
+
+    static void CrossFade(string folder)
+    {
+        var settings = Play.Booted(folder);
+        Host.SceneLoaded += (scene, mode) => { if (scene == "gym_music") GymMusicScene(settings); };
+        GameLevel.LoadLevel("gym_music");
+        Assert.True(Play.Until(() => Jukebox.Instance != null && Jukebox.Instance.isPlayingGameMusic));
+        var sources = Jukebox.Instance.GetComponents<AudioSource>();
+        Object.FindObjectOfType<MusicGym>().dynamicMusics[1].playTransitionClips = false;
+        Host.ClickGUI("track_b");
+        Host.Frame();
+        Host.ClickGUI("Transition NOW");
+        Assert.True(Play.Until(() => sources[0].volume < 0.9f, 900));
+        float combat = sources[1].volume, flight = sources[0].volume;
+        Host.Seconds(0.5f);
+        Assert.True(sources[1].isPlaying);
+        Assert.True(sources[1].volume > combat && sources[0].volume < flight);
+        Assert.True(Play.Until(() => sources[0].volume <= 0f, 300));
+        Assert.True(sources[1].isPlaying);
+        Play.NoExceptions();
+    }
 }
