@@ -76,9 +76,9 @@ public class PlayerProgress : BaseData
     private static string GetFilenameForPlayer(GameMode mode, int playerNumber)
     {
         string modeSuffix = string.Empty;
-        // Default mode and modes without unique progress share one file; for example player 1 in
-        // Default saves to PlayerProgress_1.sav.
-        if (mode != GameMode.Default && GameSettings.uniqueProgressGameModes.Contains(mode))
+        // Default mode and modes without unique progress share one file, as every mode does when
+        // uniqueProgressPerGameMode is off; for example player 1 in Default saves to PlayerProgress_1.sav.
+        if (mode != GameMode.Default && GameSettings.uniqueProgressGameModes.Contains(mode) && GameSettings.Instance.features.uniqueProgressPerGameMode)
         {
             modeSuffix = mode.ToString() + "_";
         }
@@ -102,7 +102,8 @@ public class PlayerProgress : BaseData
 
     public bool Save(int playerNumber = 1)
     {
-        // Uses the current global mode, so saving after a mode change writes a different file.
+        // Uses the current global mode, so with per-mode progress on, saving after a mode change
+        // writes a different file.
         GameMode mode = GameSettings.gameMode;
         return SaveToFile(GetFilenameForPlayer(mode, playerNumber));
     }

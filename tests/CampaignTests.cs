@@ -121,7 +121,6 @@ public class CampaignTests
         settings.defaultLoadout.slotPrefabs[0] = gun;
         settings.missionTargetDescriptions = new List<EnemyDescription> { enemy };
         settings.features.warpEnabled = true;
-        settings.features.uniqueProgressPerGameMode = true;
         settings.guiAudioPrefab = Host.Prefab("GUIAudio");
         settings.guiAudioPrefab.AddComponent<GUIAudio>().sounds = new AudioClip[Enum.GetValues(typeof(GUIAudioKey)).Length];
     }
@@ -407,11 +406,14 @@ public class CampaignTests
 
     // With island 5 reached before, the warp menu replaces the hub at the start of an endless
     // run; warping to day 5 takes 4 of the 10 tech points, brings 500 in cash, saves, and the
-    // campaign scene comes back on day 5 with the cash to spend.
+    // campaign scene comes back on day 5 with the cash to spend. With progress shared by every
+    // mode, the run is saved to the shared file and is back at the next start.
     [Fact]
     public void WarpMovesTheRunToALaterIsland()
     {
-        Isolated.Run(Warp, Isolated.NewFolder());
+        string folder = Isolated.NewFolder();
+        Isolated.Run(Warp, folder);
+        Isolated.Run(EndlessComesBack, folder);
     }
 
     static void Warp(string folder)
@@ -435,8 +437,17 @@ public class CampaignTests
         Assert.Equal("500", Text(hub.topPanelTemplate, "scrap"));
         Assert.Equal("6", Text(hub.topPanelTemplate, "tech"));
         Assert.Equal("11x Bomber", Text(hub.missionTemplate, "TargetList"));
-        Assert.True(Play.Saved(folder, "PlayerProgress_Endless_1.sav", "\"islandNum\":5,", "\"hasWarped\":true"));
+        Assert.True(Play.Saved(folder, "PlayerProgress_1.sav", "\"islandNum\":5,", "\"hasWarped\":true"));
         Assert.True(Play.Saved(folder, "PlayerPermanentProgress.sav", "\"techPoints\":6,", "\"cash\":500,"));
+        Play.NoExceptions();
+    }
+
+    static void EndlessComesBack(string folder)
+    {
+        Booted(folder, GameMode.Endless);
+        var hub = EnterCampaign();
+        Assert.Equal("Endless day 5", Text(hub.topPanelTemplate, "DayName"));
+        Assert.Equal("500", Text(hub.topPanelTemplate, "scrap"));
         Play.NoExceptions();
     }
 

@@ -261,14 +261,13 @@ public class TitleTests
         Play.NoExceptions();
     }
 
-    // A save file, once the save thread has written it with the text.
     static bool KeyboardOn(int player)
     {
         return ReInput.players.GetPlayer(player).controllers.maps.GetMaps(ControllerType.Keyboard, 0).All(m => m.enabled);
     }
 
     // Each mode name the buttons pass: mode, player count, player 2 and the keyboard, the progress
-    // of modes that keep their own, and the scene asked for. Free flight goes through the mod
+    // saved to the file every mode shares, and the scene asked for. Free flight goes through the mod
     // reload (below). Split screen is refused without a gamepad, an unknown name always.
     [Fact]
     public void EachModeSetsUpAndLoadsItsScene() { Isolated.Run(EachMode, Isolated.NewFolder()); }
@@ -289,10 +288,10 @@ public class TitleTests
         {
             ("Tutorial", "island_tutorial", 1, null),
             ("Single_Player", "island_tutorial", 1, null),
-            ("Coop_Splitscreen", "campaign", 2, "PlayerProgress_Coop_Splitscreen_1.sav"),
+            ("Coop_Splitscreen", "campaign", 2, "PlayerProgress_1.sav"),
             ("Default", "campaign", 1, "PlayerProgress_1.sav"),
             ("PvP_Splitscreen", "island_pvp", 2, null),
-            ("Endless", "campaign", 1, "PlayerProgress_Endless_1.sav"),
+            ("Endless", "campaign", 1, "PlayerProgress_1.sav"),
             ("CustomMission", "campaign", 1, null),
             ("Single_Player", "campaign", 1, null),
         };
