@@ -78,6 +78,8 @@ public class SiteRenderer : MonoBehaviour
     private List<SpawnDefinition> spawnQueue = new List<SpawnDefinition>();
     private EnemyDescription commandDescription;
     private bool isInitialized;
+    private SiteData site;
+    private HashSet<string> flags = new HashSet<string>();
 
     /// <summary>
     /// Render sets isInitialized, so a site already rendered from SiteData is not generated again
@@ -535,10 +537,11 @@ public class SiteRenderer : MonoBehaviour
 		// scale heights by it.
 		overworld.maxElevation = data.maxElevation;
 
+        site = data;
         for (int i = 0; i < data.spawns.Count; i++)
         {
             SpawnData spawnData = data.spawns[i];
-            // Spawns that wait on flags are skipped here and are not created by this method.
+            // Spawns that wait on flags are skipped here; SetFlag spawns them once all are set.
             if (spawnData.spawnWhenFlagsSet == null || spawnData.spawnWhenFlagsSet.Length == 0)
             {
                 // This spawn will always happen
@@ -589,6 +592,26 @@ public class SiteRenderer : MonoBehaviour
                 spots.RemoveAt(Random.Range(0, spots.Count));
             }
             SpawnAtSpots(spots, treePrefabs, true);
+        }
+    }
+
+    /// <summary>
+    /// Keeps a custom-mission flag for this site and spawns each waiting spawn whose last flag
+    /// this is. A flag set again spawns nothing.
+    /// </summary>
+    public void SetFlag(string flag)
+    {
+        if (!flags.Add(flag))
+        {
+            return;
+        }
+
+        foreach (SpawnData spawnData in site.spawns)
+        {
+            if (spawnData.spawnWhenFlagsSet != null && spawnData.spawnWhenFlagsSet.Contains(flag) && spawnData.spawnWhenFlagsSet.All(flags.Contains))
+            {
+                Spawn(site, spawnData);
+            }
         }
     }
 

@@ -476,6 +476,42 @@ public class WorldTests
         Assert.NotEmpty(Named("Palm"));
     }
 
+    // In a custom mission, the keep destroyed sets its flag and the spawn waiting on that flag
+    // appears where the mission places it.
+    [Fact]
+    public void CustomMissionFlagSpawnsWhatWaitsOnIt()
+    {
+        Isolated.Run(BreachWall, Isolated.NewFolder());
+    }
+
+    static void BreachWall(string folder)
+    {
+        ModMission(folder, "siege.mission.json", @"{""name"":""Siege"",""site"":{""playerStartPosition"":[0,0,0],""maxElevation"":10,""spawns"":[
+            {""position"":[4,0,4],""rotation"":[0,0,0],""spawnType"":""ModPrefab"",""resourceName"":""Keep"",""team"":2,""setFlagWhenDestroyed"":""wall_down""},
+            {""position"":[8,0,6],""rotation"":[0,0,0],""spawnType"":""ModPrefab"",""resourceName"":""Keep"",""team"":2,""spawnWhenFlagsSet"":[""wall_down""]}]}}");
+        Play.Booted(folder);
+        var keep = Prefab("Keep", typeof(Destroyable));
+        keep.GetComponent<Destroyable>().dontUseTeamMaterial = true;
+        Resources(("ModPrefabs/Keep", keep));
+        GameSettings.Instance.TryLoadMods();
+        Title().SetupGameMode("CustomMission");
+        // As the custom mission menu sets it.
+        GameSettings.Instance.customMission = GameSettings.Instance.modMissions.Single(m => m.name == "Siege");
+        Host.SceneLoaded += (scene, mode) =>
+        {
+            if (scene == "island_custommission")
+                Environment(Island((generator, s) => generator.terrainTex = generator.tempTex = generator.moistTex = new Texture2D(24, 24)), BuiltInEnvironment("Blue", Color.blue));
+        };
+        GameLevel.LoadLevel("island_custommission");
+        Assert.True(Play.Until(() => Host.ActiveScene == "island_custommission", 200));
+        Host.Frames(10);
+
+        Named("Keep").Single().SendMessage("OnDamage", new DamageEvent { damage = 100, team = 1 });
+        Host.Frame();
+        Play.NoExceptions();
+        Assert.Equal(Overworld.HexToWorldPosition(new Vector3(8, 0, 6), new Vector2(15, 15)), Named("Keep").Single().transform.position);
+    }
+
     // A custom mission's environment comes from the mission alone: one naming a built-in
     // environment gets that one, one naming none keeps the island's own, even when another was
     // chosen in the environment menu.
