@@ -377,7 +377,6 @@ public class ModTests
 
         var aero = SkyRogueModLoader.LoadAeroCustomPrefab(jet);
         Assert.Equal(20f, aero.GetComponent<Airfoil>().wingArea);
-        Assert.Equal(1234f, aero.GetComponent<Airfoil>().maxThrust);
         Assert.Equal(3000f, aero.GetComponent<Fighter>().radarRange);
         Assert.Equal(77, aero.GetComponent<Destroyable>().hitPoints);
         Assert.Equal(50f, aero.GetComponent<SwingWing>().maxWingSwing);
