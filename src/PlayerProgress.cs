@@ -77,7 +77,8 @@ public class PlayerProgress : BaseData
     {
         string modeSuffix = string.Empty;
         // Default mode and modes without unique progress share one file, as every mode does when
-        // uniqueProgressPerGameMode is off; for example player 1 in Default saves to PlayerProgress_1.sav.
+        // uniqueProgressPerGameMode is off; for example player 1 in Default saves to
+        // PlayerProgress_1.sav.
         if (mode != GameMode.Default && GameSettings.uniqueProgressGameModes.Contains(mode) && GameSettings.Instance.features.uniqueProgressPerGameMode)
         {
             modeSuffix = mode.ToString() + "_";
