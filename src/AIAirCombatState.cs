@@ -118,6 +118,7 @@ public class AIAirCombatState : AIState
          {
             fighter.currentWeaponInfo.weaponGroupRoot.BroadcastMessage("Fire");
             lastFireTime = Time.time;
+            firedBullets++;
          }
       }
 
