@@ -424,7 +424,7 @@ public class Airfoil : MonoBehaviour
     void EaseBackThrottle(float deltaTime)
     {
         //easebacktothrottle
-        if (throttleDiff == 0 && !thrusting)
+        if (throttleDiff == 0 && !thrusting && _throttle >= 0.5f)
         {
             throttle = Mathf.Lerp(throttle, 1f, deltaTime * throttleChangeSpeed * 2f);
             if (!thrusting && Mathf.Abs(throttle - 1f) < 0.01f)
@@ -520,7 +520,7 @@ public class Airfoil : MonoBehaviour
             airbrake.gameObject.SetActive(true);
             // Throttle 0.5 gives -40° on the hinge (fully open), and throttle near 1 gives close
             // to 0°.
-            float airbrakeRange = _throttle * 2f - 1f;
+            float airbrakeRange = (1f - _throttle) * 2f;
             airbrakeHinge.localRotation = Quaternion.Euler(airbrakeRange * -40f, 0, 0);
         }
         else
