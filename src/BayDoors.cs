@@ -13,7 +13,7 @@ public class BayDoors : MonoBehaviour
     /// left door moving toward 360 - limit.
     /// </summary>
     public bool isOpened { get { return leftDoor.rotation.eulerAngles.z <= 360 - limit && rightDoor.rotation.eulerAngles.z >= limit; } }
-    public bool isClosed { get { return leftDoor.rotation.eulerAngles.z >= 0 && rightDoor.rotation.eulerAngles.z <= 359; } }
+    public bool isClosed { get { return Mathf.DeltaAngle(0f, leftDoor.rotation.eulerAngles.z) >= 0 && Mathf.DeltaAngle(0f, rightDoor.rotation.eulerAngles.z) <= 0; } }
 
     void Update()
     {
