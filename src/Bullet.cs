@@ -166,8 +166,9 @@ public class Bullet : MonoBehaviour
                     rigidbody.AddForce(transform.right * clusterMultiplier * (1.0f / ignitionDelay) * (UnityEngine.Random.value - 0.5f));
                     if( releaseSound != null )
                         GetComponent<AudioSource>().PlayOneShot(releaseSound);
-                    // Needs a TrailRenderer child; the trail is hidden until Ignition turns it on.
-                    trailRoot.gameObject.SetActive(false);
+                    // A TrailRenderer child, if any, is hidden until Ignition turns it on.
+                    if (trailRoot != null)
+                        trailRoot.gameObject.SetActive(false);
                     Invoke("Ignition", ignitionDelay);
                 }
             }
