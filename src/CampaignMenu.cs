@@ -413,6 +413,9 @@ public class CampaignMenu : MonoBehaviour, ITopLevelMenu {
 	}
 
 	public void Cancel() {
+		if (activeMenu == null) {
+			return;
+		}
 		if (quitPrompt.gameObject.activeSelf) {
 			quitPrompt.gameObject.SetActive(false);
 			// Cancelling a prompt brings back whichever of the hub or warp menu was active before
