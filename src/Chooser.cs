@@ -368,7 +368,7 @@ public class Chooser : MonoBehaviour
                 // resting position, even if the last one was cut short.
                 pivot.transform.localPosition = lastDestination;
                 lastDestination = newPos;
-                pivot.DOLocalMove(newPos * transform.localScale.x, 1.0f);
+                pivot.DOLocalMove(newPos, 1.0f);
             }
             currentVisualObject.gameObject.SetActive(true);
 
@@ -427,13 +427,15 @@ public class Chooser : MonoBehaviour
                 if (weapon != null)
                 {
                     label_weaponStats.text = weapon.GetStats(-1);
-                    // This appends to label_loadoutStats, so that label must also be set whenever
-                    // label_weaponStats is.
-                    label_loadoutStats.text += "\n" + weapon.GetGuidanceStats();
+                    // Guidance stats go to their own label when it is assigned, else they are
+                    // appended to label_loadoutStats.
+                    if (label_guidanceStats != null) label_guidanceStats.text = weapon.GetGuidanceStats();
+                    else if (label_loadoutStats != null) label_loadoutStats.text += "\n" + weapon.GetGuidanceStats();
                 }
                 else
                 {
                     label_weaponStats.text = string.Empty;
+                    if (label_guidanceStats != null) label_guidanceStats.text = string.Empty;
                 }
             }
         }
