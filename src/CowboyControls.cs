@@ -116,7 +116,7 @@ public class CowboyControls : MonoBehaviour {
 			secondaryChargeEffect.GetComponent<AudioSource>().Play();
 			secondaryChargeReady = false;
 		}
-		if(controller.input.GetButton("Special")){
+		if(controller.input.GetButton("Special") && secondaryChargeEffect != null){
 			// Charging runs up to charge time plus fire window, for example 1 + 0.5 = 1.5s.
 			// Holding longer fizzles the shot.
 			var maxCharge = secondaryChargeTime + secondaryFireWindow;
@@ -153,11 +153,12 @@ public class CowboyControls : MonoBehaviour {
 			}else if(secondaryChargeAmount > 0){
 				Debug.Log("FIZZLE! too late...");
 				Destroy(secondaryChargeEffect.gameObject);
+				secondaryChargeEffect = null;
 				GetComponent<AudioSource>().PlayOneShot(secondaryChargeFizzle);
 				secondaryChargeAmount = 0;
 				secondaryChargeReady = false;
 			}
-		}else if(controller.input.GetButtonUp("Special")){
+		}else if(controller.input.GetButtonUp("Special") && secondaryChargeEffect != null){
 			if(secondaryChargeReady){
 				Debug.Log("FIRING mah laser");
 				fighter.weaponInfos[1].weaponGroupRoot.BroadcastMessage("Fire");
