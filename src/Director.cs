@@ -1467,7 +1467,8 @@ public class Director : MonoBehaviour {
             // seconds each.
             for (int countPoints = 0; countPoints < pointsToCount; )
             {
-                levelTechPoints += step;
+                int increment = Mathf.Min(step, pointsToCount - countPoints);
+                levelTechPoints += increment;
                 nextLevelPoints = (int)Tech.GetTechPointsForLevel(level + 1);
 
                 step = Mathf.Max(1, nextLevelPoints / 8);
@@ -1515,7 +1516,7 @@ public class Director : MonoBehaviour {
 
                 GUIAudio.Play(GUIAudioKey.TickUp);
                 yield return new WaitForSeconds(0.05f);
-                countPoints += step;
+                countPoints += increment;
             }
 
             // Stores the remainder within the current level, so later calls see points relative to
