@@ -55,7 +55,10 @@ public class DockingArea : MonoBehaviour {
 			
 		PlayerProgress pp = GameSettings.GetProgress(1);
 		// Buys from player one's progress whichever player docks.
-		if (pp.Buy(cost, false)) {
+		if (isLaunching || lander != null) {
+			// Landing would be refused; go through docking to clear the prompt without charging.
+			OnBeginDocking(playerObject);
+		} else if (pp.Buy(cost, false)) {
 			OnBeginDocking(playerObject);
 		} else {			
 			playerObject.BroadcastMessage("OnCantAffordDocking",this);
