@@ -27,6 +27,11 @@ public class DroneSpawner : MonoBehaviour {
 	}
 	
 	void OnActivate() { 
+		enabled = false;
+		if (owner == null) {
+			Destroy(gameObject);
+			return;
+		}
 		Fighter f = AirbaseSpawner.SpawnFighter(droneDescription, transform.position, transform.rotation, bullet.team);
 		// The drone inherits the bullet's velocity, so it does not stop dead in the air.
 		f.GetComponent<Rigidbody>().velocity = GetComponent<Rigidbody>().velocity;

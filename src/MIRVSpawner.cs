@@ -47,6 +47,13 @@ public class MIRVSpawner : MonoBehaviour
             {
                 return;
             }
+            // A bullet whose firer is gone is killed without splitting.
+            if (bullet.owner == null)
+            {
+                enabled = false;
+                SendMessage("OnKill");
+                return;
+            }
             Release();
         }
 
