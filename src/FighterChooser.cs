@@ -171,12 +171,12 @@ public class FighterChooser : Chooser
         iTween.Stop(fighterVisual.gameObject);
         fighterVisual.Translate(fighterVisual.transform.up * -1.5f, Space.World); // This animation should be part of the launch sequence
 
-        // Uses controls.playerNumber, so this path needs controls assigned.
-        PlayerOptions playerSettings = GameSettings.GetSettings(controls.playerNumber);
+        // Uses the chooser's playerNumber, which Awake sets from controls or the menu player.
+        PlayerOptions playerSettings = GameSettings.GetSettings(playerNumber);
         Loadout loadout = playerSettings.GetCurrentLoadout();
 
         // Handles all spawning and stuff
-        Director.Instance.OnLaunchPlayer(controls, loadout, null);
+        Director.Instance.OnLaunchPlayer(controls != null ? controls : Director.Instance.playerControls[playerNumber - 1], loadout, null);
 
         // Hiding the whole menu also runs OnDisable, which hides the instructions.
         transform.parent.gameObject.SetActive(false);
