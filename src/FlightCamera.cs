@@ -687,10 +687,13 @@ public class FlightCamera : MonoBehaviour
 				}
 			}
 			
-			// The enable path does not null-check controls or targettingCone, unlike the disable
-			// path, so both must exist before the GUI is turned on.
-			controls.GetComponent<ReticleRenderer>().enabled = true;
-			targettingCone.gameObject.SetActive(true);
+			// Like the disable path, controls and targettingCone are only touched when present.
+			if (controls != null) {
+				controls.GetComponent<ReticleRenderer>().enabled = true;
+			}
+			if (targettingCone != null) {
+				targettingCone.gameObject.SetActive(true);
+			}
 
 			//Add the new reticle render, which handles the canvas
 			InitReticleCanvas();
