@@ -12,9 +12,9 @@ public class FollowTransform : MonoBehaviour {
 		}
 		Vector3 offs = offset;
 		if (localSpace) {
-			// In local space the offset goes through TransformPoint, which already adds the follow
-			// position, so that position is counted twice below.
-			offs = follow.TransformPoint(offset);
+			// In local space the offset goes through TransformVector, which rotates and scales it
+			// without adding the follow position; that position is added below.
+			offs = follow.TransformVector(offset);
 		}
 		Vector3 pos = follow.position;
 		if (ignoreY) {
