@@ -36,14 +36,14 @@ public class FoxRunAITower : MonoBehaviour {
 			if (p != null) {
 				combatTarget = p.transform;
 			}
-			if (combatTarget != null) {
-				targetDestroyable = combatTarget.GetComponent<Destroyable> ();
-			}
+		}
+		if (combatTarget != null && targetDestroyable == null) {
+			targetDestroyable = combatTarget.GetComponent<Destroyable> ();
 		}
 
-		// targetDestroyable is assigned only when the target is found by name. A combatTarget set
-		// in the inspector leaves it null, and this check would then throw.
-		if (combatTarget != null && targetDestroyable.currentHitPoints > 0) {
+		// targetDestroyable is looked up from whichever combatTarget is set. A target without a
+		// Destroyable component is skipped.
+		if (combatTarget != null && targetDestroyable != null && targetDestroyable.currentHitPoints > 0) {
 			var weapon = currentWeaponDescription.weaponGroupRoot;
 
 			// f-f-fire!
