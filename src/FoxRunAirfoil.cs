@@ -160,7 +160,7 @@ public class FoxRunAirfoil : MonoBehaviour {
 				airbrake.gameObject.SetActive (true);
 				// Maps throttle 0.5–1 to 1–0 in reverse, so the hinge opens to -40 degrees at full
 				// airbrake and closes at cruise.
-				var alpha = _throttle * 2f - 1f;
+				var alpha = (1f - _throttle) * 2f;
 
 				airbrakeHinge.localRotation = Quaternion.Euler (alpha * -40f, 0f, 0f);
 				
@@ -407,7 +407,7 @@ public class FoxRunAirfoil : MonoBehaviour {
 	void EaseBackThrottle (float deltaTime) {
 		// The throttle only eases back toward cruise in frames where Thrust was not called,
 		// because both flags are reset in LateUpdate.
-		if (!thrusting && throttleDiff == 0f) {
+		if (!thrusting && throttleDiff == 0f && _throttle > 0f) {
 			throttle = Mathf.Lerp (throttle, 1f, deltaTime * throttleChangeSpeed * 2f);
 			if (!thrusting && Mathf.Abs (throttle - 1f) < 0.01f) {
 				throttle = 1f;
