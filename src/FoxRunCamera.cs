@@ -501,9 +501,11 @@ public class FoxRunCamera : MonoBehaviour
 				}
 			}
 			
-			controls.GetComponent<ReticleRenderer>().enabled = false;
+			if (controls != null)
+				controls.GetComponent<ReticleRenderer>().enabled = false;
 			
-			targettingCone.gameObject.SetActive (false);
+			if (targettingCone != null)
+				targettingCone.gameObject.SetActive (false);
 			
 			if (reticleCanvas != null)
 				Object.Destroy (reticleCanvas.gameObject);
@@ -516,9 +518,11 @@ public class FoxRunCamera : MonoBehaviour
 				}
 			}
 			
-			controls.GetComponent<ReticleRenderer>().enabled = true;
+			if (controls != null)
+				controls.GetComponent<ReticleRenderer>().enabled = true;
 			
-			targettingCone.gameObject.SetActive (true);
+			if (targettingCone != null)
+				targettingCone.gameObject.SetActive (true);
 			
 			if (reticleCanvas == null) {
 				Debug.Log ("Spawning new GUI canvas");
