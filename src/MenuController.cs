@@ -315,10 +315,11 @@ public class MenuController : MonoBehaviour
             }
         }
 
-        if (menuAction == this.previousAction) {
+        bool gridRowMove = this.gridMenu && (menuAction == MenuAction.Up || menuAction == MenuAction.Down);
+        if (!gridRowMove && menuAction == this.previousAction) {
             this.Previous();
         }
-        else if (menuAction == this.nextAction) {
+        else if (!gridRowMove && menuAction == this.nextAction) {
             this.Next();
         }
         else if (menuAction == MenuAction.Submit) {
@@ -334,8 +335,8 @@ public class MenuController : MonoBehaviour
             this.gameObject.SendMessage("OnGUIAltAction", SendMessageOptions.DontRequireReceiver);
         }
 
-        // With the defaults (next is Down, previous is Up), a grid menu runs both Next/Previous
-        // and Down/Up for a single press.
+        // In a grid menu, Up and Down move by a row only, even when they are also the
+        // next/previous actions.
         if(this.gridMenu) {
             if(menuAction == MenuAction.Up) {
               this.Up(); 
