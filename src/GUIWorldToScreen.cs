@@ -51,7 +51,7 @@ public class GUIWorldToScreen : MonoBehaviour
             screenPos = cam.WorldToViewportPoint(transform.parent.position + offset);
             if (clampToEdge)
             {
-                if (Vector3.Dot(cam.transform.forward, delta) > 0)
+                if (Vector3.Dot(cam.transform.forward, delta) < 0)
                 {
                     if (screenPos.x > screenPos.y)
                     {
