@@ -174,7 +174,10 @@ public class GuidedMissile : MonoBehaviour {
 
         if (guidance == GuidanceMethod.Camera || guidance == GuidanceMethod.CameraMark) {
             //we don't need to predict an enemy's position if we are just lining up for a shot.
-            FlightCamera flightCamera = guidedController.flightCamera;
+            FlightCamera flightCamera = guidedController != null ? guidedController.flightCamera : null;
+            if (flightCamera == null && (guidance == GuidanceMethod.Camera || predictedPosition == Vector3.zero)) {
+                return;
+            }
 
             // CameraMark fixes the aim point once, while it is still zero. Camera re-aims every
             // step. A raycast miss aims 10000 units ahead.
@@ -226,6 +229,10 @@ public class GuidedMissile : MonoBehaviour {
             // After guidanceDelay (0.2 s), SemiActive needs the owner's nose kept within
             // targettingCone of the target.
             if (guidanceTimePassed && guidance == GuidanceMethod.SemiActive) {
+                if (guidedOwner == null) {
+                    OnLostTarget();
+                    return;
+                }
                 //we need to have kept the target in our gun sights.
                 Vector3 directionToGuide = guidedPosition - transform.position;
                 float deviation = Vector3.Angle(guidedOwner.transform.forward, directionToGuide);
