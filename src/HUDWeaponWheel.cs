@@ -110,8 +110,8 @@ public class HUDWeaponWheel : MonoBehaviour
 
 
 
-				// Mouse stick uses a 0.5 threshold; since the lower branches test below 0.5, a
-				// centred stick still selects slot 3 or 4.
+				// Mouse stick uses a 0.5 threshold in each direction; a centred stick keeps the
+				// current slot.
 				if (axis2D.y > 0.5f && axis2D.y > axis2D.x) {
 
 					newActive = 1;
@@ -120,11 +120,11 @@ public class HUDWeaponWheel : MonoBehaviour
 
 					newActive = 2;
 
-				} else if (axis2D.y < 0.5f && axis2D.y < axis2D.x) {
+				} else if (axis2D.y < -0.5f && axis2D.y < axis2D.x) {
 
 					newActive = 3;
 
-				} else if (axis2D.x < 0.5f && axis2D.x < axis2D.y) {
+				} else if (axis2D.x < -0.5f && axis2D.x < axis2D.y) {
 
 					newActive = 4;
 
