@@ -39,7 +39,7 @@ public class InputIcon : MonoBehaviour
         MeshRenderer m = GetComponent<MeshRenderer>();
         if (m != null)
         {
-            m.material.mainTexture = s.texture;
+            m.material.mainTexture = s != null ? s.texture : null;
         }
     }
 }
