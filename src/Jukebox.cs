@@ -230,6 +230,7 @@ public class Jukebox : MonoBehaviour {
 
             if (transitionClip == null) {
                 Debug.LogError("Jukebox: couldn't find good transition clip!");
+                fadeOut = false;
                 yield break;
             }
 
