@@ -69,6 +69,7 @@ public class ListSelector : MonoBehaviour
             if (action == MenuAction.Cancel)
             {
                 currentValueIndex = lastIndex;
+                UpdateGUI();
                 Close();
             }
         }

@@ -102,6 +102,7 @@ public class Selector : MonoBehaviour
             {
                 // Cancel restores the index saved by the last Submit.
                 currentKeyIndex = lastIndex;
+                UpdateGUI();
                 Close();
             }
         }
