@@ -25,6 +25,7 @@ public class LockOn : MonoBehaviour
 	bool insideCone;
 	bool canGuide;
 	float lockOnTime;
+	Transform lockingTarget;
 
 	float lastLazyUpdate;
 	float lazyUpdateRate = 0.5f;
@@ -83,6 +84,7 @@ public class LockOn : MonoBehaviour
 		isLockedOn = false;
 		isLockingOn = false;
 		guidedTarget = null;
+		lockingTarget = null;
 		lockOnTime = 0f;
 		
 		insideCone = false;
@@ -127,6 +129,9 @@ public class LockOn : MonoBehaviour
 		}
 
 		Transform target = targetDestroyable.transform;
+
+		if (isLockingOn && lockingTarget != target)
+			LockOnEnd(lockingTarget);
 		
 		Vector3 toTarget = target.position - transform.position;
 		float distance = toTarget.sqrMagnitude;
@@ -143,6 +148,7 @@ public class LockOn : MonoBehaviour
 				}
 
 				isLockingOn = true;
+				lockingTarget = target;
 
 				bool nowLockedOn;
 
