@@ -9,6 +9,8 @@ public class LookAtVelocity : MonoBehaviour
 	/// </summary>
 	void FixedUpdate()
 	{
-		transform.rotation = Quaternion.LookRotation(GetComponent<Rigidbody>().velocity, Vector3.up);
+		Vector3 velocity = GetComponent<Rigidbody>().velocity;
+		if (velocity != Vector3.zero)
+			transform.rotation = Quaternion.LookRotation(velocity, Vector3.up);
 	}
 }
