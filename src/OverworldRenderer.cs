@@ -79,7 +79,7 @@ public class OverworldRenderer : MonoBehaviour {
 	  if(focus != null) _pos = focus.position;
     // Position is floored to whole units so a redraw is only checked when the focus enters a new
     // cell.
-    var worldPos = overworld.scenery.TransformPoint(_pos);
+    var worldPos = overworld.scenery.InverseTransformPoint(_pos);
     worldPos.x = Mathf.Floor(worldPos.x);
     worldPos.y = 0;
     worldPos.z = Mathf.Floor(worldPos.z);
