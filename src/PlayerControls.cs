@@ -78,7 +78,7 @@ public class PlayerControls : MonoBehaviour
         // shifts down.
         for (int i = 0; i < blipObjects.Count; i++)
         {
-            if (blipObjects[i].GetComponent<CommandCenter>() == null)
+            if (blipObjects[i] == null || blipObjects[i].GetComponent<CommandCenter>() == null)
             {
                 blipObjects.RemoveAt(i);
                 i--;
