@@ -191,9 +191,12 @@ public class Prompt : MonoBehaviour
             pausedByMe = false;
         }
 
-        // Cleared even if another prompt has since become current.
-        currentPrompt = null;
-        currentOnConfirmed = null;
+        // Cleared only while this is still the current prompt.
+        if (currentPrompt == this)
+        {
+            currentPrompt = null;
+            currentOnConfirmed = null;
+        }
         currentUnlockCondition = null;
 
         // With dontDestroyOnClose the object is hidden for reuse instead of destroyed.
