@@ -14,7 +14,6 @@ public class SceneLoader : MonoBehaviour {
 		//if the master scene, load the first scene
 		if (Application.loadedLevelName == masterSceneName) {
 			SceneManager.LoadScene(defaultSceneName, LoadSceneMode.Additive);
-			Application.LoadLevelAdditive(defaultSceneName);
 		} else {
 			//Destroy temporary stuff
 			Destroy(GameObject.Find("PreviewCamera"));
