@@ -14,7 +14,8 @@ public class SetActiveOnPlatform : MonoBehaviour {
 		bool active = false;
 
 		//start from 'anyStandalone'
-		active = anyStandalone;
+		active = anyStandalone && (Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.LinuxPlayer);
+		active = active || (anyConsolePlatform && Application.isConsolePlatform);
 
 		if (onlyPlatforms != null) {
 			foreach(RuntimePlatform p in onlyPlatforms) {

@@ -98,6 +98,7 @@ namespace UnityEngine
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        public static bool isConsolePlatform { get { return false; } }
         public static int targetFrameRate { get; set; } = -1;
         internal static bool quitRequested;
         internal static string lastUrl;
