@@ -56,9 +56,9 @@ public class SiteGenerator : MonoBehaviour {
       Vector3 spot = spots[UnityEngine.Random.Range(0,spots.Count)];
       
       // Avoid previously added
-      bool tooClose = false;
-      // Distance to avoidPos is only checked inside this loop, so the first spot chosen is never
-      // tested against it.
+      bool tooClose = avoidPos != Vector3.zero && new Vector2(spot.x - avoidPos.x, spot.z - avoidPos.z).magnitude < spacing;
+      // Distance to avoidPos is also checked before this loop, so the first spot chosen is
+      // tested against it too.
       for(int v = 0; v < result.Count; v++) {
         Vector3 spot2 = result[v];
         
