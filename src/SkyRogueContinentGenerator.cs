@@ -473,9 +473,8 @@ public class SkyRogueContinentGenerator : WorldGenerator
 			
 			Vector2[] canyons = DrawRandomLine(origin, UnityEngine.Random.Range(1, 3), 5, 20);
 			
-			// Stops two points early, so the last segment is not drawn; with a single segment
-			// nothing is drawn.
-			for(int c = 0; c < canyons.Length-2; c++)
+			// Draws every segment between consecutive points, including the last one.
+			for(int c = 0; c < canyons.Length-1; c++)
 			{
 				Vector2 a = canyons[c];
 				Vector2 b = canyons[c+1];
