@@ -207,7 +207,10 @@ namespace SkyRogueModTool
                 //Load custom bullet and port data
                 List<GameObject> bulletObjects = LoadBulletCustomPrefab(customWeapon.bulletPrefab);
                 // The first bullet instance replaces the weapon's reference to the bundle prefab.
-                weapon.bulletPrefab = bulletObjects[0];
+                if (bulletObjects.Count > 0)
+                {
+                    weapon.bulletPrefab = bulletObjects[0];
+                }
 
                 TimeSpan time = DateTime.Now - timeStart;
                 Debug.Log("Successfully loaded weapon: " + instObj.gameObject.name + " time elapsed (ms): " + time.TotalMilliseconds);
@@ -250,6 +253,7 @@ namespace SkyRogueModTool
             if (customPrefab == null)
             {
                 Debug.LogError("Tried to load null bullet prefab!");
+                return objects;
             }
 
             //Instantiate custom prefab
@@ -287,7 +291,10 @@ namespace SkyRogueModTool
                     // Each nested bullet level is loaded recursively. Its instances are appended
                     // after the parent's, in depth order.
                     List<GameObject> childObjects = LoadBulletCustomPrefab(weapon.bulletPrefab);
-                    weapon.bulletPrefab = childObjects[0];
+                    if (childObjects.Count > 0)
+                    {
+                        weapon.bulletPrefab = childObjects[0];
+                    }
                     objects.AddRange(childObjects);
                 }
             }
