@@ -170,8 +170,8 @@ public class Tech : ScriptableObject {
 				return i-1;
 			}
 		}
-		// Points at or above the last threshold return the array length, one more than the highest
+		// Points at or above the last threshold return the highest
 		// index.
-		return techLevelCurve.Length;
+		return techLevelCurve.Length - 1;
 	}
 }
