@@ -497,9 +497,8 @@ public class Telemetry : MonoBehaviour
             horizon.rotation = Quaternion.Euler(0, 0, -worldAngles.z);
             // Maps camera pitch onto the horizon's vertical offset in units of half the field of
             // view, so a pitch equal to half the FOV moves it one unit. Euler angles come back in
-            // 0..360, so a nose-up pitch of 350 degrees yields a large positive value rather than
-            // -10.
-            horizon.localPosition = new Vector3(0, worldAngles.x / (worldCam.fieldOfView / 2), 1);
+            // 0..360, so they are wrapped to -180..180 first, making 350 degrees read as -10.
+            horizon.localPosition = new Vector3(0, Mathf.DeltaAngle(0, worldAngles.x) / (worldCam.fieldOfView / 2), 1);
         }
 
         // Update throttle indicator.
@@ -651,12 +650,12 @@ public class Telemetry : MonoBehaviour
     /// </summary>
     private void OnLockOnAlertEnded(Fighter attacker)
     {
-        currentEnemyLock = null;
         if (lockOnCount > 0)
         {
             lockOnCount--;
             if (lockOnCount <= 0)
             {
+                currentEnemyLock = null;
                 lockonwarning.gameObject.SetActive(false);
             }
         }
