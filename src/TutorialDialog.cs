@@ -19,8 +19,7 @@ public class TutorialDialog : MonoBehaviour {
     void Update() {
         if (player.GetButtonDown("UISubmit")) {
             StartCoroutine(TweenOut(dialogBox));
-            // The box slides out over 1 s. This component removes itself after 0.5 s.
-            Invoke("OnFinished", 0.5f);
+            // The box slides out over 1 s. This component removes itself once the box is hidden.
         }
     }
 
@@ -45,5 +44,6 @@ public class TutorialDialog : MonoBehaviour {
         yield return new WaitForSeconds(1);
         display.position = originalPos;
         display.gameObject.SetActive(false);
+        OnFinished();
     }
 }
