@@ -31,10 +31,11 @@ public abstract class Upgrader : MonoBehaviour {
     }
 
     protected int LoadUpgradeLevel() {
-        string nameofKey = upgradePrefabKey;
-        Dictionary<string, int> upgrades = GameSettings.GetProgress(1).upgrades;
-        // Keys missing from the saved progress count as level 1, the base level.
-        return upgrades.ContainsKey(nameofKey) ? upgrades[nameofKey] : 1;
+        string nameofKey = SkyRogueModLoader.GetAlias(upgradePrefabKey);
+        var playerProgress = GameSettings.GetProgress(1);
+        Dictionary<string, int> upgrades = playerProgress != null ? playerProgress.upgrades : null;
+        // Keys missing from the saved progress, or progress not loaded yet, count as level 1, the base level.
+        return upgrades != null && upgrades.ContainsKey(nameofKey) ? upgrades[nameofKey] : 1;
     }
 
     public int GetUpgradeLevel() => GetUpgradeLevel(upgradePrefabKey);
