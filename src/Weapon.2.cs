@@ -171,13 +171,13 @@ public class Weapon : MonoBehaviour {
 	    Collider ownerCollider = owner.GetComponent<Collider>();
 	    Rigidbody ownerRigidbody = owner.GetComponent<Rigidbody>();
 
-	    // The bullet and the owner's child colliders must not hit the owner.
+	    // The bullet must not hit the owner or any of the owner's child colliders.
 	    if (ownerCollider != null && missile.GetComponent<Collider>().enabled) {
 	    	Collider myCollider = missile.GetComponent<Collider>();
 		    Physics.IgnoreCollision(ownerCollider, myCollider);
 
 			foreach (Collider otherCollider in owner.GetComponentsInChildren<Collider>()) {
-				Physics.IgnoreCollision(ownerCollider, otherCollider);
+				Physics.IgnoreCollision(myCollider, otherCollider);
 			}
 	    }
 		if (ownerRigidbody != null && !missile.GetComponent<Rigidbody>().isKinematic) {
@@ -303,8 +303,8 @@ public class Weapon : MonoBehaviour {
 
 	    // Leads by the target's velocity relative to the shooter.
 	    vel -= ownerVelocity; // relative velocity of the target
-	    // bulletSpeed is taken per physics step, so dividing by the step time gives the flight
-	    // time; e.g. 200 distance at 2 per step with 0.02s steps gives 5.
+	    // distance is divided by bulletSpeed times the step time, which scales the lead; e.g. 200
+	    // distance at 2 with 0.02s steps gives 5000.
 	    float timeWhenBulletHits = distance / (bulletSpeed * Time.fixedDeltaTime);
 	    // leadAmount scales how far ahead to aim: 1 is full lead, 0 aims at the target itself.
 	    Vector3 supposedPoint = pos + timeWhenBulletHits * vel * leadAmount;
