@@ -6,6 +6,7 @@ using System.IO;
 using UnityEngine.Rendering;
 using System.Reflection;
 using System;
+using System.Globalization;
 using TinyJSON;
 
 /// <summary>
@@ -31,8 +32,12 @@ public class ComponentProxy
         var componentFields = comp.GetType().GetFields();
         foreach (var f in componentFields)
         {
-            // Each value is stored through ToString, so a null field value throws here.
-            fields[f.Name] = f.GetValue(comp).ToString();
+            // Each value is stored through ToString; fields whose value is null are skipped.
+            var value = f.GetValue(comp);
+            if (value != null)
+            {
+                fields[f.Name] = value.ToString();
+            }
         }
     }
 
@@ -107,9 +112,8 @@ public class ComponentProxy
 
                 if (f.FieldType == typeof(float))
                 {
-                    // Parsing uses the current culture, so a decimal-comma locale reads "1.5"
-                    // differently or fails.
-                    float val = float.Parse(valueStr);
+                    // Parsing uses the invariant culture, so "1.5" reads the same in every locale.
+                    float val = float.Parse(valueStr, CultureInfo.InvariantCulture);
                     return val;
                 }
 
@@ -117,7 +121,7 @@ public class ComponentProxy
                 {
                     // Double fields are parsed as float and returned as a boxed float, not a
                     // double.
-                    float val = float.Parse(valueStr);
+                    float val = float.Parse(valueStr, CultureInfo.InvariantCulture);
                     return val;
                 }
 
@@ -126,9 +130,9 @@ public class ComponentProxy
                     // Vector3 text is "x,y,z"; fewer than three parts throws and is logged by the
                     // catch below.
                     string[] values = valueStr.Split(',');
-                    var x = float.Parse(values[0]);
-                    var y = float.Parse(values[1]);
-                    var z = float.Parse(values[2]);
+                    var x = float.Parse(values[0], CultureInfo.InvariantCulture);
+                    var y = float.Parse(values[1], CultureInfo.InvariantCulture);
+                    var z = float.Parse(values[2], CultureInfo.InvariantCulture);
                     var val = new Vector3(x, y, z);
                     return val;
                 }
@@ -239,10 +243,13 @@ public class GameObjectProxy
         var comList = new List<Component>();
         foreach (var c in comps)
         {
+            if (!(c is MonoBehaviour))
+            {
+                continue;
+            }
             var json = JsonUtility.ToJson(c);
-            // The key is c.name, which is the GameObject's name for every component, so each
-            // component overwrites the last and only one entry is kept.
-            proxy.components[c.name] = json;
+            // The key is the component's full type name, which Deserialize looks up as a type.
+            proxy.components[c.GetType().FullName] = json;
         }
         return proxy;
     }
