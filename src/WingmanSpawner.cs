@@ -49,9 +49,9 @@ public class WingmanSpawner : MonoBehaviour
 			
 			spawnedFighter.GetComponent<Destroyable>().OnDestroyableKilled += OnDestroyableKilled;
 
-			// Offset builds on the previous position, so each wingman is placed relative to the
-			// one before.
-			offset += GetOffset(transform, i, spacing);
+			// Offset is taken from the spawner position, so each wingman is placed relative to the
+			// leader.
+			offset = transform.position + GetOffset(transform, i, spacing);
 
 			if (startingTarget != null)
 			{
