@@ -625,7 +625,16 @@ public class IslandTests
 
         bandit.transform.position = fighter.transform.position + fighter.transform.forward * 300f;
         Host.Seconds(0.2f);
-        Assert.True(fighter.GetComponent<LockOn>().isLockedOn);
+        var lockOn = fighter.GetComponent<LockOn>();
+        Assert.True(lockOn.isLockedOn);
+        // Switched to another target in range, as the AI does, the lock follows the new target.
+        var second = Island.Enemy(settings.startingAeros[0], fighter.transform.position + fighter.transform.forward * 250f);
+        fighter.guidedTarget = second.transform;
+        Host.Seconds(0.2f);
+        Assert.Same(second.transform, lockOn.guidedTarget);
+        Object.Destroy(second.gameObject);
+        fighter.guidedTarget = bandit.transform;
+        Host.Seconds(0.2f);
         var shot = Island.Fire().GetComponent<GuidedMissile>();
         Assert.Equal(bandit.transform, shot.guidedTarget);
         Assert.Contains(shot.gameObject, bandit.incomingMissiles);
