@@ -538,6 +538,26 @@ public class IslandTests
         Island.NoExceptions();
     }
 
+    // A level bought for an aircraft whose key has an alias is saved under the alias and comes on
+    // too.
+    [Fact]
+    public void AliasedUpgradeAppliesAtLaunch() { Isolated.Run(AliasedUpgradeBody, Isolated.NewFolder()); }
+
+    static void AliasedUpgradeBody(string folder)
+    {
+        var settings = Island.Settings(folder);
+        var aeroUpgrader = settings.startingAeros[0].AddComponent<AeroUpgrader>();
+        aeroUpgrader.upgradePrefabKey = "Aeroplane_Rogue";
+        aeroUpgrader.upgradeCosts = new List<int> { 200 };
+        aeroUpgrader.aeroUpgradeStats = new List<AeroData> { new AeroData { hitPoints = 50 } };
+        GameSettings.GetProgress(1).upgrades["aeroplane_aerowing"] = 2;
+
+        var director = Island.Load();
+        Host.Frames(2);
+        Assert.Equal(150, director.players[0].GetComponent<Destroyable>().hitPoints);
+        Island.NoExceptions();
+    }
+
     // Job 2: the gun fires the active group, two hits kill the enemy through its Destroyable, and
     // the kill pays cash, tech points and an aeropedia entry; its threat calls in reinforcements.
     [Fact]
