@@ -1080,7 +1080,25 @@ public class IslandTests
         Assert.True(fighter == null);
         Assert.NotNull(director.players[0]);
         Assert.Equal(1, director.landingCount);
-        Assert.Equal(200, Object.FindObjectOfType<DockingArea>().cost);
+        var dock = Object.FindObjectOfType<DockingArea>();
+        Assert.Equal(200, dock.cost);
+
+        // While one player docks, the other's interaction at the dock is refused free of charge.
+        fighter = Island.Launched(director);
+        var bank = Island.Target("Bank", 2, 50, null, go => go.GetComponent<KillReward>().cash = 500);
+        Island.Hit(Island.Fire(1), bank);
+        var docking = director.players[1];
+        dock.SendMessage("OnTriggerEnter", docking.GetComponent<Collider>());
+        Host.Frame();
+        Host.PressAction(1, "UISubmit");
+        Host.Frame();
+        Assert.True(docking.isLanding);
+        dock.SendMessage("OnTriggerEnter", fighter.GetComponent<Collider>());
+        Host.Frame();
+        Host.PressAction(0, "UISubmit");
+        Host.Frame();
+        Assert.False(fighter.isLanding);
+        Assert.Equal(300, GameSettings.GetProgress(1).cash);
         Island.NoExceptions();
     }
 }
