@@ -507,6 +507,14 @@ public class IslandTests
         Assert.Equal(bandit.transform, fighter.guidedTarget);
         Assert.Contains(Object.FindObjectsOfType<TextMesh>(), t => t.name == "label_name" && t.text == "Bandit");
         Assert.Contains(Object.FindObjectsOfType<WorldToScreen>(), w => w.name == "reticle_detected(Clone)" && w.worldParent == bandit.transform);
+
+        // Two enemies lock on and one lets go: the lock-on warning stays on for the other.
+        var other = Island.Enemy(settings.startingAeros[0], fighter.transform.position + fighter.transform.forward * 900f);
+        fighter.BroadcastMessage("OnLockOnAlert", bandit);
+        fighter.BroadcastMessage("OnLockOnAlert", other);
+        fighter.BroadcastMessage("OnLockOnAlertEnded", bandit);
+        Host.Frames(3);
+        Assert.True(hud.Find("Telemetry/indicator_lockonwarning").gameObject.activeSelf);
         Island.NoExceptions();
     }
 
