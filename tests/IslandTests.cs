@@ -1055,6 +1055,19 @@ public class IslandTests
         var bombs = Object.FindObjectsOfType<AIFlyer>().Single(a => a.behaviour == AIBehaviour.LevelBombing);
         Assert.True(Play.Until(() => Object.FindObjectsOfType<Bullet>().Any(b => b.owner == bombs.puppet.gameObject), 4000));
         Assert.Equal(depot.transform, bombs.combatTarget);
+
+        // Three wingmen spawn at their formation slots around the leader's spawn point.
+        WingmanSpawner wingmen = null;
+        Play.Object("Wingmen", go =>
+        {
+            go.transform.position = new Vector3(0f, 600f, -3000f);
+            wingmen = go.AddComponent<WingmanSpawner>();
+            wingmen.team = 2;
+            wingmen.descriptions = new[] { bomber, bomber, bomber };
+        });
+        Host.Frame();
+        var slot = wingmen.transform.position + WingmanSpawner.GetOffset(wingmen.transform, 1, wingmen.spacing);
+        Assert.Contains(Object.FindObjectsOfType<Fighter>(), f => Vector3.Distance(f.transform.position, slot) < 20f);
         Island.NoExceptions();
     }
 
