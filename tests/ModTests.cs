@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using SkyRogueModTool;
@@ -50,7 +51,7 @@ public class ModTests
     static void HawkPack(string pack)
     {
         Write(Path.Combine(pack, "Aeros", "Hawk.aero.json"), Aero("Hawk", "Aeroplane_stock",
-            "\"Airfoil\": {\"fields\": {\"maxSpeed\": \"250\", \"yprSpeed\": \"1,2,3\"}}, \"AeroUpgrader\": {\"fields\": {\"upgradePrefabKey\": \"Hawk\"}}",
+            "\"Airfoil\": {\"fields\": {\"maxSpeed\": \"250\", \"yprSpeed\": \"1,2,3\", \"wingArea\": \"22.5\"}}, \"AeroUpgrader\": {\"fields\": {\"upgradePrefabKey\": \"Hawk\"}}",
             ", \"engineAudio\": \"engine.ogg\", \"skinName\": \"Red Tiger\""));
         Write(Path.Combine(pack, "Meshes", "hull.obj"), "v 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n");
         Write(Path.Combine(pack, "Audio", "engine.ogg"), "OggS");
@@ -170,7 +171,11 @@ public class ModTests
         Write(Play.Save(folder, "ReplacementSettings.cfg.json"), "{\"aeros\": {\"Aeroplane_stock\": \"Hawk.aero\"}}");
 
         var settings = Booted(folder);
+        // Field values are written with dots; a decimal-comma locale reads them the same.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         var screen = LoadMods(settings);
+        CultureInfo.CurrentCulture = culture;
         Assert.Equal("Loading modpack: old", screen.GetComponent<Text>().text);
         Assert.Equal(1f, screen.GetComponentInChildren<Slider>().value);
 
@@ -185,6 +190,7 @@ public class ModTests
         Assert.Equal(1234f, airfoil.maxThrust);
         Assert.Equal(250f, airfoil.maxSpeed);
         Assert.Equal(new Vector3(1, 2, 3), airfoil.yprSpeed);
+        Assert.Equal(22.5f, airfoil.wingArea);
         Assert.Equal(77, hawk.GetComponent<Destroyable>().hitPoints);
         Assert.Equal("Hawk", hawk.GetComponent<AeroUpgrader>().upgradePrefabKey);
         Assert.Equal("Red Tiger", hawk.GetComponent<LoadoutChassis>().defaultSkinName);
