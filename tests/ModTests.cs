@@ -413,6 +413,11 @@ public class ModTests
         Assert.Equal(6f, objects[1].GetComponent<BulletAOE>().radius);
         Assert.Equal(12f, objects[1].GetComponent<GuidedMissile>().lockOnSpeed);
         Assert.Equal(2f, objects[1].GetComponent<MIRVSpawner>().delay);
+        // A weapon without a bullet prefab loads on its own.
+        var laser = Host.Prefab("laser.weapon");
+        laser.AddComponent<CustomAircraftItem>().cost = 10;
+        laser.AddComponent<CustomWeapon>();
+        Assert.Equal(new[] { "laser.weapon" }, SkyRogueModLoader.LoadWeaponCustomPrefab(laser).ConvertAll(o => o.name));
 
         Host.Frame();
         var built = new[] { aero, aero.transform.Find("prop").gameObject, objects[0], objects[1], objects[2] };
