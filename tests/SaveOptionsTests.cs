@@ -263,6 +263,7 @@ public class SaveOptionsTests
         Press("UIHorizontal");
         Press("UICancel");
         Assert.Equal(first, Localization.currentLanguage);
+        Assert.Equal(Localization.Get("language_name"), Text(options.GetComponentInChildren<LanguageSelector>().gameObject));
         Assert.False(options.restartSceneWhenClosed);
 
         Host.Frame();
