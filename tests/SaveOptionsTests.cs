@@ -200,6 +200,16 @@ public class SaveOptionsTests
         Assert.Empty(Saved(folder, "PlayerOptions_2.sav")["loadouts"]);
         Assert.Equal(0, (int)Saved(folder, "PlayerProgress_1.sav")["cash"]);
         Assert.Equal(0, GameSettings.Instance.PlayerPermanentData.cash);
+
+        // A prompt whose confirm opens another: the second stays up and its confirm runs.
+        bool second = false;
+        Prompt.Print("first", "", () => Prompt.Print("second", "", () => second = true));
+        Host.Frames(3);
+        Press("UISubmit");
+        Assert.True(Prompt.IsActive);
+        Host.Frames(3);
+        Press("UISubmit");
+        Assert.True(second);
         Play.NoExceptions();
     }
 
