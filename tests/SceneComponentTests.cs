@@ -64,6 +64,19 @@ public class SceneComponentTests
         Assert.NotNull(Host.OpenedUrl);
         Host.PressAction(0, "UISubmit");
         Assert.True(Play.Until(() => Host.ActiveScene == "title", 200));
+
+        // The GameMaster scene's loader brings in its default scene once.
+        int loads = 0;
+        Host.SceneLoaded += (scene, mode) =>
+        {
+            if (scene == SceneLoader.masterSceneName)
+                Play.Object("SceneLoader", go => go.AddComponent<SceneLoader>());
+            else if (scene == SceneLoader.defaultSceneName)
+                loads++;
+        };
+        SceneManager.LoadScene(SceneLoader.masterSceneName);
+        Host.Frames(5);
+        Assert.Equal(1, loads);
         Play.NoExceptions();
     }
 
