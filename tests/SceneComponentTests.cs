@@ -159,6 +159,20 @@ public class SceneComponentTests
         before = clock.gameTime;
         Host.Seconds(1f);
         Assert.Equal(still * 3, (clock.gameTime - before).TotalSeconds, 0);
+
+        // Bay doors swing open, then back shut when closed again.
+        var bay = Play.Object("BayDoors", go =>
+        {
+            var doors = go.AddComponent<BayDoors>();
+            doors.leftDoor = Host.Child(go, "left").transform;
+            doors.rightDoor = Host.Child(go, "right").transform;
+            doors.openSpeed = 100f;
+        }).GetComponent<BayDoors>();
+        bay.open = true;
+        Host.Seconds(2f);
+        bay.open = false;
+        Host.Seconds(2f);
+        Assert.InRange(Mathf.DeltaAngle(0f, bay.leftDoor.eulerAngles.z), 0f, 2f);
         Play.NoExceptions();
     }
 
