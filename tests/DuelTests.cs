@@ -245,6 +245,15 @@ public class DuelTests
         Host.Frames(2);
         Assert.Single(Shots("secondary_shot"));
         Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == "Charge(Clone)");
+        // Held past the fire window the charge fizzles; the release then fires nothing.
+        Host.PressAction(0, "Special");
+        Host.Action(0, "Special", 1f);
+        Host.Seconds(2f);
+        Host.Action(0, "Special", 0f);
+        Host.Frames(2);
+        Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == "Charge(Clone)");
+        Assert.Single(Shots("secondary_shot"));
+        Play.NoExceptions();
 
         var hull = duelist.GetComponent<Destroyable>();
         Shots("primary_shot")[0].SendMessage("OnTriggerEnter", duelist.GetComponent<Collider>());
