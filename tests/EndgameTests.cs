@@ -471,6 +471,32 @@ public class EndgameTests
         Play.NoExceptions();
     }
 
+    // A tutorial dialog slides in; submit slides it out, then the box is hidden and the dialog's
+    // component removed.
+    [Fact]
+    public void TutorialDialogClosesOnSubmit()
+    {
+        Isolated.Run(TutorialDialogBox, Isolated.NewFolder());
+    }
+
+    static void TutorialDialogBox(string folder)
+    {
+        Play.Booted(folder);
+        GameObject box = null;
+        var dialog = Play.Object("Dialog", go =>
+        {
+            box = Node(go, "Box");
+            go.AddComponent<TutorialDialog>().dialogBox = box.transform;
+        });
+        Host.Seconds(1.5f);
+        Assert.True(box.activeSelf);
+        Host.PressAction(0, "UISubmit");
+        Host.Seconds(1.5f);
+        Assert.False(box.activeSelf);
+        Assert.Null(dialog.GetComponent<TutorialDialog>());
+        Play.NoExceptions();
+    }
+
     // ---- End boss and credits ----
 
     static Destroyable Part(GameObject root, string path, string shortName)
