@@ -1068,6 +1068,20 @@ public class IslandTests
         Host.Frame();
         var slot = wingmen.transform.position + WingmanSpawner.GetOffset(wingmen.transform, 1, wingmen.spacing);
         Assert.Contains(Object.FindObjectsOfType<Fighter>(), f => Vector3.Distance(f.transform.position, slot) < 20f);
+
+        // A round whose firer crashes, wreck and all, before it turns is removed without a drone.
+        Arena.Crash(drone.puppet.gameObject);
+        Host.PressAction(0, "Fire");
+        Host.Seconds(0.2f);
+        Assert.Single(Object.FindObjectsOfType<DroneSpawner>());
+        var wreck = fighter.gameObject;
+        Arena.Crash(wreck);
+        Host.Frame();
+        Arena.Crash(wreck);
+        Host.Seconds(2f);
+        Assert.True(wreck == null);
+        Assert.Empty(Object.FindObjectsOfType<DroneSpawner>());
+        Assert.DoesNotContain(Object.FindObjectsOfType<AIFlyer>(), a => a.puppet.GetComponent<Destroyable>().team == 1);
         Island.NoExceptions();
     }
 
