@@ -152,7 +152,7 @@ public class Airfoil : MonoBehaviour
 
     float bonusScalar = 0f; //for climbing
 
-    const float p = 1.225f;
+    const float airDensity = 1.225f;
 
     void Awake()
     {
@@ -679,16 +679,16 @@ public class Airfoil : MonoBehaviour
     }
 
     /// <summary>
-    /// Standard lift equation using sea-level air density p.
+    /// Standard lift equation using sea-level air density (airDensity).
     /// </summary>
     public static float GetLiftForce(float airspeed, float planformArea, float liftCoefficient)
     {
-        return 0.5f * p * Mathf.Pow(airspeed, 2) * planformArea * liftCoefficient;
+        return 0.5f * airDensity * Mathf.Pow(airspeed, 2) * planformArea * liftCoefficient;
     }
 
     public static float GetDragForce(float airspeed, float planformArea, float dragCoefficient)
     {
-        return 0.5f * p * Mathf.Pow(airspeed, 2) * planformArea * dragCoefficient;
+        return 0.5f * airDensity * Mathf.Pow(airspeed, 2) * planformArea * dragCoefficient;
     }
 
     void UpdateFlaps()
