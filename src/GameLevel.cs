@@ -248,14 +248,14 @@ public class GameLevel : MonoBehaviour {
 	/// </summary>
 	public bool LoadModsCompleted() {
 		if (!string.IsNullOrEmpty(sceneNameAfterLoad)) {
-			string arf = sceneNameAfterLoad;
+			string sceneName = sceneNameAfterLoad;
 			sceneNameAfterLoad = null;
-			LoadLevel(arf);
+			LoadLevel(sceneName);
 			return true;
 		} else if (sceneIndexAfterLoad > -1) {
-			int arf = sceneIndexAfterLoad;
+			int sceneIndex = sceneIndexAfterLoad;
 			sceneIndexAfterLoad = -1;
-			LoadLevel(arf);
+			LoadLevel(sceneIndex);
 			return true;
 		}
 		return false;
