@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class TutorialMissionScript : MonoBehaviour
 {
-    protected Rewired.Player hr;
+    protected Rewired.Player rewiredPlayer;
 
     void Awake()
     {
@@ -24,7 +24,7 @@ public class TutorialMissionScript : MonoBehaviour
     protected virtual void OnTaskBegin()
     {
         // The tutorial is single player, so the steps read the first player's input.
-        hr = Rewired.ReInput.players.GetPlayer(0);
+        rewiredPlayer = Rewired.ReInput.players.GetPlayer(0);
     }
 
     /// <summary>

@@ -58,9 +58,9 @@ public class TutorialMission_dodge : TutorialMissionScript
         // The controller is only assigned in OnTaskBegin, so Update relies on that having run
         // first.
         Vector2 stick = controller.GetCurrentStick();
-        if (hr.GetButtonDown("Dodge"))
+        if (rewiredPlayer.GetButtonDown("Dodge"))
         {
-            if (stick.x != 0 || hr.GetAxis("Yaw") != 0)
+            if (stick.x != 0 || rewiredPlayer.GetAxis("Yaw") != 0)
             {
                 OnTaskCompleted();
             }
@@ -152,7 +152,7 @@ public class TutorialMission_focus : TutorialMissionScript
 
     void Update()
     {
-        if (hr.GetButtonDown("TrackTarget"))
+        if (rewiredPlayer.GetButtonDown("TrackTarget"))
         {
             trackPressed++;
         }
@@ -175,7 +175,7 @@ public class TutorialMission_look : TutorialMissionScript
 
     void Update()
     {
-        Vector2 currentRightStick = hr.GetAxis2D("LookHorizontal", "LookVertical");
+        Vector2 currentRightStick = rewiredPlayer.GetAxis2D("LookHorizontal", "LookVertical");
         // A centred stick is skipped and does not update oldRightStick, so returning to centre
         // adds no distance.
         if (currentRightStick != Vector2.zero)
@@ -187,7 +187,7 @@ public class TutorialMission_look : TutorialMissionScript
             oldRightStick = currentRightStick;
         }
 
-        if (hr.GetButton("Look"))
+        if (rewiredPlayer.GetButton("Look"))
         {
             // oldMousePos starts at zero, so the first Look frame adds half the cursor's distance
             // from the screen origin and can finish the step at once.
@@ -301,7 +301,7 @@ public class TutorialMission_special : TutorialMissionScript
 
     void Update()
     {
-        if (hr.GetButtonDown("Special"))
+        if (rewiredPlayer.GetButtonDown("Special"))
         {
             pressed++;
         }
@@ -345,7 +345,7 @@ public class TutorialMission_target : TutorialMissionScript
 
     void Update()
     {
-        if (hr.GetButtonDown("Target"))
+        if (rewiredPlayer.GetButtonDown("Target"))
         {
             OnTaskCompleted();
         }
