@@ -4,18 +4,18 @@ using UnityEngine;
 
 public class EnumListAttribute : PropertyAttribute
 {
-    private Type E;
+    private Type enumType;
     private List<string> valueNames = new List<string>();
 
     /// <summary>
     /// Enum.GetValues returns members ordered by underlying value, so each index follows that
     /// order.
     /// </summary>
-    public EnumListAttribute( Type T )
+    public EnumListAttribute( Type enumType )
     {
-        E = T;
+        this.enumType = enumType;
         valueNames = new List<string>();
-        var values = Enum.GetValues(E);
+        var values = Enum.GetValues(enumType);
         for( int i = 0; i < values.Length; i++ )
         {
             valueNames.Add(values.GetValue(i).ToString());
