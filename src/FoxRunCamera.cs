@@ -247,11 +247,11 @@ public class FoxRunCamera : MonoBehaviour
 	void UpdateGoFastParticles (FoxRunAirfoil airfoil, Transform cam, ParticleSystem goFastParticles, ParticleSystem goFastReverseParticles)
 	{
 		float minAngleOff = 50;
-		float wtf = 3;
+		float goFastScale = 3;
 		
 		// At an airspeed of 0.6 or less the value is zero or below, so no lines are shown; at 0.9
 		// it reaches 0.9.
-		float goFastMod = (airfoil.airspeedScalar - .6f) * wtf;
+		float goFastMod = (airfoil.airspeedScalar - .6f) * goFastScale;
 		float angleOff = Vector3.Angle (airfoil.transform.forward, cam.forward);
 		bool goingReverseMotion = false;
 		
