@@ -121,7 +121,7 @@ public class ReinforcementSpawner: MonoBehaviour {
 		levelGainEffectActive = false;
 	}
 
-	private void OnPlayerLanded(Transform wut) {
+	private void OnPlayerLanded(Transform spawnPoint) {
 		// Not subscribed anywhere in this class, so landing only adds threat if something else
 		// calls this.
 		AddThreat((int)(threatOnLanding * 1f));
