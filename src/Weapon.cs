@@ -263,12 +263,12 @@ public class Weapon : MonoBehaviour {
 	    // it.
 	    float heightDiff = myHeight - targetAltitude;
 
-	    float sqrtStuff = Mathf.Sqrt((myVertSpeed) * (myVertSpeed) - 4 * gravConst * heightDiff);
+	    float discriminantRoot = Mathf.Sqrt((myVertSpeed) * (myVertSpeed) - 4 * gravConst * heightDiff);
 	    // Falls back to the other root when the first is negative, since a fall time must be
 	    // positive.
-	    timeIntoFuture = (-myVertSpeed + sqrtStuff) / 2 * gravConst;
+	    timeIntoFuture = (-myVertSpeed + discriminantRoot) / 2 * gravConst;
 	    if (timeIntoFuture < 0) {
-		    timeIntoFuture = (-myVertSpeed - sqrtStuff) / 2 * gravConst;
+		    timeIntoFuture = (-myVertSpeed - discriminantRoot) / 2 * gravConst;
 	    }
 	    float velocityReduction = .019f; // Ratio of bullet velocity that might have something to do with drag or air resistance
 
