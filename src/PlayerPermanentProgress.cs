@@ -195,12 +195,12 @@ public class PlayerPermanentProgress : BaseData
         techPoints = points;
     }
 
-    public bool AddCash(int dollabillz)
+    public bool AddCash(int amount)
     {
         if (!GameSettings.CanMakeProgress)
             return false;
 
-        cash += dollabillz;
+        cash += amount;
         return true;
     }
 

@@ -219,14 +219,14 @@ public class PlayerProgress : BaseData
         return false;
     }
 
-    public bool AddCash(int dollabillz)
+    public bool AddCash(int amount)
     {
         if (!GameSettings.CanMakeProgress)
             return false;
 
-        cash += dollabillz;
+        cash += amount;
         // alltimeCash only grows here; spending never lowers it.
-        alltimeCash += dollabillz;
+        alltimeCash += amount;
         return true;
     }
 
