@@ -462,7 +462,7 @@ public static class Island
 
 public class IslandTests
 {
-    // Job 1: the Director launches the player from the carrier with the default loadout, the
+    // The Director launches the player from the carrier with the default loadout, the
     // catapult throws the fighter off after four seconds, the stick pitches it, the camera follows
     // and the HUD reads speed, altitude, the target and the weapons.
     [Fact]
@@ -566,7 +566,7 @@ public class IslandTests
         Island.NoExceptions();
     }
 
-    // Job 2: the gun fires the active group, two hits kill the enemy through its Destroyable, and
+    // The gun fires the active group, two hits kill the enemy through its Destroyable, and
     // the kill pays cash, tech points and an aeropedia entry; its threat calls in reinforcements.
     [Fact]
     public void Combat() { Isolated.Run(CombatBody, Isolated.NewFolder()); }
@@ -770,7 +770,7 @@ public class IslandTests
         Island.NoExceptions();
     }
 
-    // Job 3: the enemy airbase puts a patrol at its zone and scrambles a fighter at the player,
+    // The enemy airbase puts a patrol at its zone and scrambles a fighter at the player,
     // whose AI closes in and shoots; the tower turns its gun on the player and fires; an allied
     // escort joins the player.
     [Fact]
@@ -827,7 +827,7 @@ public class IslandTests
         Island.NoExceptions();
     }
 
-    // Job 4: the command centre falls and the mission is complete; docking at the carrier ends
+    // The command centre falls and the mission is complete; docking at the carrier ends
     // the island, the debriefing counts the kills, and Submit saves the progress and goes on to
     // the campaign.
     [Fact]
@@ -867,7 +867,7 @@ public class IslandTests
         Island.NoExceptions();
     }
 
-    // Job 5: the tower shoots the player down; the scoreboard names the killer, the game over
+    // The tower shoots the player down; the scoreboard names the killer, the game over
     // counts the tech points up to a new level, the research screen takes the new tech, and the
     // run starts again from the campaign.
     [Fact]
@@ -911,7 +911,7 @@ public class IslandTests
         Island.NoExceptions();
     }
 
-    // Job 5 in co-op: the two players split the screen, side by side with the vertical split
+    // In co-op, the two players split the screen, side by side with the vertical split
     // option and stacked without it; when one is shot down the other plays on and the fallen one
     // comes back by the island's respawn rule: paying from the shared cash, after the other
     // player's kills, or after a countdown.
@@ -971,7 +971,7 @@ public class IslandTests
         Island.NoExceptions();
     }
 
-    // Job 6: the pause action stops time and shows the pause screen, and again resumes; it is
+    // The pause action stops time and shows the pause screen, and again resumes; it is
     // ignored while the research screen is open; pulling out the player's controller pauses too,
     // and quitting from the pause screen goes to the title.
     [Fact]
@@ -1010,7 +1010,7 @@ public class IslandTests
         Island.NoExceptions();
     }
 
-    // Job 3's other flyers: a level bomber with no target yet flies on, then finds the friendly
+    // Other flyers: a level bomber with no target yet flies on, then finds the friendly
     // depot and bombs it from its second group; a drone round fired by the player turns into an
     // escort flying with the player, its kills credited to the player.
     [Fact]

@@ -149,7 +149,7 @@ public class ModTests
 
     static bool Logged(string text) { return Host.Log.Exists(line => line.Contains(text)); }
 
-    // Job 1: a pack in the mod folder and one in the legacy folder, loaded as the loading scene
+    // A pack in the mod folder and one in the legacy folder, loaded as the loading scene
     // loads them; the mod aircraft replaces the stock one it is mapped to and flies.
     [Fact]
     public void ModPacksLoadAndTheirAircraftReplacesAStockOneAndFlies()
@@ -219,7 +219,7 @@ public class ModTests
         Play.NoExceptions();
     }
 
-    // Job 1: the mod previewer lists the aircraft in its chooser and R reloads the mod folder.
+    // The mod previewer lists the aircraft in its chooser and R reloads the mod folder.
     [Fact]
     public void ModPreviewerShowsModAircraftAndReloadsThem()
     {
@@ -308,7 +308,7 @@ public class ModTests
         Play.NoExceptions();
     }
 
-    // Job 2: a pack's language is offered beside the built-in ones and loads, falling back to
+    // A pack's language is offered beside the built-in ones and loads, falling back to
     // English for the keys it lacks.
     [Fact]
     public void ModLanguageIsOfferedAndLoads()
@@ -343,7 +343,7 @@ public class ModTests
         Play.NoExceptions();
     }
 
-    // Job 3: a bundle pack is read and handed to the bundle loader; the placeholders of a loaded
+    // A bundle pack is read and handed to the bundle loader; the placeholders of a loaded
     // bundle's aero and weapon prefabs become the game's components.
     [Fact]
     public void BundlePackPlaceholdersBecomeGameComponents()

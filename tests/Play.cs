@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The host's part shared by the job tests: the game booted as the start does, and scene objects
+/// The host's part shared by the tests: the game booted as the start does, and scene objects
 /// built as the engine loads them (fields set before the components wake).
 /// </summary>
 public static class Play

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Save files, language, options and control remapping (issue 5).
+// Save files, language, options and control remapping.
 public class SaveOptionsTests
 {
     // ---- scene builders: the objects and inspector values the menus' scenes hold ----

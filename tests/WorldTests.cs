@@ -428,7 +428,7 @@ public class WorldTests
         var bunker = Prefab("Bunker", typeof(Destroyable));
         bunker.GetComponent<Destroyable>().dontUseTeamMaterial = true;
         Resources(("ModPrefabs/Buildings/Bunker", bunker), ("ModPrefabs/Props/Balloon", Prefab("Balloon")), ("ModPrefabs/Trees/Palm", Prefab("Palm")));
-        // The mods are loaded as the settings loader does (the mods job joins this to the boot).
+        // The mods are loaded as the settings loader does.
         GameSettings.Instance.TryLoadMods();
 
         var title = Title();
