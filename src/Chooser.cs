@@ -281,7 +281,7 @@ public class Chooser : MonoBehaviour
         if (visualPrefab != null)
         {
             var go = visualPrefab.gameObject;
-            GameObject visual = Instantiate(go, pivot.position, pivot.rotation, pivot) as GameObject;
+            GameObject visual = Instantiate(go, pivot.position, pivot.rotation, pivot);
             // The name is the index as text; SelectChoice finds the visual by
             // pivot.Find(index.ToString()).
             visual.name = index.ToString();
@@ -313,7 +313,7 @@ public class Chooser : MonoBehaviour
             // The "Mk" label shows only from upgrade level 2 upward.
             if (visualLabelPrefab != null && upgradeLevel > 1)
             {
-                var upgradeLabel = GameObject.Instantiate(visualLabelPrefab, visual.transform.position, Quaternion.identity) as GameObject;
+                var upgradeLabel = GameObject.Instantiate(visualLabelPrefab, visual.transform.position, Quaternion.identity);
                 upgradeLabel.transform.SetParent(pivot);
                 upgradeLabel.name = "upgrade_level";
                 Utils.SetLayerRecursively(upgradeLabel, LayerMask.NameToLayer("GUI"));

@@ -54,7 +54,7 @@ public class CloudSpawner : MonoBehaviour {
 
                 // Rotation is one of 0, 90 or 180 degrees; the int Range never returns 3.
                 var rot = Quaternion.Euler(0, UnityEngine.Random.Range(0, 3)*90.0f, 0);
-                var cloudContainer = Instantiate(prefabs[pi], pos, rot) as GameObject;
+                var cloudContainer = Instantiate(prefabs[pi], pos, rot);
                 cloudContainer.transform.parent = root;
 
                 // randomly perturb cloud positions, in local coordinate space

@@ -107,7 +107,7 @@ public class CowboyControls : MonoBehaviour {
 			Debug.Log("charging mah laser");
 			var spawnPos = fighter.weaponInfos[1].weaponGroupRoot.GetChild(0).position;
 			var spawnRotation = fighter.weaponInfos[1].weaponGroupRoot.GetChild(0).rotation;
-			var charger = (GameObject) Instantiate(secondaryChargeEffectPrefab, spawnPos, spawnRotation);
+			var charger = Instantiate(secondaryChargeEffectPrefab, spawnPos, spawnRotation);
 			secondaryChargeEffect = charger.transform;
 			secondaryChargeEffect.parent = transform;
 			lastSecondaryPressedTime = Time.time;
@@ -144,7 +144,7 @@ public class CowboyControls : MonoBehaviour {
 					secondaryChargeReady = true;
 					var spawnPos = fighter.weaponInfos[1].weaponGroupRoot.GetChild(0).position;
 					var spawnRotation = fighter.weaponInfos[1].weaponGroupRoot.GetChild(0).rotation;
-					GameObject ready = (GameObject) Instantiate(secondaryChargeReadyPrefab, spawnPos, spawnRotation);
+					GameObject ready = Instantiate(secondaryChargeReadyPrefab, spawnPos, spawnRotation);
 					ready.transform.parent = transform;
 					secondaryChargeEffect.GetComponent<AudioSource>().pitch = 1f;
 					secondaryChargeEffect.GetComponent<AudioSource>().Stop();

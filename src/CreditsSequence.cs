@@ -65,7 +65,7 @@ public class CreditsSequence : MonoBehaviour
 				var loadout = options.GetCurrentLoadout();
 
 				var fighterGraphic = fighterGraphics[i];
-				var player = GameObject.Instantiate(loadout.aeroPrefab, fighterGraphic.position, fighterGraphic.rotation) as GameObject;
+				var player = GameObject.Instantiate(loadout.aeroPrefab, fighterGraphic.position, fighterGraphic.rotation);
 
 				airfoil = player.GetComponent<Airfoil>();
 				players[i] = airfoil;

@@ -43,7 +43,7 @@ public class DroneSpawner : MonoBehaviour {
 		aif.behaviour = AIBehaviour.Follow;
 		aif.protectTarget = owner;
 		
-		GameObject effect = Instantiate(effectPrefab, transform.position, transform.rotation) as GameObject;
+		GameObject effect = Instantiate(effectPrefab, transform.position, transform.rotation);
 		Destroy(gameObject);
 	}
 }

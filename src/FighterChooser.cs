@@ -214,7 +214,7 @@ public class FighterChooser : Chooser
         }
 
         Transform newGraphics = PrefabUtils.GetGraphicsRoot(fighterPrefab, "graphics");
-        GameObject visual = GameObject.Instantiate(newGraphics.gameObject, fighterGraphics.position, fighterGraphics.rotation) as GameObject;
+        GameObject visual = GameObject.Instantiate(newGraphics.gameObject, fighterGraphics.position, fighterGraphics.rotation);
         visual.name = "graphics";
         PrefabUtils.PrepareVisualPrefab(visual);
         visual.transform.parent = fighterGraphics;

@@ -615,7 +615,7 @@ public class FlightController : MonoBehaviour {
 			return null;
 		}
 		// Returns null without a reticle canvas; callers must handle that.
-		GameObject newReticle = Instantiate(prefab, target.position, Quaternion.identity) as GameObject;
+		GameObject newReticle = Instantiate(prefab, target.position, Quaternion.identity);
 		newReticle.transform.SetParent(reticleCanvas.transform);
 		newReticle.transform.localScale = Vector3.one;
 		newReticle.transform.localRotation = Quaternion.identity;

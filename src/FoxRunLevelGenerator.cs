@@ -65,7 +65,7 @@ public class FoxRunLevelGenerator : MonoBehaviour
                 subLevelComplete = true;
                 Vector3 position = new Vector3(0, 0, generatedDistance);
                 if(levelEndPrefab != null) {
-                    GameObject levelEnd = Instantiate(levelEndPrefab, position, Quaternion.identity) as GameObject;
+                    GameObject levelEnd = Instantiate(levelEndPrefab, position, Quaternion.identity);
                 }
             }
         }
@@ -137,7 +137,7 @@ public class FoxRunLevelGenerator : MonoBehaviour
                     rotation = Quaternion.Euler(0, 180, 0);
                 }
 
-                GameObject enemy = Instantiate(prefab, position, rotation) as GameObject;
+                GameObject enemy = Instantiate(prefab, position, rotation);
             }
         }
     }
@@ -161,7 +161,7 @@ public class FoxRunLevelGenerator : MonoBehaviour
             GameObject chunk = PickPrefab();
 
             if(chunk != null) {
-                GameObject spawnedChunk = Instantiate(chunk, position, Quaternion.identity) as GameObject;
+                GameObject spawnedChunk = Instantiate(chunk, position, Quaternion.identity);
                 // Random.Range with ints leaves out the upper bound, so only 0, 90 and 180 degrees
                 // come up.
                 spawnedChunk.transform.Rotate(0, 90*Random.Range(0,3), 0);
@@ -172,7 +172,7 @@ public class FoxRunLevelGenerator : MonoBehaviour
                     // Defense prefabs need a child named "socket" on the chunk.
                     Transform socket = spawnedChunk.transform.Find("socket");
                     GameObject defensePrefab = CurrentSubLevel.defensePrefab;
-                    GameObject spawned = Instantiate(defensePrefab, socket.position, socket.rotation) as GameObject;
+                    GameObject spawned = Instantiate(defensePrefab, socket.position, socket.rotation);
                     spawned.transform.SetParent(spawnedChunk.transform);
                 }
             } else {

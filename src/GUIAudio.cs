@@ -25,7 +25,7 @@ public class GUIAudio : MonoBehaviour {
 
     static void SpawnInstance() {
         GameObject prefab = GameSettings.Instance.guiAudioPrefab;
-        GameObject go = (GameObject)Instantiate(prefab, Vector3.zero, Quaternion.identity);
+        GameObject go = Instantiate(prefab, Vector3.zero, Quaternion.identity);
         go.name = "GUIAudio";
     }
 

@@ -85,7 +85,7 @@ public class GameLevel : MonoBehaviour {
 	private static void SpawnInstance() {
 		GameObject prefab = GameSettings.Instance.gameLevelPrefab;
 		
-		GameObject instance = (GameObject) Instantiate(prefab, Vector3.zero, Quaternion.identity);
+		GameObject instance = Instantiate(prefab, Vector3.zero, Quaternion.identity);
 		instance.name = "GameLevel";
 	}
 

@@ -87,7 +87,7 @@ public class GauntletSpawner : MonoBehaviour {
 			point.y = spawnAltitude;
 			Quaternion rot = Quaternion.LookRotation(point - player.transform.position);
 			
-			GameObject enemy = Instantiate(spawnPrefab, point, rot) as GameObject;
+			GameObject enemy = Instantiate(spawnPrefab, point, rot);
 			liveEnemies.Add(enemy.GetComponent<Fighter>());
 		}
 	}

@@ -276,7 +276,7 @@ public class GameObjectProxy
             {
                 prefab = ModLoader.GetPrefab(prefabName);
             }
-            spawner.prefab = prefab as GameObject;
+            spawner.prefab = prefab;
         }
 
         foreach (var compName in this.components.Keys)

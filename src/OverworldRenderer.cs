@@ -150,7 +150,7 @@ public class OverworldRenderer : MonoBehaviour {
             // with a maximum of 9 gives 5.
             var realElevation = Mathf.Lerp(1,overworld.maxElevation,grid[x,y]);
             var pos = overworld.HexToWorldPosition(new Vector3(x,realElevation,y));
-            var chunk = Instantiate(overworld.chunkPrefab,Vector3.zero,Quaternion.identity) as GameObject;
+            var chunk = Instantiate(overworld.chunkPrefab,Vector3.zero,Quaternion.identity);
             chunk.name = string.Format("({0},{1})",x,y);
   		      chunk.transform.parent = overworld.scenery;
   		      chunk.transform.localPosition = pos ;

@@ -50,7 +50,7 @@ public class RandomSpawner : MonoBehaviour
                 best = possiblePrefabs[i];
             }
         }
-        GameObject go = (GameObject)Instantiate(best, transform.position, transform.rotation);
+        GameObject go = Instantiate(best, transform.position, transform.rotation);
 
         if (keepParent)
         {

@@ -233,7 +233,7 @@ public class ReticleRenderer : MonoBehaviour {
 		}
 		
 		// instantiate
-		GameObject reticleObj = (GameObject)Instantiate(prefab, target.position, Quaternion.identity);
+		GameObject reticleObj = Instantiate(prefab, target.position, Quaternion.identity);
 		
 		// set proper parent
 		reticleObj.transform.SetParent(telemetry.reticleCanvas.transform);
@@ -303,7 +303,7 @@ public class ReticleRenderer : MonoBehaviour {
 	}
 
 	private Transform SpawnArrow(GameObject arrowPrefab, Transform newParent) {
-		GameObject arrow = (GameObject)Instantiate(arrowPrefab, newParent.position, newParent.rotation);
+		GameObject arrow = Instantiate(arrowPrefab, newParent.position, newParent.rotation);
 		arrow.transform.parent = newParent;
 		return arrow.transform;
 	}

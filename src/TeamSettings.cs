@@ -68,7 +68,7 @@ public class TeamSettings : MonoBehaviour {
 		// Awake.
 		GameObject[] prefabs = new GameObject[teamMaterials.Length];
 		for (int i = 0; i < prefabs.Length; i++) {
-			GameObject go = Instantiate(baseImpactEffectPrefab) as GameObject;
+			GameObject go = Instantiate(baseImpactEffectPrefab);
 			go.transform.SetParent(transform);
             go.GetComponent<ParticleSystem>().GetComponent<Renderer>().sharedMaterial = teamMaterials[i];
 

@@ -71,7 +71,7 @@ public class TransformProxy {
             if (prefab == null) {
                 // Falls back to prefabs supplied by mods when the built-in resources have no
                 // match.
-                prefab = ModLoader.GetPrefab(prefabName) as GameObject;
+                prefab = ModLoader.GetPrefab(prefabName);
             }
             spawner.prefab = prefab;
         } else if (!String.IsNullOrEmpty(meshName)) {

@@ -162,7 +162,7 @@ public class Weapon : MonoBehaviour {
         }
 
 	    // Bullets come from a plain Instantiate per shot.
-	    GameObject missile = Instantiate(bulletPrefab, muzzle.position, muzzle.rotation) as GameObject;
+	    GameObject missile = Instantiate(bulletPrefab, muzzle.position, muzzle.rotation);
 	    missile.gameObject.SetActive(true);
 	    if (upgrade != null) {
 		    missile.GetComponent<Bullet>().ApplyUpgrade(upgrade);

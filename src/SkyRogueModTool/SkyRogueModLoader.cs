@@ -97,7 +97,7 @@ namespace SkyRogueModTool
             DateTime timeStart = DateTime.Now;
 
             //Instantiate custom prefab and deactivate it when it is loaded
-            GameObject instObj = (GameObject)GameObject.Instantiate(customPrefab, Vector3.zero, Quaternion.identity);
+            GameObject instObj = GameObject.Instantiate(customPrefab, Vector3.zero, Quaternion.identity);
             // Instantiate appends "(Clone)" to the name. Restoring the prefab's name keeps lookups
             // by name working.
             instObj.name = customPrefab.name;
@@ -187,7 +187,7 @@ namespace SkyRogueModTool
             Debug.Log("Custom weapon: " + customPrefab.name);
             DateTime timeStart = DateTime.Now;
             //Instantiate custom prefab and deactivate it when it is loaded
-            GameObject instObj = (GameObject)GameObject.Instantiate(customPrefab, Vector3.zero, Quaternion.identity);
+            GameObject instObj = GameObject.Instantiate(customPrefab, Vector3.zero, Quaternion.identity);
             instObj.name = customPrefab.name;
 
             //Add custom components
@@ -257,7 +257,7 @@ namespace SkyRogueModTool
             }
 
             //Instantiate custom prefab
-            GameObject instObj = (GameObject)GameObject.Instantiate(customPrefab, Vector3.zero, Quaternion.identity);
+            GameObject instObj = GameObject.Instantiate(customPrefab, Vector3.zero, Quaternion.identity);
             //Name it the same as the original prefab
             instObj.name = customPrefab.name;
 
