@@ -23,12 +23,11 @@ public class FooGUI : MonoBehaviour
     public static float GetOrthoSize()
     {
         float height = 8f * 2.25f;
-        float orthoHeight = height;
-        float orthoWidth = (float) Screen.width;
-        float orthoHeight2 = (float) Screen.height;
+        float orthoWidth = Screen.width;
+        float orthoHeight2 = Screen.height;
         // Screen width cancels out, so this equals Screen.height / (2 * 18); a 1080-pixel-high
         // screen gives 30.
-        float orthoSize = orthoWidth / (orthoWidth / orthoHeight2 * 2.0f * orthoHeight);
+        float orthoSize = orthoWidth / (orthoWidth / orthoHeight2 * 2.0f * height);
         return orthoSize;
     }
     
@@ -36,7 +35,7 @@ public class FooGUI : MonoBehaviour
     {
         // World units per screen pixel. Example: orthographicSize 5 and pixelHeight 1000 give 10 /
         // 1000 = 0.01.
-        float fontPixelRatio = (cam.orthographicSize * 2.0f) / (float) cam.pixelHeight;
+        float fontPixelRatio = (cam.orthographicSize * 2.0f) / cam.pixelHeight;
         return fontPixelRatio;
     }
 }

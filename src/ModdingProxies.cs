@@ -45,7 +45,7 @@ public class ComponentProxy
     {
         // Looks up by type name on the object first and only adds a new component when none is
         // found.
-        var comp = (Component)aero.GetComponent(componentName);
+        var comp = aero.GetComponent(componentName);
         if (comp == null)
         {
             //Lets try some reflection
