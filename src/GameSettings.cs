@@ -362,7 +362,7 @@ public class GameSettings : ScriptableObject
 
         // Resolutions below 640x480, including the zero width and height of unset options, are
         // ignored and the current mode is kept.
-        if (options.resolutionWidth >= 640 && options.resolutionHeight >= 480)
+        if (options.resolutionWidth >= GameOptions.minResolutionWidth && options.resolutionHeight >= GameOptions.minResolutionHeight)
         {
             Screen.SetResolution(options.resolutionWidth, options.resolutionHeight, options.fullscreen);
         }

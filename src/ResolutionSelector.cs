@@ -18,7 +18,7 @@ public class ResolutionSelector : Selector
         // Works on a copy with sizes below 640x480 dropped, so indices here don't match
         // Screen.resolutions.
         values = Utils.CopyList(Screen.resolutions);
-        values.RemoveAll(x => x.width < 640 || x.height < 480);
+        values.RemoveAll(x => x.width < GameOptions.minResolutionWidth || x.height < GameOptions.minResolutionHeight);
 
         keys.Clear();
         for (int i = 0; i < values.Count; i++)
