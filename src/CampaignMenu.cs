@@ -204,7 +204,7 @@ public class CampaignMenu : MonoBehaviour, ITopLevelMenu {
 		string dayName = string.Format(dayLabel, stageNum);
 		// Outside endless mode, island 13 and beyond show the final-day label instead of a
 		// numbered day.
-		if (GameSettings.gameMode != GameMode.Endless && stageNum >= 13) {
+		if (GameSettings.gameMode != GameMode.Endless && stageNum >= GameSettings.maxIsland) {
 			dayName = Localization.Get("final_day");
 		}
 		string header = progress.operationName.ToUpper();
@@ -256,7 +256,7 @@ public class CampaignMenu : MonoBehaviour, ITopLevelMenu {
 	private MissionDescription GenerateMission() {
 		var progress = GameSettings.GetProgress(1);
 		// The final stage gets a placeholder mission with "???" as its target.
-		if (GameSettings.gameMode != GameMode.Endless && progress.GetIslandNum() >= 13) {
+		if (GameSettings.gameMode != GameMode.Endless && progress.GetIslandNum() >= GameSettings.maxIsland) {
 			return new MissionDescription() {
 				targetDescriptionName = "???"
 			};
@@ -296,7 +296,7 @@ public class CampaignMenu : MonoBehaviour, ITopLevelMenu {
 
 		var progress = GameSettings.GetProgress(1);
 		string mission = string.Empty;
-		if (GameSettings.gameMode != GameMode.Endless && progress.GetIslandNum() >= 13) {
+		if (GameSettings.gameMode != GameMode.Endless && progress.GetIslandNum() >= GameSettings.maxIsland) {
 			mission = "???";
 		} else if (progress.currentMission != null) {
 			mission = progress.currentMission.GetTargetList();

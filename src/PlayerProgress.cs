@@ -155,7 +155,7 @@ public class PlayerProgress : BaseData
     public string GenerateIslandName()
     {
         // Outside Endless, islands from 13 on get a placeholder instead of a generated name.
-        if (GameSettings.gameMode != GameMode.Endless && islandNum >= 13)
+        if (GameSettings.gameMode != GameMode.Endless && islandNum >= GameSettings.maxIsland)
         {
             return string.Format(Localization.Get("x_island"), "???");
         }
