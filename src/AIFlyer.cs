@@ -134,7 +134,7 @@ public class AIFlyer : MonoBehaviour {
 		if (!skipGracePeriod) {
 			// Pushes the first target search about 10 seconds into the future, since FindTarget
 			// only searches once Time.time has moved lookForTargetsRate past lastTargetTime.
-			lastTargetTime = Time.time + 10f;
+			lastTargetTime = Time.time + GameSettings.aiGracePeriod;
 		}
 		// A random offset of up to one search interval spreads target searches of many flyers over
 		// different frames.

@@ -130,7 +130,7 @@ public class Destroyable : MonoBehaviour {
 
 		if(d.isCritical){
 			// Critical hits triple damage, for example 7 becomes 21.
-			d.damage = Mathf.CeilToInt(d.damage * 3f);
+			d.damage = Mathf.CeilToInt(d.damage * GameSettings.criticalHitMultiplier);
 			Director.Instance.SendMessage("OnCriticalHit", d);
 		}
 

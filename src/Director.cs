@@ -268,7 +268,7 @@ public class Director : MonoBehaviour {
 	/// </summary>
 	public int GetRespawnCost(int respawnCount)
 	{
-		return 500 * (respawnCount + 1);
+		return GameSettings.respawnCost * (respawnCount + 1);
 	}
 
 	/// <summary>
@@ -278,7 +278,7 @@ public class Director : MonoBehaviour {
 	public int GetRespawnKillsRequired(int respawnCount)
 	{
 		var campaignProgress = GameSettings.GetProgress(1).GetCampaignProgress();
-		return Mathf.FloorToInt(Mathf.Lerp(2, 10, campaignProgress));
+		return Mathf.FloorToInt(Mathf.Lerp(GameSettings.killsForRespawnMin, GameSettings.killsForRespawnMax, campaignProgress));
 	}
 
 	void RespawnPlayer(int p)
@@ -777,7 +777,7 @@ public class Director : MonoBehaviour {
             {
                 // Countdown grows with each respawn. Example: after 2 respawns the wait is 60
                 // seconds.
-                float respawnTime = (respawnCount + 1) * 20;
+                float respawnTime = (respawnCount + 1) * GameSettings.defaultRespawnTime;
                 BeginRespawnCountdown(playerNumber, respawnTime);
             }
 

@@ -362,17 +362,17 @@ public class FlightController : MonoBehaviour {
 				targetButtonDownTime += Time.deltaTime;
 				// Holding Target 0.2 s starts tracking, 1 s docks with the current area; each
 				// fires once per press, guarded by the flags reset on release.
-				if (targetButtonDownTime >= 0.2f && !toggledSinceButtonDown) {
+				if (targetButtonDownTime >= GameSettings.buttonHoldDelay && !toggledSinceButtonDown) {
 					flightCamera.trackTarget = true;
 					toggledSinceButtonDown = true;
 				}
-				if (null != currentInteraction && targetButtonDownTime >= 1f && !interactedSinceButtonDown) {
+				if (null != currentInteraction && targetButtonDownTime >= GameSettings.interactHoldDelay && !interactedSinceButtonDown) {
 					currentInteraction.Interact(puppet.gameObject);
 					interactedSinceButtonDown = true;
 				}
 			} else if (rewiredInput.GetButtonUp("Target")) {
 				// A tap under 0.2 s cycles targets; releasing a longer hold ends tracking.
-				if (targetButtonDownTime < 0.2f) {
+				if (targetButtonDownTime < GameSettings.buttonHoldDelay) {
 					OnCycleTargets();
 				} else if (flightCamera.trackTarget) {
 					flightCamera.trackTarget = false;
@@ -416,17 +416,17 @@ public class FlightController : MonoBehaviour {
 				}
 				// Auto-switching only happens while the current target is over 100 units away
 				// (squared distance 10000).
-				if (sqrDist > 10000) {
+				if (sqrDist > GameSettings.autoTargetRange * GameSettings.autoTargetRange) {
 					// check if next target is becoming the target
 					float oldAng = Vector3.Angle(flightCamera.WorldCamera.transform.forward, targetToMe);
 					float nextAng =Vector3.Angle(flightCamera.WorldCamera.transform.forward, nextTarget.position - puppet.position);
 					
 					// Switches when the current target is more than 30 degrees off the view and
 					// the next one has been within 20 degrees for at least 0.1 s.
-					if (oldAng > 30 && nextAng < 20 && autoTargetFocusTime >= 0.1f) {
+					if (oldAng > GameSettings.autoTargetAngleCurrent && nextAng < GameSettings.autoTargetAngleNext && autoTargetFocusTime >= GameSettings.autoTargetFocusDelay) {
 						OnCycleTargets();
 					}
-					if (nextAng < 20) {
+					if (nextAng < GameSettings.autoTargetAngleNext) {
 						autoTargetFocusTime += Time.deltaTime;
 					}
 					else {
