@@ -124,7 +124,7 @@ public class AIFlyer : MonoBehaviour {
 			destroyable.OnDamagedEvent += OnDamaged;
 			fighter.currentWeaponInfo = new WeaponDescription (fighter.transform.Find ("primary"));
 			engageRange = fighter.currentWeaponInfo.range;
-			airfoil.ceiling = 2000f;
+			airfoil.ceiling = Airfoil.defaultCeiling;
 			lockOnComputer.aiOptimization = true;
 		}
 	}

@@ -509,7 +509,7 @@ public class Telemetry : MonoBehaviour
         // Speed is normalised between stall speed and a fixed 200, so stall reads 0 and 200 or
         // more reads 1; e.g. stall 50 and airspeed 125 give 0.5. The bar then spans -0.25..0.25
         // around the centre.
-        float normalizedAirspeed = Mathf.InverseLerp(airfoil.stallAirspeed, 200, airfoil.airspeed);
+        float normalizedAirspeed = Mathf.InverseLerp(airfoil.stallAirspeed, Airfoil.defaultMaxSpeedDisplay, airfoil.airspeed);
         speed.localPosition = new Vector3(speed.localPosition.x, ((normalizedAirspeed) - 0.5f) * 0.5f, 1);
 
         // Climb angle in degrees scaled so that +/-90 maps to +/-0.25.
