@@ -520,7 +520,7 @@ public class IslandTests
 
 
     // The levels bought in the aerolab come on when the Director spawns the aircraft and its
-    // weapons.
+    // weapons; the aircraft's key has an alias, under which its level is saved.
     [Fact]
     public void BoughtUpgradesApplyAtLaunch() { Isolated.Run(BoughtUpgradesBody, Isolated.NewFolder()); }
 
@@ -528,14 +528,14 @@ public class IslandTests
     {
         var settings = Island.Settings(folder);
         var aeroUpgrader = settings.startingAeros[0].AddComponent<AeroUpgrader>();
-        aeroUpgrader.upgradePrefabKey = "aero_hawk";
+        aeroUpgrader.upgradePrefabKey = "Aeroplane_Rogue";
         aeroUpgrader.upgradeCosts = new List<int> { 200 };
         aeroUpgrader.aeroUpgradeStats = new List<AeroData> { new AeroData { hitPoints = 50 } };
         var gun = settings.defaultLoadout.slotPrefabs[0];
         var gunUpgrader = gun.AddComponent<WeaponUpgrader>();
         gunUpgrader.upgradeStats = new List<WeaponData> { new WeaponData { maxClipSize = 5 } };
         gunUpgrader.upgradeCosts = new List<int> { 100 };
-        GameSettings.GetProgress(1).upgrades["aero_hawk"] = 2;
+        GameSettings.GetProgress(1).upgrades["aeroplane_aerowing"] = 2;
         GameSettings.GetProgress(1).upgrades["weapon_gun"] = 2;
 
         var director = Island.Load();
@@ -543,26 +543,6 @@ public class IslandTests
         var fighter = director.players[0];
         Assert.Equal(150, fighter.GetComponent<Destroyable>().hitPoints);
         Assert.Equal(gun.GetComponent<Weapon>().maxClipSize + 5, fighter.transform.Find("primary/mount").GetChild(0).GetComponent<Weapon>().maxClipSize);
-        Island.NoExceptions();
-    }
-
-    // A level bought for an aircraft whose key has an alias is saved under the alias and comes on
-    // too.
-    [Fact]
-    public void AliasedUpgradeAppliesAtLaunch() { Isolated.Run(AliasedUpgradeBody, Isolated.NewFolder()); }
-
-    static void AliasedUpgradeBody(string folder)
-    {
-        var settings = Island.Settings(folder);
-        var aeroUpgrader = settings.startingAeros[0].AddComponent<AeroUpgrader>();
-        aeroUpgrader.upgradePrefabKey = "Aeroplane_Rogue";
-        aeroUpgrader.upgradeCosts = new List<int> { 200 };
-        aeroUpgrader.aeroUpgradeStats = new List<AeroData> { new AeroData { hitPoints = 50 } };
-        GameSettings.GetProgress(1).upgrades["aeroplane_aerowing"] = 2;
-
-        var director = Island.Load();
-        Host.Frames(2);
-        Assert.Equal(150, director.players[0].GetComponent<Destroyable>().hitPoints);
         Island.NoExceptions();
     }
 
