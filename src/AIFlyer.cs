@@ -131,6 +131,7 @@ public class AIFlyer : MonoBehaviour {
 
 	void Start () {
 		SetPuppet (puppet);
+		InitAITree ();
 		if (!skipGracePeriod) {
 			// Pushes the first target search about 10 seconds into the future, since FindTarget
 			// only searches once Time.time has moved lookForTargetsRate past lastTargetTime.
@@ -248,6 +249,7 @@ public class AIFlyer : MonoBehaviour {
 			OnDisengageTarget ();
 			currentDisengageMethod = Random.Range (0, possibleDisengageMethods);
 			engagements++;
+			firedBullets = 0;
 		}
 		var diff = combatTarget.position - airfoil.transform.position;
 		combatTargetDistance = diff.magnitude;
@@ -378,7 +380,7 @@ public class AIFlyer : MonoBehaviour {
 		}
 
 		// With a tree assigned, the fixed flow below is skipped entirely; EvaluateTree reads
-		// aiFunctions, which is only filled by InitAITree.
+		// aiFunctions, which Start fills through InitAITree.
 		if (aiTree != null) {
 			EvaluateTree (aiTree);
 			return;
@@ -693,7 +695,7 @@ public class AIFlyer : MonoBehaviour {
 
 	void OnAICommandFollow (Transform leader) {
 		behaviour = AIBehaviour.Follow;
-		combatTarget = leader;
+		protectTarget = leader;
 		destination = Vector3.zero;
 	}
 

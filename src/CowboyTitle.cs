@@ -1,3 +1,4 @@
+using Rewired;
 using UnityEngine;
 
 public class CowboyTitle : MonoBehaviour {
@@ -27,11 +28,16 @@ public class CowboyTitle : MonoBehaviour {
 			GetComponent<AudioSource>().PlayOneShot(activateSound);
 		}
 
-		P1Graphics.gameObject.SetActive(true);
-		GetComponent<AudioSource>().PlayOneShot(activateSound);
+		// Each player joins once, with their own Submit press.
+		if(!P1Graphics.gameObject.activeSelf && ReInput.players.GetPlayer(0).GetButtonDown("UISubmit")){
+			P1Graphics.gameObject.SetActive(true);
+			GetComponent<AudioSource>().PlayOneShot(activateSound);
+		}
 
-		P2Graphics.gameObject.SetActive(true);
-		GetComponent<AudioSource>().PlayOneShot(activateSound);
+		if(!P2Graphics.gameObject.activeSelf && ReInput.players.GetPlayer(1).GetButtonDown("UISubmit")){
+			P2Graphics.gameObject.SetActive(true);
+			GetComponent<AudioSource>().PlayOneShot(activateSound);
+		}
 		
 		if(P1Graphics.gameObject.activeSelf){
 			if(P2Graphics.gameObject.activeSelf || forceSingleplayer){

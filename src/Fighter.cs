@@ -4,8 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// Per-aircraft behaviour for catapult launch, landing, ramming, death, target search and cycling,
-/// incoming-missile tracking and stat upgrades. The targets list is shared by GetDetected and
-/// GetBestTarget.
+/// incoming-missile tracking and stat upgrades. GetDetected fills the detected list and GetBestTarget
+/// cycles through its own targets list.
 /// </summary>
 public class Fighter : MonoBehaviour
 {
@@ -508,7 +508,7 @@ public class Fighter : MonoBehaviour
         if (groundOnly)
             guidanceAspect = GuidanceAspect.Ground;
 
-        // GetDetected returns this fighter's targets field itself, not a copy.
+        // GetDetected returns this fighter's detected field itself, not a copy.
         List<Destroyable> detected = GetDetected(guidanceAspect, searchRange);
        
         // Set up target list if the detected count changed
@@ -640,10 +640,9 @@ public class Fighter : MonoBehaviour
         List<Destroyable> detected = Director.Instance.targets;
         // The list is rebuilt only when the count differs from the cached one. Otherwise the
         // previous list is returned as is, whatever aspect and range are passed.
-        if (detected != null && targets != null && detected.Count != targets.Count)
+        if (detected != null && this.detected != null && detected.Count != this.detected.Count)
         {
-            targets.Clear();
-            targetIndex = 0;
+            this.detected.Clear();
             for (int index = 0; index < detected.Count; index++)
             {
                 Destroyable t = detected[index];
@@ -665,13 +664,13 @@ public class Fighter : MonoBehaviour
                             closestSqrDistance = sqrDistanceToBogey;
                             bestTarget = t.transform;
                         }
-                        targets.Add(t);
+                        this.detected.Add(t);
                     }
                 }
             }
         }
-        // Callers get the shared list, so changing it changes this fighter's target cycling.
-        return targets;
+        // Callers get the shared list; GetBestTarget keeps its own cycling list in targets.
+        return this.detected;
     }
 
     public void ApplyUpgrade(AeroData upgrade)

@@ -11,8 +11,8 @@ public class FogLayer : MonoBehaviour {
 	/// Fog is set only for this camera's render; the previous state is restored after it.
 	/// </summary>
 	void OnPreRender() {
+		revertFogState = RenderSettings.fog;
 		if (enableFog != RenderSettings.fog) {
-			revertFogState = RenderSettings.fog;
 			RenderSettings.fog = enableFog;
 		}
 	}

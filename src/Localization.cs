@@ -80,7 +80,7 @@ public static class Localization
     {
         var internalPath = string.Format(internalFileFormat, code);
         var local = GameResources.Load(internalPath, ".prefab") as GameObject;
-        if (internalPath != null)
+        if (local != null)
         {
             return true;
         }
@@ -184,6 +184,10 @@ public static class Localization
         }
 
         data = LoadLanguage(code);
+        if (data == null)
+        {
+            return false;
+        }
         Debug.Log(string.Format("successfully loaded localization for {0} entries: {1}", code, data.Count));
         loaded = true;
         return true;

@@ -73,9 +73,8 @@ public class Propeller : MonoBehaviour
                 stages[currentPropStage].propMesh.gameObject.SetActive(false);
 
                 currentPropStage = newStage;
-
-                stages[currentPropStage].propMesh.gameObject.SetActive(true);
             }
+            stages[currentPropStage].propMesh.gameObject.SetActive(true);
         }
     }
 

@@ -231,9 +231,8 @@ public class SiteRenderer : MonoBehaviour
                     // move this patrol zone way from the player starting point to make combat a little more difficult
                     Vector2 movedPosition = tpsV2 + new Vector2(0f, 5f);
                     Debug.Log("SiteRenderer: Moving patrol zone that's too close to the player: " + tpsV2 + " --> " + movedPosition);
-                    // Unity converts the Vector2 to (x, y, 0), so the stored spot has its grid row
-                    // in y and z set to 0.
-                    tempPatrolSpots[i] = movedPosition;
+                    // The moved spot keeps its height in y and its row, kept on the grid, in z.
+                    tempPatrolSpots[i] = new Vector3(movedPosition.x, tempPatrolSpots[i].y, Mathf.Min(movedPosition.y, occupied.GetLength(1) - 1));
                 }
             }
             SpawnSelectiveAtSpots(tempPatrolSpots, airPatrolElevation, airPatrolPrefabs, airPatrolPrefabs);
@@ -480,7 +479,7 @@ public class SiteRenderer : MonoBehaviour
                     // move this patrol zone way from the player starting point to make combat a little more difficult
                     Vector2 movedPosition = tpsV2 + new Vector2(0f, 5f);
                     Debug.Log("SiteRenderer: Moving patrol zone that's too close to the player: " + tpsV2 + " --> " + movedPosition);
-                    tempPatrolSpots[i] = movedPosition;
+                    tempPatrolSpots[i] = new Vector3(movedPosition.x, tempPatrolSpots[i].y, Mathf.Min(movedPosition.y, occupied.GetLength(1) - 1));
                 }
             }
             SpawnSelectiveAtSpots(tempPatrolSpots, airPatrolElevation, airPatrolPrefabs, airPatrolPrefabs);
@@ -634,14 +633,13 @@ public class SiteRenderer : MonoBehaviour
             if (destroyable != null)
                 destroyable.team = data.team;
 
-            // destroyable can be null for a prefab without one, so a mission objective flag needs
-            // a Destroyable on the prefab.
-            if (data.isMissionObjective)
+            // A prefab without a Destroyable can't be killed, so it takes no objective or flag.
+            if (data.isMissionObjective && destroyable != null)
             {
                 destroyable.gameObject.AddComponent<CommandCenter>();
             }
 
-            if (!string.IsNullOrEmpty(data.setFlagWhenDestroyed))
+            if (!string.IsNullOrEmpty(data.setFlagWhenDestroyed) && destroyable != null)
             {
                 CustomMissionSetFlagWhenDestroyed flagSetter = destroyable.gameObject.AddComponent<CustomMissionSetFlagWhenDestroyed>();
                 flagSetter.flag = data.setFlagWhenDestroyed;

@@ -104,7 +104,7 @@ public class ThreadQueuer : MonoBehaviour
 		}
 	}
 
-	public static Thread CallInThread(Action func, ThreadPriority priority = ThreadPriority.Normal)
+	public static Thread CallInThread(Action func, System.Threading.ThreadPriority priority = System.Threading.ThreadPriority.Normal)
 	{
 		ThreadStart threadStart = new ThreadStart(func);
 		Thread thread = new Thread (threadStart);

@@ -274,7 +274,7 @@ public class DuelTests
         });
     }
 
-    // The title starts the two-player duel; each crash scores for the other player and the round
+    // Once both players join, the title starts the two-player duel; each crash scores for the other player and the round
     // starts again with the scores kept; at the top score the duel ends and goes to the title.
     [Fact]
     public void DuelScoresRoundsUntilTheTopScore() { Isolated.Run(Duel, Isolated.NewFolder()); }
@@ -300,6 +300,11 @@ public class DuelTests
         SceneManager.LoadScene("duel_title");
         Host.Frames(2);
         Assert.False(PlayerPrefs.HasKey("duel_score"));
+        // Player 1 joining alone does not start the duel; player 2 joining does.
+        Host.PressAction(0, "UISubmit");
+        Host.Seconds(6f);
+        Assert.Equal("duel_title", Host.ActiveScene);
+        Host.PressAction(1, "UISubmit");
         Assert.True(Play.Until(() => Host.ActiveScene == "duel", 400));
         Host.Frames(5);
         Assert.Equal(2, GameSettings.playerCount);

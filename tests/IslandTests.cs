@@ -471,6 +471,12 @@ public class IslandTests
     static void LaunchAndFlightBody(string folder)
     {
         var settings = Island.Settings(folder);
+        // A propeller whose spinning blade starts hidden behind its still one.
+        var prop = Host.Child(settings.startingAeros[0], "prop");
+        var propeller = prop.AddComponent<Propeller>();
+        propeller.staticPropMesh = Host.Child(prop, "static").transform;
+        propeller.stages = new[] { new PropellerStage { propMesh = Host.Child(prop, "blade").transform, maxSpin = 10, speed = 1 } };
+        propeller.stages[0].propMesh.gameObject.SetActive(false);
         var director = Island.Load();
         Host.Frame();
         var fighter = director.players[0];
@@ -485,6 +491,9 @@ public class IslandTests
         Host.Seconds(1.5f);
         Assert.Null(fighter.transform.parent);
         Assert.True(Vector3.Dot(body.velocity, fighter.transform.forward) > 0);
+        // With the engine running the spinning blade shows instead of the still one.
+        Assert.True(fighter.transform.Find("prop/blade").gameObject.activeSelf);
+        Assert.False(fighter.transform.Find("prop/static").gameObject.activeSelf);
 
         Host.Seconds(2f);
         var before = fighter.transform.forward;
@@ -498,6 +507,11 @@ public class IslandTests
         Host.Seconds(0.5f);
         var controls = director.playerControls[0];
         Assert.True(Vector3.Distance(controls.flightCamera.transform.position, fighter.transform.position) < 10f);
+        // A camera's fog layer that asks for the fog already on leaves it on for the other cameras.
+        RenderSettings.fog = true;
+        controls.flightCamera.transform.Find("WorldCamera/FarCamera").gameObject.AddComponent<FogLayer>();
+        Host.Frame();
+        Assert.True(RenderSettings.fog);
         var hud = controls.transform.Find("HUD");
         Assert.Equal(((int)body.velocity.magnitude).ToString(), Island.Text(hud, "Telemetry/airspeed"));
         Assert.Equal(((int)fighter.transform.position.y).ToString(), Island.Text(hud, "Telemetry/altitude"));
@@ -515,6 +529,11 @@ public class IslandTests
         fighter.BroadcastMessage("OnLockOnAlertEnded", bandit);
         Host.Frames(3);
         Assert.True(hud.Find("Telemetry/indicator_lockonwarning").gameObject.activeSelf);
+
+        // The best target is the nearest enemy other than the one already targeted.
+        var near = Island.Enemy(settings.startingAeros[0], fighter.transform.position + fighter.transform.forward * 300f);
+        Host.Frame();
+        Assert.Same(near.transform, fighter.GetBestTarget(false));
         Island.NoExceptions();
     }
 
@@ -804,6 +823,18 @@ public class IslandTests
         var wingman = Object.FindObjectsOfType<AIFlyer>().Single(a => a.mission == AIMission.Escort);
         Assert.Equal(fighter.transform, wingman.protectTarget);
         Assert.Equal(1, wingman.puppet.GetComponent<Destroyable>().team);
+
+        // Told to follow, the scrambled fighter takes the player as its leader.
+        scrambled.BroadcastMessage("OnAICommandFollow", fighter.transform);
+        Assert.Same(fighter.transform, ai.protectTarget);
+
+        // A patroller given a behaviour tree flies by it.
+        var leaf = new AINode { nodeType = AINodeType.Leaf, leafType = AINodeLeafType.FindTarget };
+        leaf.visualNode = new TreeNode { data = leaf };
+        var patrolAI = patrol.GetComponentInChildren<AIFlyer>();
+        patrolAI.aiTree = ScriptableObject.CreateInstance<AITree>();
+        patrolAI.aiTree.treeRoot = leaf;
+        Host.Seconds(1f);
         Island.NoExceptions();
     }
 

@@ -292,7 +292,7 @@ public class SaveOptionsTests
     }
 
     // A saved language skips the menu to the next scene; with mods off the choice goes to the
-    // title; an unknown code changes nothing.
+    // title; an unknown or unreadable code changes nothing.
     [Fact]
     public void TheLanguageMenuSkipsASavedLanguageAndGoesToTheTitleWithoutMods()
     {
@@ -313,6 +313,13 @@ public class SaveOptionsTests
         Host.Frame();
         Press("UISubmit");
         Assert.True(Play.Until(() => Host.ActiveScene == "title"));
+
+        // A language whose file can't be read is refused too, and a code without one isn't had.
+        string broken = Path.Combine(folder, "zz.localization.json");
+        File.WriteAllText(broken, "{ not json");
+        Localization.AddLocalizationFile(broken);
+        Assert.False(GameSettings.options.SetLanguage("zz"));
+        Assert.False(Localization.HasLanguage("xx"));
         Play.NoExceptions();
     }
 

@@ -336,6 +336,8 @@ public class WorldTests
         Assert.Equal(1, Named("Zeppelin").Count(z => y(z) == 1200));
         Assert.Equal(2, Named("Patrol").Count(p => y(p) == 550));
         Assert.Equal(12, Named("Patrol").Count(p => y(p) == 1100));
+        // Patrols moved away from the player's start stay off the grid's first row.
+        Assert.All(Named("Patrol"), p => Assert.True(p.transform.position.z > 0));
         Assert.NotEmpty(Named("Grove"));
         Assert.All(Named("Grove"), g => Assert.True(y(g) >= 10 && y(g) < 70 && g.transform.childCount >= 2 && g.transform.childCount <= 3));
         Assert.Empty(Object.FindObjectsOfType<TreeSpawner>());
@@ -407,7 +409,7 @@ public class WorldTests
         ""playerStartPosition"":[3,0,2],""maxElevation"":80,""spawns"":[
         {""position"":[10,0,12],""rotation"":[0,90,0],""spawnType"":""ModPrefab"",""resourceName"":""Buildings/Bunker"",""team"":2,""isMissionObjective"":true},
         {""position"":[14,0,12],""rotation"":[0,0,0],""spawnType"":""ModPrefab"",""resourceName"":""Buildings/Bunker"",""team"":2,""setFlagWhenDestroyed"":""gate""},
-        {""position"":[5,300,5],""rotation"":[0,0,0],""spawnType"":""ModPrefab"",""resourceName"":""Props/Balloon"",""team"":1},
+        {""position"":[5,300,5],""rotation"":[0,0,0],""spawnType"":""ModPrefab"",""resourceName"":""Props/Balloon"",""team"":1,""setFlagWhenDestroyed"":""pop""},
         {""position"":[20,0,20],""rotation"":[0,0,0],""spawnType"":""ModPrefab"",""resourceName"":""Buildings/Bunker"",""team"":2,""spawnWhenFlagsSet"":[""gate""]}]}}";
 
     // The custom mission menu lists the mod missions and shows the one under the cursor; the one
@@ -471,7 +473,9 @@ public class WorldTests
         Assert.Equal(Overworld.HexToWorldPosition(new Vector3(10, 40, 12), new Vector2(15, 15)), objective.transform.position);
         Assert.Equal(90, objective.transform.eulerAngles.y, 3);
         Assert.Equal("gate", bunkers.Single(b => b != objective).GetComponent<CustomMissionSetFlagWhenDestroyed>().flag);
+        // The balloon has no Destroyable, so it takes no flag and the render goes on.
         Assert.Equal(300, Named("Balloon").Single().transform.position.y);
+        Assert.Null(Named("Balloon").Single().GetComponent<CustomMissionSetFlagWhenDestroyed>());
         Assert.Equal(Overworld.HexToWorldPosition(new Vector3(3, 0, 2), new Vector2(15, 15)), GameObject.Find("PlayerStart").transform.position);
         Assert.NotEmpty(Named("Palm"));
     }
