@@ -415,7 +415,8 @@ public class AIFlyer : MonoBehaviour {
 
 		if (mission == AIMission.Escort) {
 			if (protectTarget == null) {
-				if (destroyable.team == 1) {			
+				// While player 1 is down there is no one to escort until the respawn.
+				if (destroyable.team == 1 && Director.Instance.players[0] != null) {			
 					protectTarget = Director.Instance.players[0].transform;
 				}
 			}

@@ -835,6 +835,14 @@ public class IslandTests
         patrolAI.aiTree = ScriptableObject.CreateInstance<AITree>();
         patrolAI.aiTree.treeRoot = leaf;
         Host.Seconds(1f);
+
+        // While the player is down the escort flies on without a leader.
+        var wreck = fighter.gameObject;
+        Arena.Crash(wreck);
+        Host.Frame();
+        Arena.Crash(wreck);
+        Host.Seconds(2f);
+        Assert.True(wreck == null);
         Island.NoExceptions();
     }
 
