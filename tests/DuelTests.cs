@@ -274,8 +274,9 @@ public class DuelTests
         });
     }
 
-    // Once both players join, the title starts the two-player duel; each crash scores for the other player and the round
-    // starts again with the scores kept; at the top score the duel ends and goes to the title.
+    // Once both players join, the title starts the two-player duel; each crash scores for the
+    // other player and the round starts again with the scores kept; at the top score the duel
+    // ends and goes to the title.
     [Fact]
     public void DuelScoresRoundsUntilTheTopScore() { Isolated.Run(Duel, Isolated.NewFolder()); }
 
